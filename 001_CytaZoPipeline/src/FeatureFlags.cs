@@ -1,0 +1,27 @@
+namespace CytaZo.Pipeline
+{
+    /// <summary>
+    /// The record is immutable, so every change must go through a `with` copy. Equality compares
+    /// all thirteen flags.
+    /// </summary>
+    public sealed record FeatureFlags(
+        // config
+        bool Internal,
+        bool Headless,
+        bool VmcStreaming,
+
+        // features
+        bool EarlyAccess,
+        bool Pinch,
+        bool PinkyTouch,
+
+        // ui
+        bool ResetArticulationsOnCapture,
+        bool FingerSplay,
+        bool PreventSplayCrossover,
+        bool RenderHands,
+        bool AtlanticWheels,
+        bool ShouldAutoCalibrate,
+        bool OpenSDK
+    );
+}

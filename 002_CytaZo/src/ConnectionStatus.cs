@@ -1,0 +1,12 @@
+namespace CytaZo
+{
+    public enum ConnectionStatus
+    {
+        /// <summary>
+        /// Zero value, so an unset status reads as connected.
+        /// </summary>
+        CONNECTED,
+        CONNECTING,
+        DISCONNECTED
+    };
+}

@@ -1,0 +1,22 @@
+using UnityEngine;
+
+namespace CytaZo
+{
+    /// <summary>
+    /// An immutable snapshot of the glove's IMU data: orientation together with the raw
+    /// accelerometer and gyroscope vectors.
+    /// </summary>
+    public class GloveOrientation
+    {
+        public Quaternion Orientation { get; }
+        public Vector3 Accelerometer { get; }
+        public Vector3 Gyroscope { get; }
+
+        public GloveOrientation(Quaternion orientation, Vector3 accelerometer, Vector3 gyroscope)
+        {
+            Orientation = orientation;
+            Accelerometer = accelerometer;
+            Gyroscope = gyroscope;
+        }
+    }
+}

@@ -1,0 +1,18 @@
+namespace CytaZo
+{
+    /// <summary>
+    /// SDK controller button are different to gesture library buttons
+    /// </summary>
+    public enum OscSdkControllerButton {
+        /// <summary>
+        /// UNKNOWN is 0 and IDLE is 1, so an unset button is distinct from an explicit idle.
+        /// </summary>
+        UNKNOWN,
+        IDLE,
+        BUTTON_1,
+        BUTTON_2,
+        TRIGGER,
+        GRIP,
+        MENU,
+    }
+}
