@@ -159,7 +159,7 @@ namespace CytaZo.Pipeline
             UiEvents.PlayAnimation.Subscribe(PlayFullAnimation).AddTo(_subscriptions);
             UiEvents.AnimationSelected.Subscribe(SetAnimationToFrameZero).AddTo(_subscriptions);
             UiEvents.CancelAllCalibrations.Subscribe(CancelAllOnGoing).AddTo(_subscriptions);
-            UiEvents.AnimationMode.Subscribe(mode => { AnimationModes[mode.hand].Value = mode.mode; }).AddTo(_subscriptions);
+            UiEvents.AnimationMode.Subscribe(mode => { AnimationModes[mode.handedness].Value = mode.animationMode; }).AddTo(_subscriptions);
             OpenSdkServer.CaptureAnimation.Subscribe(StartCapturing).AddTo(_subscriptions);
             OpenSdkServer.ResetAnimation.Subscribe(ResetArticulation).AddTo(_subscriptions);
         }
@@ -315,6 +315,25 @@ namespace CytaZo.Pipeline
             }
         }
 
+        /// <summary>
+        /// Plays the clip from its first frame to its last, one frame per update, until it ends or
+        /// another preview or capture replaces it.
+        /// </summary>
+        private void PlayFullAnimation(ProfileGloveCapturable<AnimationKey> x)
+        {
+            SetAnimationToFrameZero(x);
+            var hand = x.Glove.Handedness;
+            var frameCount = _animators[hand].GetClip(x.Capturable.Label).Frames.Count;
+            ActivePreviewAnimation[hand] = TimeManager.EveryUpdate
+                .Select((_, i) => i + 1)
+                .TakeWhile(frame => frame < frameCount)
+                .Subscribe(frame =>
+                {
+                    _animators[hand].SetFrame(frame);
+                    AnimatorOutput[hand].OnNext(TipPositionsAndAllJointRotations(hand).Item2);
+                });
+        }
+
         private void SetAnimationToFrameZero(ProfileGloveCapturable<AnimationKey> x)
         {
             // Disposes any running full-animation preview for this hand first, so it cannot
@@ -356,8 +375,8 @@ namespace CytaZo.Pipeline
                         // the articulator. The Splay clip always trains splay.
                         IMLBindArticulation.DigitArticulationType digitArticulationType =
                             poseLabel.Label == SPLAY_ANIMATION_LABEL || (poseLabel.Label == ADVANCED_ANIMATION_LABEL && poseState.FramesCapturedCount >= ADVANCED_SPLAY_START && poseState.FramesCapturedCount <= ADVANCED_SPLAY_END)
-                                ? IMLBindArticulation.DigitArticulationType.Splay
-                                : IMLBindArticulation.DigitArticulationType.Articulator;
+                                ? IMLBindArticulation.DigitArticulationType.SPLAY
+                                : IMLBindArticulation.DigitArticulationType.BEND;
                         var res = _ml.BindArticulation(sensorData, digitTipPositions, splays, poseLabel.Label, digitArticulationType, jointRotations);
                         if (res.IsSuccess)
                         {
@@ -402,7 +421,7 @@ namespace CytaZo.Pipeline
 
             // Hand and palm are kept in Unity coordinates; digit bones carry local position and
             // rotation only.
-            var allLocalRotations = new BoneTransforms(keepHandAndPalmInUnityCoordinates: true);
+            var allLocalRotations = new BoneTransforms(true);
             var hand = GetBoneTransform(Bone.Hand);
             var palm = GetBoneTransform(Bone.Palm);
             allLocalRotations.SetHandAndPalm(new BoneTransform(hand.LocalPosition, hand.LocalRotation),
@@ -478,7 +497,7 @@ namespace CytaZo.Pipeline
                     TrainingData
                         .Where(x => x.SensorData.ProfileGlove == glove)
                         .Select(x => x.BoneTransforms)
-                        .Prepend(new BoneTransforms(keepHandAndPalmInUnityCoordinates: true)),
+                        .Prepend(new BoneTransforms(true)),
                     AnimatorOutput[glove.Handedness])
                 .WithLatestFrom(shouldUseAnimator, (boneTransforms, shouldUseAnimator) =>
                     (boneTransforms, shouldUseAnimator));

@@ -1,5 +1,3 @@
-using CytaZo.ArticulationAnimationDataRecorder;
-using CytaZo.ArticulationAnimationDataRecorder.Proto;
 
 namespace CytaZo.Pipeline
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CytaZo.DesignPatterns;
 using System.Linq;
 using R3;
 using System.Numerics;
@@ -138,15 +137,15 @@ namespace CytaZo.Pipeline
             }
 
             UiEvents.JoystickDeadzone
-                .Subscribe(x => SetDeadzoneRadius(x.Handedness, x.Value))
+                .Subscribe(x => SetDeadzoneRadius(x.handedness, x.value))
                 .AddTo(_subscriptions);
 
             UiEvents.JoystickDpadMode
-                .Subscribe(x => SetDpadMode(x.Handedness, x.Value))
+                .Subscribe(x => SetDpadMode(x.handedness, x.isOn))
                 .AddTo(_subscriptions);
 
             UiEvents.ScalarSensitivity
-                .Subscribe(x => SetScalarSensitivity(x.Button, x.Handedness, x.Value))
+                .Subscribe(x => SetScalarSensitivity(x.button, x.handedness, x.value))
                 .AddTo(_subscriptions);
         }
 

@@ -1,6 +1,4 @@
 using System.Linq;
-using CytaZo.DesignPatterns;
-using CytaZo.Utilities;
 
 using Logger = CytaZo.Pipeline.Logger;
 using R3;

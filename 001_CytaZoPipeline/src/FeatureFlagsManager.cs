@@ -40,7 +40,7 @@ namespace CytaZo.Pipeline
             // key occurs in the name, the winner depends on the dictionary's enumeration order.
             BuildType = BuildNames.ProductNameBuildTypes.FirstOrDefault(x => this._productName.Contains(x.Key)).Value;
             // An unrecognised product gets the headless flag set, not all-off.
-            if (BuildType == BuildType.DEFAULT)
+            if (BuildType is BuildType.DEFAULT or BuildType.UNKNOWN)
             {
                 var allowedProducts = string.Join(",", BuildNames.ProductNameBuildTypes.Values);
                 Logger.Log($"Product name {this._productName} is not a recognised CytaZo product [{allowedProducts}], defaulting to {BuildType.XR_HEADLESS} features");

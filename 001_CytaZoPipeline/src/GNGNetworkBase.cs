@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GNG.Neurons;
-using static CytaZo.Logging.Logger;
+using static CytaZo.Pipeline.Logger;
 
 namespace CytaZo.Pipeline
 {

@@ -272,7 +272,7 @@ namespace CytaZo.Pipeline
         /// Queries the GNG Network and returns a list of nearest neighbours sorted by distance
         /// Updated for Paralell Computing 
         /// </summary>
-        public (List<KeyValuePair<float, int>> queryMap, List<float> bestValues, string bestLabel, BoneTransforms extraInfo)? QueryNetwork_Parallel(
+        public (List<KeyValuePair<float, int>> results, List<float> bestValues, string label, BoneTransforms extraInfo)? QueryNetwork_Parallel(
  GNGQueryMode modelqueryMode,
  List<float> queryPattern,
  List<int>? queryMaskIndexes = null)
@@ -425,7 +425,7 @@ namespace CytaZo.Pipeline
 
             return true;
         }
-        public (int, int)? GetClusterStartAndEndNodeID(int clusterID)
+        public (int startID, int endID)? GetClusterStartAndEndNodeID(int clusterID)
         {
             if (clusterID < 0 || clusterID >= _neuronClusterData.Count)
                 return (-1, -1);
@@ -592,7 +592,7 @@ namespace CytaZo.Pipeline
         ///       returns the distance is 0 represent the start and 1 represents the end,
         ///       Linear Interpolation 
         /// </summary>
-        public (double positionFraction, double distanceToLine) FractionAlongLine(
+        public (double percentAlongLine, double distanceToLine) FractionAlongLine(
     List<float> startPoint, List<float> endPoint, List<float> targetPoint, bool clamp = true)
         {
             // Throws on null points or points of different lengths.

@@ -114,7 +114,7 @@ namespace CytaZo.Pipeline
                                     }
                                 )
                                 .WithLatestFrom(
-                                    articulations.Prepend((new DigitTipPositions(), new BoneTransforms(defined: false), default)),
+                                    articulations.Prepend((new DigitTipPositions(), new BoneTransforms(false), default)),
                                     (df, y) =>
                                     {
                                         if (y.Item2.IsDefined)

@@ -1,6 +1,4 @@
 using Newtonsoft.Json;
-using CytaZo.BoneIds;
-using CytaZo.DataFormats.ArticulationRenderer;
 
 namespace CytaZo.Pipeline
 {

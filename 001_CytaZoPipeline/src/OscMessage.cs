@@ -18,7 +18,7 @@ namespace CytaZo.Pipeline
         /// <param name="path">The OSC path (e.g. "/example/path")</param>
         /// <param name="values">The values to include in the message</param>
         /// <returns>Serialized OSC message as byte array</returns>
-        public static byte[] Construct(string path, object[] values)
+        public static byte[] Construct(string path, params object[] values)
         {
             // The 256-byte size is only an initial capacity; the stream grows if needed.
             using (MemoryStream stream = new MemoryStream(256))

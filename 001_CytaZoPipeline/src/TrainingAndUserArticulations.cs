@@ -41,7 +41,7 @@ namespace CytaZo.Pipeline
                                 if (df.BoneTransforms.IsDefined)
                                 {
                                     bT = df.BoneTransforms;
-                                    sL = df.Sliders;
+                                    sL = df.Sliders.GetValueOrDefault();
                                 }
                                 else
                                 {

@@ -5,7 +5,6 @@ namespace CytaZo.Pipeline
     using R3;
     using static System.MathF;
     using static Logger;
-    using static Types;
 
     /// <summary>
     /// Only left-glove readings drive the wheels. Frames are ignored while training is under way or
@@ -323,7 +322,8 @@ namespace CytaZo.Pipeline
                 o.ErrorDecrease,
                 o.KNearestPercentage,
                 o.ActivationThreshold,
-                o.NormalizationType
+                o.NormalizationType,
+                nameof(WheelModel)
             );
         }
 

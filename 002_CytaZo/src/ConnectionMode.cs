@@ -6,6 +6,8 @@ namespace CytaZo
         /// Chooses which VR runtime the output is sent through.
         /// </summary>
         OPENXR,
-        STEAMVR
+        STEAMVR,
+        OPENSDK,
+        ALL
     };
 }

@@ -38,5 +38,9 @@ namespace CytaZo
         /// </summary>
         PINCH = 24,
         PINKY_TOUCH = 25,
+        UD_WHEEL_UP = 26,
+        UD_WHEEL_DOWN = 27,
+        LR_WHEEL_UP = 28,
+        LR_WHEEL_DOWN = 29,
      };
 }

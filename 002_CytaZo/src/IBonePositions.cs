@@ -1,4 +1,5 @@
-using UnityEngine;
+using System.Numerics;
+using CytaZo.Pipeline;
 
 namespace CytaZo
 {

@@ -1,3 +1,5 @@
+using CytaZo.Pipeline;
+
 namespace CytaZo
 {
     /// <summary>

@@ -1,16 +1,26 @@
 using R3;
 using System.Collections.Generic;
-using UnityEngine;
+using CytaZo.Pipeline;
 
 namespace CytaZo
 {
     public interface IMLBindArticulation
     {
+        /// <summary>
+        /// What a captured frame trains: the bends (tip positions) or the splay ranges.
+        /// </summary>
+        enum DigitArticulationType
+        {
+            BEND,
+            SPLAY,
+        }
+
         MLResult BindArticulation(
             GloveSensorDataProcessed sensorDataProcessed,
             DigitTipPositions tipPositions,
             FingerSplays fingerSplays,
             string label,
+            DigitArticulationType type,
             BoneTransforms transforms);
 
         /// <summary>

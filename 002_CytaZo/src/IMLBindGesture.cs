@@ -1,6 +1,7 @@
 using R3;
 using System.Collections.Generic;
-using UnityEngine;
+using System.Numerics;
+using CytaZo.Pipeline;
 
 namespace CytaZo
 {

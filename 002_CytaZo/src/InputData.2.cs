@@ -1,4 +1,5 @@
 using System;
+using CytaZo.UI;
 using UnityEngine.UIElements;
 
 namespace CytaZo
@@ -15,7 +16,7 @@ namespace CytaZo
         /// </summary>
         static readonly System.Collections.Generic.Dictionary<ControllerButton, System.Collections.Generic.Dictionary<Handedness, string[]>> ButtonIcons = new()
         {
-            { ControllerButton.NONE,
+            { ControllerButton.IDLE,
                 new()
                 {
                     { Handedness.LEFT, new string[]{ "icon-hand-idle" }},
@@ -23,7 +24,7 @@ namespace CytaZo
                 }
             },
             {
-                ControllerButton.CONFIRM,
+                ControllerButton.BUTTON_1,
                 new()
                 {
                     { Handedness.LEFT, new string[]{ "icon-button1" } },
@@ -31,7 +32,7 @@ namespace CytaZo
                 }
             },
             {
-                ControllerButton.CANCEL,
+                ControllerButton.BUTTON_2,
                 new()
                 {
                     { Handedness.LEFT, new string[]{ "icon-button2" } },
@@ -55,7 +56,7 @@ namespace CytaZo
                 }
             },
             {
-                ControllerButton.THUMBSTICK,
+                ControllerButton.JOYSTICK_AXES,
                 new()
                 {
                     { Handedness.LEFT, new string[]{ "icon-joystick" } },
@@ -87,7 +88,7 @@ namespace CytaZo
                 }
             },
             {
-                ControllerButton.DISABLE_OUTPUT,
+                ControllerButton.DISABLE_CONTROLLER_OUTPUT,
                 new()
                 {
                     { Handedness.LEFT, new string[]{ "icon-disable-output" } },
@@ -96,7 +97,7 @@ namespace CytaZo
             },
 
             {
-                ControllerButton.COMBO_1,
+                ControllerButton.BUTTON_1_AND_BUTTON_2,
                 new()
                 {
                     { Handedness.LEFT, new string[]{ "icon-button1", "icon-button2" } },
@@ -104,7 +105,7 @@ namespace CytaZo
                 }
             },
             {
-                ControllerButton.COMBO_2,
+                ControllerButton.GRIP_AND_TRIGGER,
                 new()
                 {
                     { Handedness.LEFT, new string[]{ "icon-grip", "icon-lt" } },
@@ -112,7 +113,7 @@ namespace CytaZo
                 }
             },
             {
-                ControllerButton.COMBO_3,
+                ControllerButton.GRIP_AND_BUTTON_1,
                 new()
                 {
                     { Handedness.LEFT, new string[]{ "icon-grip", "icon-button1" } },
@@ -120,7 +121,7 @@ namespace CytaZo
                 }
             },
             {
-                ControllerButton.COMBO_4,
+                ControllerButton.GRIP_AND_BUTTON_2,
                 new()
                 {
                     { Handedness.LEFT, new string[]{ "icon-grip", "icon-button2" } },
@@ -128,7 +129,7 @@ namespace CytaZo
                 }
             },
             {
-                ControllerButton.COMBO_5,
+                ControllerButton.GRIP_AND_BUTTON_1_AND_BUTTON_2,
                 new()
                 {
                     { Handedness.LEFT, new string[]{ "icon-grip", "icon-button1", "icon-button2" } },
@@ -136,7 +137,7 @@ namespace CytaZo
                 }
             },
             {
-                ControllerButton.COMBO_6,
+                ControllerButton.GRIP_AND_MENU,
                 new()
                 {
                     { Handedness.LEFT, new string[]{ "icon-grip", "icon-menu" } },
@@ -145,7 +146,7 @@ namespace CytaZo
             },
 
             {
-                ControllerButton.COMBO_7,
+                ControllerButton.GRIP_AND_JOYSTICK_AXES,
                 new()
                 {
                     { Handedness.LEFT, new string[]{ "icon-grip", "icon-joystick" } },
@@ -156,7 +157,7 @@ namespace CytaZo
 
 
             {
-                ControllerButton.COMBO_8,
+                ControllerButton.TRIGGER_AND_BUTTON_1,
                 new()
                 {
                     { Handedness.LEFT, new string[]{ "icon-lt", "icon-button1" } },
@@ -164,7 +165,7 @@ namespace CytaZo
                 }
             },
             {
-                ControllerButton.COMBO_9,
+                ControllerButton.TRIGGER_AND_BUTTON_2,
                 new()
                 {
                     { Handedness.LEFT, new string[]{ "icon-lt", "icon-button2" } },
@@ -172,7 +173,7 @@ namespace CytaZo
                 }
             },
             {
-                ControllerButton.COMBO_10,
+                ControllerButton.TRIGGER_AND_MENU,
                 new()
                 {
                     { Handedness.LEFT, new string[]{ "icon-lt", "icon-menu" } },
@@ -180,7 +181,7 @@ namespace CytaZo
                 }
             },
             {
-                ControllerButton.COMBO_11,
+                ControllerButton.TRIGGER_AND_BUTTON_1_AND_BUTTON_2,
                 new()
                 {
                     { Handedness.LEFT, new string[]{ "icon-lt", "icon-button1", "icon-button2" } },
@@ -188,7 +189,7 @@ namespace CytaZo
                 }
             },
             {
-                ControllerButton.COMBO_12,
+                ControllerButton.TRIGGER_AND_JOYSTICK_AXES,
                 new()
                 {
                     { Handedness.LEFT, new string[]{ "icon-lt", "icon-joystick" } },
@@ -197,7 +198,7 @@ namespace CytaZo
             },
 
             {
-                ControllerButton.COMBO_13,
+                ControllerButton.GRIP_AND_TRIGGER_AND_BUTTON_1,
                 new()
                 {
                     { Handedness.LEFT, new string[]{ "icon-grip", "icon-lt", "icon-button1" } },
@@ -205,7 +206,7 @@ namespace CytaZo
                 }
             },
             {
-                ControllerButton.COMBO_14,
+                ControllerButton.GRIP_AND_TRIGGER_AND_BUTTON_2,
                 new()
                 {
                     { Handedness.LEFT, new string[]{ "icon-grip", "icon-lt", "icon-button2" } },
@@ -213,7 +214,7 @@ namespace CytaZo
                 }
             },
             {
-                ControllerButton.COMBO_15,
+                ControllerButton.GRIP_AND_TRIGGER_AND_BUTTON_1_AND_BUTTON_2,
                 new()
                 {
                     { Handedness.LEFT, new string[]{ "icon-grip", "icon-lt", "icon-button1", "icon-button2" } },
@@ -221,7 +222,7 @@ namespace CytaZo
                 }
             },
             {
-                ControllerButton.COMBO_16,
+                ControllerButton.GRIP_AND_TRIGGER_AND_JOYSTICK_AXES,
                 new()
                 {
                     { Handedness.LEFT, new string[]{ "icon-grip", "icon-lt", "icon-joystick" } },

@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Reflection;
+using CytaZo.Pipeline;
 
 namespace CytaZo 
 {
@@ -33,6 +34,10 @@ public static class PlayerPrefKeys
     public static string OpenXrSourceRight = "OpenXrSourceRight";
     public static string VmcStreamingSettings = "VmcStreamingSettings";
     public static string ConnectionType = "ConnectionType";
+    public static string InternalHapticsEnabled = "InternalHapticsEnabled";
+    public static string ExternalHapticsEnabled = "ExternalHapticsEnabled";
+
+    public static string GetHapticEventEnabledKey(HapticEvent hapticEvent) => $"HapticEventEnabled{hapticEvent}";
     
     /// <summary>
     /// Static initializers run in declaration order, so AllKeys must stay below the key fields or

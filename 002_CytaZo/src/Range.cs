@@ -1,5 +1,4 @@
 using System;
-using ProtoCore.Utils;
 using UnityEngine;
 
 namespace CytaZo

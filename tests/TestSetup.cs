@@ -1,0 +1,27 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+using CytaZo.Pipeline;
+using Xunit;
+
+// The pipeline keeps its state in statics and singletons, as the program does, so tests run one
+// at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace CytaZo.Tests
+{
+    /// <summary>
+    /// Points the pipeline's files at a fresh folder before any test touches it.
+    /// </summary>
+    public static class TestSetup
+    {
+        public static readonly string DataPath = Path.Combine(Path.GetTempPath(), "cytazo-tests-" + Guid.NewGuid().ToString("N"));
+
+        [ModuleInitializer]
+        internal static void Init()
+        {
+            Directory.CreateDirectory(DataPath);
+            PipelineMain.PersistentDataPath = DataPath;
+        }
+    }
+}
