@@ -11,6 +11,17 @@ using Xunit;
 namespace CytaZo.Tests
 {
     /// <summary>
+    /// Keeps the pipeline's errors for the test to check.
+    /// </summary>
+    public class TestLogger : ILogger
+    {
+        public readonly System.Collections.Generic.List<string> Errors = new();
+        public void Log(string message) { }
+        public void LogWarning(string message) { }
+        public void LogError(string message) => Errors.Add(message);
+    }
+
+    /// <summary>
     /// Points the pipeline's files at a fresh folder before any test touches it.
     /// </summary>
     public static class TestSetup
