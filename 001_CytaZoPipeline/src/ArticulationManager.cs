@@ -224,7 +224,7 @@ namespace CytaZo.Pipeline
                         .Select((_, i) => i + 1)
                         .Do(x =>
                         {
-                            HapticEvents.RaiseHapticEvent(gloveAnimation.Glove.Handedness, x < COUNT_DOWN_SECONDS ? HapticEvent.VeryShort : HapticEvent.Short);
+                            HapticEvents.RaiseHapticEvent(gloveAnimation.Glove.Handedness, x < COUNT_DOWN_SECONDS ? HapticEvent.ARTICULATION_COUNTDOWN_COUNT : HapticEvent.ARTICULATION_COUNTDOWN_FINAL);
                             Logger.Log($"Count {x}");
                         })
                         .Take(COUNT_DOWN_SECONDS)

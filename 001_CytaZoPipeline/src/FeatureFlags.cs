@@ -2,7 +2,7 @@ namespace CytaZo.Pipeline
 {
     /// <summary>
     /// The record is immutable, so every change must go through a `with` copy. Equality compares
-    /// all thirteen flags.
+    /// all fourteen flags.
     /// </summary>
     public sealed record FeatureFlags(
         // config
@@ -14,6 +14,7 @@ namespace CytaZo.Pipeline
         bool EarlyAccess,
         bool Pinch,
         bool PinkyTouch,
+        bool StudioGloveMode,
 
         // ui
         bool ResetArticulationsOnCapture,

@@ -23,8 +23,6 @@ namespace CytaZo.Pipeline
         ARTICULATION_COUNTDOWN_FINAL,
         CONTROLLER_BUTTON_PRESSED,
         DISABLE_CONTROLS_TRIGGERED,
-        VeryShort,
-        Short,
         Peel,
         Lead,
         GiftCompleted,

@@ -1,7 +1,9 @@
 using System;
+using CytaZo.Pipeline;
 using R3;
 using UnityEngine;
 using UnityEngine.CrashReportHandler;
+using PlayerPrefs = UnityEngine.PlayerPrefs;
 
 namespace CytaZo
 {
@@ -35,7 +37,7 @@ namespace CytaZo
 
         private void OnEnable()
         {
-            _subscription = SettingsPanel.OnAnalyticsToggleChanged.Subscribe(SetAnalyticsOptIn);
+            _subscription = UiEvents.AnalyticsIsOptIn.Subscribe(SetAnalyticsOptIn);
         }
 
         public void SetAnalyticsOptIn(bool shouldSendAnalytics)

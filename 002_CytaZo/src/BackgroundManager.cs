@@ -1,3 +1,4 @@
+using CytaZo.Pipeline;
 using R3;
 using UnityEngine;
 

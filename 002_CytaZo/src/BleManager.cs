@@ -1,18 +1,18 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using CytaZo.Pipeline;
 using Google.Protobuf;
 using Newtonsoft.Json;
 using R3;
 using UnityEngine;
-using UnityEngine.Serialization;
+using PlayerPrefs = UnityEngine.PlayerPrefs;
 
 namespace CytaZo
 {
     /// <summary>
     /// Static streams are shared by every BleManager; Gloves holds at most one glove per hand.
     /// </summary>
-    [RequireComponent(typeof(HapticsProcessing))]
     public class BleManager : MonoBehaviour
     {
         // Keyed gloves; we store one per hand (overwriting any previously connected for that hand)
@@ -69,8 +69,8 @@ namespace CytaZo
         
         private void Awake()
         {
-            _hapticsProcessing = GetComponent<HapticsProcessing>();
-            if (_hapticsProcessing == null) throw new Exception("Could not find HapticsProcessing component");
+            _hapticsProcessing = PipelineMain.HapticsProcessing;
+            if (_hapticsProcessing == null) throw new Exception("Could not find the pipeline's HapticsProcessing");
             ReadPairedGlovesFromPlayerPrefs();
         }
 
@@ -127,7 +127,7 @@ namespace CytaZo
             Logger.Log("Enabling BLE Manager...");
             // Any non-Android platform uses the Windows stack.
             _ble = !Main.IsAndroid ? new BleWindows() : new BleAndroid();
-            BluetoothDeviceDropdown.OnUserSelectedDevice += PairAndConnect;
+            UiEvents.BluetoothDeviceSelected.Subscribe(PairAndConnect).AddTo(_subscriptions);
             
             // Rescans only while at least one hand lacks a connected glove.
             Observable
@@ -168,11 +168,8 @@ namespace CytaZo
         private void OnDisable()
         {
             Logger.Log("Disabling BLE Manager...");
-            // Stop receiving new scan results to avoid reintroducing items
+            // Stop receiving new scan results and user selections to avoid reintroducing items
             _subscriptions.Clear();
-            
-            // Unsubscribe from user selection
-            BluetoothDeviceDropdown.OnUserSelectedDevice -= PairAndConnect;
 
             // Disconnect everything
             foreach (var h in new List<Handedness>(Gloves.Value.Keys))
@@ -247,7 +244,7 @@ namespace CytaZo
         {
             if (!FeatureFlagsManager.Flags.Value.Headless) return false;
             // Headless auto-connect needs a known hand, as the glove is stored under that key.
-            if (device.Handedness == Handedness.UNKNOWN_UNSPECIFIED)
+            if (device.Handedness == Handedness.UNKNOWN)
             {
                 throw new Exception($"Unknown handedness detected on device {device}");
             }

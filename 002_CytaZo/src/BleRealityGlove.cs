@@ -1,8 +1,10 @@
 using System;
 using System.Text;
+using CytaZo.Pipeline;
 using Google.Protobuf;
 using R3;
 using UnityEngine;
+using Result = CytaZo.Pipeline.Result;
 
 namespace CytaZo
 {
@@ -114,16 +116,16 @@ namespace CytaZo
             _bleTimecode++;
 
             var orientation = new GloveOrientation(
-                new Quaternion(
+                new System.Numerics.Quaternion(
                     animationPacket.OrientationReport.X,
                     animationPacket.OrientationReport.Y,
                     animationPacket.OrientationReport.Z,
                     animationPacket.OrientationReport.W),
-                new Vector3(
+                new System.Numerics.Vector3(
                     animationPacket.AccelerometerReport.X,
                     animationPacket.AccelerometerReport.Y,
                     animationPacket.AccelerometerReport.Z),
-                new Vector3(
+                new System.Numerics.Vector3(
                     animationPacket.GyroscopeReport.X,
                     animationPacket.GyroscopeReport.Y,
                     animationPacket.GyroscopeReport.Z)
@@ -131,14 +133,14 @@ namespace CytaZo
 
             var sensorData = new GloveSensorData(
                    profileGlove: ProfileGlove.Build(
-                    deviceId: DEFAULT_PERFORMER_ID,
-                    deviceEntryType: _gloveState.Value.Handedness,
-                    deviceName: _gloveState.Value.Name,
-                    deviceRevision: GloveRevision.REALITY),
+                    performerId: DEFAULT_PERFORMER_ID,
+                    handedness: _gloveState.Value.Handedness,
+                    gloveId: _gloveState.Value.Name,
+                    gloveRevision: GloveRevision.REALITY),
                 timecode: _bleTimecode,
-                deviceStatus: DEFAULT_PERFORMER_ID,
-                capacitances: capacitances,
-                orientation: orientation);
+                gloveSize: HARDCODED_GLOVE_SIZE,
+                capacitancesRaw: capacitances,
+                gloveOrientation: orientation);
 
             // Emitted on whatever thread delivered the BLE data. Unlike GloveState, nothing here
             // goes through Main.RunOnMainThread, so subscribers touching Unity objects must

@@ -1,3 +1,4 @@
+using CytaZo.Pipeline;
 using R3;
 using System;
 using System.Collections.Generic;
@@ -93,8 +94,8 @@ namespace CytaZo
                 {
                     var alignments = x.Select(e =>
                     {
-                        var leftFacingVector = e.Item1.GloveData.GloveOrientation.Orientation * _vectorUsedForDetectingAllignment;
-                        var rightFacingVector = e.Item2.GloveData.GloveOrientation.Orientation * _vectorUsedForDetectingAllignment;
+                        var leftFacingVector = ToUnity(e.Item1.GloveData.GloveOrientation.Orientation) * _vectorUsedForDetectingAllignment;
+                        var rightFacingVector = ToUnity(e.Item2.GloveData.GloveOrientation.Orientation) * _vectorUsedForDetectingAllignment;
                         
                         // The right vector is negated, so 1 means the two palms point straight at
                         // each other and -1 means both point the same way.
@@ -191,10 +192,15 @@ namespace CytaZo
         private Observable<(GloveSensorData GloveData, float Magnitude)> SmoothOrientationAndMagnitude(Observable<GloveSensorData> gloveSensorDataObservable, Func<int> smoothingBufferGetter)
         {
             return gloveSensorDataObservable.SmoothRollingAverage(
-                x => new[] { x.GloveOrientation.Accelerometer.magnitude },
+                x => new[] { x.GloveOrientation.Accelerometer.Length() },
                 smoothingBufferGetter
             ).Select(x => (x.Item1, x.Item2.First()));
         }
+
+        /// <summary>
+        /// The glove's orientation comes from the pipeline in System.Numerics.
+        /// </summary>
+        private static Quaternion ToUnity(System.Numerics.Quaternion q) => new(q.X, q.Y, q.Z, q.W);
 
         private bool IsHighAcceleration(IEnumerable<float> magnitudes)
         {

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using CytaZo.CompanionApp.Models;
+using CytaZo.Pipeline;
 using UnityEngine;
 using R3;
 
@@ -53,15 +55,15 @@ namespace CytaZo
         private void OnEnable()
         {
             // Rebuilt on every enable so changes to the hand objects are picked up.
-            _boneTransforms[Handedness.LEFT] = ViveWaveJointMapping.BoneTransforms(_leftHand.transform);
-            _boneTransforms[Handedness.RIGHT] = ViveWaveJointMapping.BoneTransforms(_rightHand.transform);
+            _boneTransforms[Handedness.LEFT] = FindBoneTransforms(_leftHand.transform);
+            _boneTransforms[Handedness.RIGHT] = FindBoneTransforms(_rightHand.transform);
 
             // Only REALITY gloves with defined bone transforms are applied; other revisions are
             // ignored.
             _subscription = MLModelManager.GloveDataFrames.MergeGloveEmissions()
                 .Where(x => x.ProfileGlove.Revision == GloveRevision.REALITY)
                 .Select(x => (x.ProfileGlove.Handedness, x.BoneTransforms))
-                .Where(((Handedness, BoneTransforms) df) => df.Item2.IsDefined)
+                .Where(df => df.Item2.IsDefined)
                 .Do(x =>
                 {
                     if (!UnityEngine.Application.isEditor) return;
@@ -111,7 +113,7 @@ namespace CytaZo
         private SerializableDictionary<Bone, BoneTransform> GetSerialisedDictionary(Handedness h)
         {
             // Copies local position and rotation of each bone into plain values for serialisation.
-            return SerializableDictionary<Bone, BoneTransform>.FromDictionary(_boneTransforms[h].ToDictionary(x => x.Key, x => new BoneTransform(x.Value.localPosition, x.Value.localRotation)));
+            return SerializableDictionary<Bone, BoneTransform>.FromDictionary(_boneTransforms[h].ToDictionary(x => x.Key, x => new BoneTransform(ToNumerics(x.Value.localPosition), ToNumerics(x.Value.localRotation))));
         }
 
         private void ApplyRotationsAndComputeSliders(Handedness handedness, IReadOnlyDictionary<Bone, BoneTransform> transforms)
@@ -122,7 +124,7 @@ namespace CytaZo
             {
                 // Only rotation is applied; positions stay as in the model, and a bone absent from
                 // the mapping throws.
-                newBoneTransforms[b].localRotation = trans.Rotation;
+                newBoneTransforms[b].localRotation = ToUnity(trans.Rotation);
             }
 
             ComputeSliders(handedness, transforms);
@@ -177,11 +179,11 @@ namespace CytaZo
         /// Draws the vectors BendAngle produces, scaled to a tenth, from the bone's world position,
         /// and logs the angle.
         /// </summary>
-        void DrawRotationGizmos(Bone bone, Vector3 zeroDirection, Vector3 ninetyDegreeDirection, Vector3 rotationAxis)
+        void DrawRotationGizmos(Bone bone, System.Numerics.Vector3 zeroDirection, Vector3 ninetyDegreeDirection, System.Numerics.Vector3 rotationAxis)
         {
             var end = _boneTransforms[Handedness.LEFT][bone];
             var start = _boneTransforms[Handedness.LEFT][Bone.Palm];
-            var angle = SliderCalculator.BendAngle(end.rotation, start.rotation, zeroDirection, rotationAxis, out var cross2A, 
+            var angle = SliderCalculator.BendAngle(ToNumerics(end.rotation), ToNumerics(start.rotation), zeroDirection, rotationAxis, out var cross2A, 
                 out var cross1A,
                 out var halfway, 
                 out var projection
@@ -196,7 +198,7 @@ namespace CytaZo
             var newOrigin = end.position;
             
             Gizmos.color = Color.cyan;
-            Gizmos.DrawLine(newOrigin, newOrigin + cross1A);
+            Gizmos.DrawLine(newOrigin, newOrigin + ToUnity(cross1A));
 
             // Direction that marks 90 degrees, rotated into the palm's frame, drawn at full length
             // unlike the others.
@@ -205,16 +207,43 @@ namespace CytaZo
             Gizmos.DrawLine(newOrigin, newOrigin + ninetyDegreeStep);
 
             Gizmos.color = Color.red;
-            Gizmos.DrawLine(newOrigin, newOrigin + cross2A);
+            Gizmos.DrawLine(newOrigin, newOrigin + ToUnity(cross2A));
 
             Gizmos.color = Color.yellow;
-            Gizmos.DrawLine(newOrigin, newOrigin + halfway);
+            Gizmos.DrawLine(newOrigin, newOrigin + ToUnity(halfway));
 
             Gizmos.color = Color.white;
-            Gizmos.DrawLine(newOrigin, newOrigin + projection);
+            Gizmos.DrawLine(newOrigin, newOrigin + ToUnity(projection));
 
             Gizmos.color = new Color(1, 1, 1, 0.1f);
-            Gizmos.DrawLine(newOrigin + halfway, newOrigin + projection);
+            Gizmos.DrawLine(newOrigin + ToUnity(halfway), newOrigin + ToUnity(projection));
         }
+
+        /// <summary>
+        /// Builds the Bone-to-Transform table for one hand from the pipeline's Vive Wave mapping: each
+        /// joint is found by the last name of its path anywhere under the hand. It is all or nothing:
+        /// the first joint not found throws.
+        /// </summary>
+        private static Dictionary<Bone, Transform> FindBoneTransforms(Transform hand)
+        {
+            var ret = new Dictionary<Bone, Transform>();
+            foreach (var (path, bone) in ViveWaveJointMapping.TransformPathToBone)
+            {
+                var name = path.Substring(path.LastIndexOf('/') + 1);
+                var ch = hand.FindInChildren(name);
+                if (ch == null)
+                {
+                    throw new Exception($"Cannot find transform with name {name} in {hand.name}");
+                }
+                ret[bone] = ch;
+            }
+            return ret;
+        }
+
+        // The pipeline's bone transforms and slider maths are in System.Numerics.
+        private static System.Numerics.Vector3 ToNumerics(Vector3 v) => new(v.x, v.y, v.z);
+        private static System.Numerics.Quaternion ToNumerics(Quaternion q) => new(q.x, q.y, q.z, q.w);
+        private static Vector3 ToUnity(System.Numerics.Vector3 v) => new(v.X, v.Y, v.Z);
+        private static Quaternion ToUnity(System.Numerics.Quaternion q) => new(q.X, q.Y, q.Z, q.W);
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using CytaZo.Pipeline;
 using Google.Protobuf;
 using UnityEngine;
 using Random = System.Random;

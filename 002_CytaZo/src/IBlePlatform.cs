@@ -1,4 +1,5 @@
 using System;
+using CytaZo.Pipeline;
 
 namespace CytaZo
 {

@@ -1,5 +1,7 @@
 using System;
+using CytaZo.Pipeline;
 using R3;
+using Result = CytaZo.Pipeline.Result;
 
 namespace CytaZo
 {

@@ -14,7 +14,7 @@ namespace CytaZo
         /// icon-lt on the left and icon-rt on the right, including inside combos. A button missing
         /// here makes both lookups throw KeyNotFoundException.
         /// </summary>
-        static readonly System.Collections.Generic.Dictionary<ControllerButton, System.Collections.Generic.Dictionary<Handedness, string[]>> ButtonIcons = new()
+        internal static readonly System.Collections.Generic.Dictionary<ControllerButton, System.Collections.Generic.Dictionary<Handedness, string[]>> ButtonIcons = new()
         {
             { ControllerButton.IDLE,
                 new()

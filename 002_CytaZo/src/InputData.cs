@@ -1,8 +1,10 @@
 using System;
 using System.Runtime.InteropServices;
+using CytaZo.CompanionApp.Models;
+using CytaZo.Pipeline;
 using JetBrains.Annotations;
-using OpenGloves;
 using UnityEngine;
+using OpenGloves = CytaZo;
 
 namespace CytaZo
 {
@@ -68,8 +70,8 @@ namespace CytaZo
             else
             {
                 //Update the controller states
-                joyX = controller.GetButtonState(OpenGloves.ControllerButton.JOYSTICK_AXES).Axes.x;
-                joyY = controller.GetButtonState(OpenGloves.ControllerButton.JOYSTICK_AXES).Axes.y;
+                joyX = controller.GetButtonState(OpenGloves.ControllerButton.JOYSTICK_AXES).Axes.X;
+                joyY = controller.GetButtonState(OpenGloves.ControllerButton.JOYSTICK_AXES).Axes.Y;
                 // BUTTON_2 is mapped to aButton and BUTTON_1 to bButton. Swapping them changes
                 // which button the driver reports.
                 aButton = controller.IsPressed(OpenGloves.ControllerButton.BUTTON_2);
@@ -237,8 +239,8 @@ namespace CytaZo
             else
             {
                 //Update the controller states
-                joyX = c.GetButtonState(OpenGloves.ControllerButton.JOYSTICK_AXES).Axes.x;
-                joyY = c.GetButtonState(OpenGloves.ControllerButton.JOYSTICK_AXES).Axes.y;
+                joyX = c.GetButtonState(OpenGloves.ControllerButton.JOYSTICK_AXES).Axes.X;
+                joyY = c.GetButtonState(OpenGloves.ControllerButton.JOYSTICK_AXES).Axes.Y;
                 aButton = c.IsPressed(OpenGloves.ControllerButton.BUTTON_2);
                 bButton = c.IsPressed(OpenGloves.ControllerButton.BUTTON_1);
                 trgButton = c.IsPressed(OpenGloves.ControllerButton.TRIGGER);

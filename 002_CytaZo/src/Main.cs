@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
+using CytaZo.Pipeline;
+using CytaZo.UI;
 using R3;
 using UnityEngine;
 
@@ -25,6 +27,7 @@ namespace CytaZo
         private OpenSDKReceiver _openSDKReceiver;
         private VmcStreaming _vmcStreaming;
         private ClapDetector _clapDetector;
+        private OpenGloveManager _openGloveManager;
 
         [SerializeField] private GameObject[] _handCameras;
         [SerializeField] private GameObject[] _hands;
@@ -39,20 +42,14 @@ namespace CytaZo
             QualitySettings.vSyncCount = 0; 
             Application.targetFrameRate = TargetFrameRate;
 
-            // Initialisation order matters: the feature flags come first, then the model manager
-            // is passed to the pose and articulation managers, and the OSC client needs the
-            // articulation manager.
-            FindAnyObjectByType<FeatureFlagsManager>().Initialise();
+            // The pipeline starts first, with its feature flags, and then takes the gloves' frames
+            // from the Unity side.
+            PipelineMain.PersistentDataPath = Application.persistentDataPath;
+            PipelineMain.Start(new DebugLogger(), MainContext, Application.productName);
+            PipelineMain.GloveManager.RegisterSensorDataStream(
+                Observable.Merge(BleManager.GloveSensorData(Handedness.LEFT), BleManager.GloveSensorData(Handedness.RIGHT)));
 
-            var modelManager = FindAnyObjectByType<MLModelManager>();
-            var poseManager = FindAnyObjectByType<PoseStateManager>();
-            poseManager.Initialise(modelManager);
-
-            var articulationManager = FindAnyObjectByType<ArticulationManager>();
-            articulationManager.Initialise(modelManager);
-
-            FindAnyObjectByType<OpenXrOscClient>().Initialize(articulationManager);
-            
+            _openGloveManager = FindAnyObjectByType<OpenGloveManager>();
             _openSDKReceiver = FindAnyObjectByType<OpenSDKReceiver>();
             _vmcStreaming = FindAnyObjectByType<VmcStreaming>();
             _clapDetector = FindAnyObjectByType<ClapDetector>();
@@ -101,6 +98,11 @@ namespace CytaZo
                 }
             }).AddTo(_subscriptions);
 
+            // The OpenGloves link runs only in SteamVR mode.
+            ConnectionManager.CurrentConnectionMode
+                .Subscribe(mode => _openGloveManager.gameObject.SetActive(mode == ConnectionMode.STEAMVR))
+                .AddTo(_subscriptions);
+
             // Reports and clears the slow frames collected in Update once per second.
             Observable.Interval(TimeSpan.FromSeconds(1))
                 .Subscribe(_ =>
@@ -127,6 +129,13 @@ namespace CytaZo
             {
                 _highDeltaTimes.Add(Time.unscaledDeltaTime);
             }
+
+            PipelineMain.Update();
+        }
+
+        private void OnDestroy()
+        {
+            PipelineMain.Destroy();
         }
 
         public static void RunOnMainThread(Action action)

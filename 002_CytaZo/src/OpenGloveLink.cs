@@ -3,11 +3,10 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
-using OpenGloves;
+using CytaZo.Pipeline;
 using R3;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
-using Range = CytaZo.Platform.Range;
 
 namespace CytaZo
 {

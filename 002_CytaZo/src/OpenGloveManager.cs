@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using CytaZo.CompanionApp.Models;
+using CytaZo.Pipeline;
 using R3;
 using UnityEngine;
 
@@ -53,23 +55,19 @@ namespace CytaZo
             // handedness, and the first frame for a hand opens that hand's link.
             MLModelManager.GloveDataFrames.MergeGloveEmissions().Subscribe(df =>
             {
-                SendToOpenGloves(df.ProfileGlove, df.Controller, df.Sliders);
+                SendToOpenGloves(df.ProfileGlove, df.Controller, df.Sliders.GetValueOrDefault());
             }).AddTo(_subscriptions);
 
-            ScreenHeader.ResetConnections += RestartOpenGloveLinks;
+            UiEvents.SteamVrResetConnections.Subscribe(_ => RestartOpenGloveLinks()).AddTo(_subscriptions);
 
             // Subscribe to tracker offset calibration events
-            SteamVrTrackerSettings.CalibrateStart += StartTrackerOffsetCalibration;
-            SteamVrTrackerSettings.CalibrateEnd += StopTrackerOffsetCalibration;
+            UiEvents.SteamVrCalibrateStart.Subscribe(StartTrackerOffsetCalibration).AddTo(_subscriptions);
+            UiEvents.SteamVrCalibrateEnd.Subscribe(StopTrackerOffsetCalibration).AddTo(_subscriptions);
         }
 
         public void OnDisable()
         {
             _subscriptions.Dispose();
-
-            ScreenHeader.ResetConnections -= RestartOpenGloveLinks;
-            SteamVrTrackerSettings.CalibrateStart -= StartTrackerOffsetCalibration;
-            SteamVrTrackerSettings.CalibrateEnd -= StopTrackerOffsetCalibration;
 
             // Dispose all open link
             foreach (var key in new List<Handedness>(_gloveInputLinks.Keys))
@@ -116,10 +114,10 @@ namespace CytaZo
                     default:
                         throw new NotImplementedException($"Unexpected revision {g.Revision}");
                     case GloveRevision.REV_G:
-                        inputData = new InputData(s, c, _sliderSettingsRevG, isCalibrating, revision: g.Revision);
+                        inputData = new InputData(s, c, _sliderSettingsRevG, isCalibrating, gloveRevision: g.Revision);
                         break;
                     case GloveRevision.REALITY:
-                        inputData = new InputData(s, c, _sliderSettingsReality, isCalibrating, revision: g.Revision);
+                        inputData = new InputData(s, c, _sliderSettingsReality, isCalibrating, gloveRevision: g.Revision);
                         break;
                 }
             }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using CytaZo.Pipeline;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using R3;
@@ -7,48 +8,6 @@ using UnityEngine;
 
 namespace CytaZo
 {
-
-    /// <summary>
-    /// Snapshot of both hands' tracker class and make, plus whether the VR runtime's settings file
-    /// agrees with them.
-    /// </summary>
-    public struct TrackerState : ITrackerState
-    {
-        public SteamVrStatus SteamVrStatus;
-        public TrackerClass LeftTrackerClass;
-        public TrackerClass RightTrackerClass;
-        public TrackerMake LeftTrackerMake;
-        public TrackerMake RightTrackerMake;
-
-        /// <summary>
-        /// Parameter order is left class, left make, right class, right make.
-        /// </summary>
-        public TrackerState(SteamVrStatus steamVrStatus, TrackerClass steamVrTrackerSource, TrackerMake leftTrackerMake, TrackerClass rightTrackerSource, TrackerMake rightTrackerMake)
-        {
-            SteamVrStatus = steamVrStatus;
-            LeftTrackerClass = steamVrTrackerSource;
-            LeftTrackerMake = leftTrackerMake;
-            RightTrackerClass = rightTrackerSource;
-            RightTrackerMake = rightTrackerMake;
-        }
-
-        public (TrackerClass trackerClass, TrackerMake trackerMake) GetTracker(Handedness h)
-        {
-            switch (h)
-            {
-                case Handedness.LEFT:
-                    return (LeftTrackerClass, LeftTrackerMake);
-                case Handedness.RIGHT:
-                    return (RightTrackerClass, RightTrackerMake);
-                default:
-                    throw new Exception($"Unexpected handedness: {h}");
-            }
-        }
-        public readonly SteamVrStatus GetSteamVrStatus()
-        {
-            return SteamVrStatus;
-        }
-    }
 
     public class TrackerManager : MonoBehaviour
     {
@@ -175,17 +134,15 @@ namespace CytaZo
 
         void OnEnable()
         {
-            SteamVrTrackerSettings.UserChangedTrackerClass += SetTrackerClass;
-            SteamVrTrackerSettings.UserChangedTrackerMake += SetTrackerMake;
-            ScreenHeader.ResetConnections += ReadSettingsFromDiskAndOnFailWriteLocalSettingsToDisk;
-            _subscription = ConfigPath.Subscribe(_ => ReadSettingsFromDiskAndOnFailWriteLocalSettingsToDisk());
+            _subscription = Disposable.Combine(
+                UiEvents.SteamVrUserChangedTrackerClass.Subscribe(x => SetTrackerClass(x.hand, x.trackerClass)),
+                UiEvents.SteamVrUserChangedTrackerMake.Subscribe(x => SetTrackerMake(x.hand, x.trackerMake)),
+                UiEvents.SteamVrResetConnections.Subscribe(_ => ReadSettingsFromDiskAndOnFailWriteLocalSettingsToDisk()),
+                ConfigPath.Subscribe(_ => ReadSettingsFromDiskAndOnFailWriteLocalSettingsToDisk()));
         }
 
         void OnDisable()
         {
-            SteamVrTrackerSettings.UserChangedTrackerClass -= SetTrackerClass;
-            SteamVrTrackerSettings.UserChangedTrackerMake -= SetTrackerMake;
-            ScreenHeader.ResetConnections -= ReadSettingsFromDiskAndOnFailWriteLocalSettingsToDisk;
             _subscription.Dispose();
         }
 

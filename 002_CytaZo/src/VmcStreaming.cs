@@ -1,11 +1,13 @@
 using Newtonsoft.Json;
 using System;
+using CytaZo.Pipeline;
 using R3;
 using UnityEngine;
 using System.Net.Sockets;
 using System.Net;
 using System.Linq;
 using System.Collections.Generic;
+using PlayerPrefs = UnityEngine.PlayerPrefs;
 
 namespace CytaZo
 {
@@ -114,8 +116,8 @@ namespace CytaZo
             // Prepend seeds each side with the current value so CombineLatest emits once the first
             // setting changes, instead of waiting for both.
             Observable.CombineLatest(
-                VmcStreamingSettings.Port.Prepend(PortState.Value.Number),
-                VmcStreamingSettings.IsEnabled.Prepend(IsEnabled.Value),
+                UiEvents.VmcStreamingPort.Prepend(PortState.Value.Number),
+                UiEvents.IsVmcStreamingEnabled.Prepend(IsEnabled.Value),
                 (port, isEnabled) => new { Port = port, IsEnabled = isEnabled }
             ).Subscribe(x => SetPortAndEnabled(x.Port, x.IsEnabled, true))
             .AddTo(_subscriptions);
@@ -181,7 +183,7 @@ namespace CytaZo
 
         private void Send(DataFrame df)
         {
-            SliderValues sliders = df.Sliders;
+            SliderValues sliders = df.Sliders.GetValueOrDefault();
             Handedness deviceHandedness = df.ProfileGlove.Handedness;
 
             if (!Constants.BOTH_HANDS.Contains(deviceHandedness))

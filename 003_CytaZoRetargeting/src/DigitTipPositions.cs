@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using CytaZo.Pipeline;
 using UnityEngine;
 
 namespace CytaZo.Retargeting {

@@ -4,8 +4,10 @@ using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
 using R3;
+using CytaZo.Pipeline;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
+using Vector3Int = UnityEngine.Vector3Int;
 
 namespace CytaZo.Retargeting
 {

@@ -2,7 +2,6 @@ using System;
 using R3;
 using CytaZo.CompanionApp;
 using CytaZo.Pipeline;
-using CytaZo.Utilities;
 using UnityEngine;
 using UnityEngine.UIElements;
 

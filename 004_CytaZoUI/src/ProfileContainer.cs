@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using R3;
 using CytaZo.Pipeline;
-using CytaZo.Utilities;
 using UnityEngine.UIElements;
 
 namespace CytaZo.UI
@@ -67,7 +66,7 @@ namespace CytaZo.UI
 
         private void ShowCurrentHand(Handedness h)
         {
-            var opposite = HandednessUtils.GetOppositeHand(h);
+            var opposite = OpenSdkUtils.GetOppositeHand(h);
             _handednessToPanels[h].SetDisplay(true);
             _handednessToPanels[opposite].SetDisplay(false);
         }
@@ -76,7 +75,7 @@ namespace CytaZo.UI
         {
             // Flips between left and right. The subscription then shows the new hand and hides the
             // other.
-            _currentHandedness.OnNext(HandednessUtils.GetOppositeHand(_currentHandedness.Value));
+            _currentHandedness.OnNext(OpenSdkUtils.GetOppositeHand(_currentHandedness.Value));
         }
 
         private void OnGeometryChange(GeometryChangedEvent evt)

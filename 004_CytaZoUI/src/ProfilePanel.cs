@@ -4,19 +4,19 @@ using R3;
 using UnityEngine;
 using UnityEngine.UIElements;
 
-using Handedness = CytaZo.Pipeline.Handedness;
+using Handedness = CytaZo.Handedness;
 using ProfileGlove = CytaZo.Pipeline.ProfileGlove;
-using ConnectionMode = CytaZo.Pipeline.ConnectionMode;
-using GloveRevision = CytaZo.Pipeline.GloveRevision;
+using ConnectionMode = CytaZo.ConnectionMode;
+using GloveRevision = CytaZo.GloveRevision;
 using PoseState = CytaZo.Pipeline.PoseState;
 using ConnectionManager = CytaZo.Pipeline.ConnectionManager;
 using ArticulationState = CytaZo.Pipeline.ArticulationState;
-using PoseCaptureStatus = CytaZo.Pipeline.PoseCaptureStatus;
+using PoseCaptureStatus = CytaZo.PoseCaptureStatus;
 using FeatureFlagsManager = CytaZo.Pipeline.FeatureFlagsManager;
 using AnimationKey = CytaZo.Pipeline.AnimationKey;
 using CapturableState = CytaZo.Pipeline.CapturableState<CytaZo.Pipeline.AnimationKey>;
 using CapturableStateChange = CytaZo.Pipeline.CapturableStateChange<CytaZo.Pipeline.AnimationKey>;
-using ControllerButton = CytaZo.Pipeline.ControllerButton;
+using ControllerButton = CytaZo.ControllerButton;
 
 namespace CytaZo.UI
 {

@@ -2,13 +2,13 @@ using System;
 using CytaZo.Pipeline;
 using UnityEngine.UIElements;
 using ProfileGloveButton = CytaZo.Pipeline.ProfileGloveButton;
-using Handedness = CytaZo.Pipeline.Handedness;
-using ControllerButton = CytaZo.Pipeline.ControllerButton;
+using Handedness = CytaZo.Handedness;
+using ControllerButton = CytaZo.ControllerButton;
 using Debug = UnityEngine.Debug;
-using PoseCaptureStatus = CytaZo.Pipeline.PoseCaptureStatus;
+using PoseCaptureStatus = CytaZo.PoseCaptureStatus;
 using ControllerButtonUtils = CytaZo.Pipeline.ControllerButtonUtils;
 using ModelPostProcessing = CytaZo.Pipeline.ModelPostProcessing;
-using ControllerButtonDisplayData = CytaZo.Pipeline.ControllerButtonDisplayData;
+using ControllerButtonDisplayData = CytaZo.ControllerButtonDisplayData;
 using UiEvents = CytaZo.Pipeline.UiEvents;
 
 namespace CytaZo.UI

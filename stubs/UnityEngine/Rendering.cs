@@ -1,5 +1,6 @@
-// Stand-in for Unity's rendering types (Renderer, Camera, RenderTexture, Material, Shader, Gizmos,
-// Graphics...): nothing is rendered, so these hold plain data and drawing calls do nothing.
+// Stand-in for Unity's rendering and audio types (Renderer, Camera, RenderTexture, Material, Shader,
+// Gizmos, Graphics, AudioClip, AudioSource...): nothing is rendered or played, so these hold plain
+// data and drawing and playing calls do nothing.
 using System;
 using System.Collections.Generic;
 
@@ -71,6 +72,12 @@ namespace UnityEngine
 
     public class Sprite : Object { }
     public class AudioClip : Object { }
+
+    // There is no audio output: a clip played is dropped.
+    public class AudioSource : Behaviour
+    {
+        public void PlayOneShot(AudioClip clip) { }
+    }
 
     public static class Graphics
     {

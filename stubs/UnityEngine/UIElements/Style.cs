@@ -111,6 +111,10 @@ namespace UnityEngine.UIElements
         StyleLength marginLeft { get; set; }
         StyleLength marginRight { get; set; }
         StyleLength marginTop { get; set; }
+        StyleLength paddingLeft { get; set; }
+        StyleLength paddingRight { get; set; }
+        StyleLength paddingTop { get; set; }
+        StyleLength paddingBottom { get; set; }
         StyleLength fontSize { get; set; }
         StyleFloat flexGrow { get; set; }
         StyleFloat flexShrink { get; set; }
@@ -147,6 +151,10 @@ namespace UnityEngine.UIElements
         public StyleLength marginLeft { get; set; }
         public StyleLength marginRight { get; set; }
         public StyleLength marginTop { get; set; }
+        public StyleLength paddingLeft { get; set; }
+        public StyleLength paddingRight { get; set; }
+        public StyleLength paddingTop { get; set; }
+        public StyleLength paddingBottom { get; set; }
         public StyleLength fontSize { get; set; }
         public StyleFloat flexGrow { get; set; }
         public StyleFloat flexShrink { get; set; }
@@ -183,7 +191,8 @@ namespace UnityEngine.UIElements
         float paddingRight { get; }
     }
 
-    // No style sheets are applied, so sizes come from the plain layout and margins from inline pixel values.
+    // No style sheets are applied, so sizes come from the plain layout and margins and paddings from
+    // inline pixel values.
     internal sealed class ResolvedStyle : IResolvedStyle
     {
         private readonly VisualElement _e;
@@ -194,8 +203,8 @@ namespace UnityEngine.UIElements
         public StyleFloat minWidth => Px(_e.style.minWidth);
         public float marginLeft => Px(_e.style.marginLeft);
         public float marginRight => Px(_e.style.marginRight);
-        public float paddingLeft => 0f;
-        public float paddingRight => 0f;
+        public float paddingLeft => Px(_e.style.paddingLeft);
+        public float paddingRight => Px(_e.style.paddingRight);
     }
 
     // Custom USS properties come from style sheets, which the stand-in does not read: none resolve.

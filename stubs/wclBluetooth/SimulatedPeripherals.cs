@@ -1,0 +1,80 @@
+// Stand-in for the devices around a wclBluetooth radio: the Bluetooth LE peripherals it can find and
+// connect to. There are none until something (a simulated glove) adds one; the radio and the GATT
+// client find, read, write and subscribe through this registry only.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace wclBluetooth
+{
+    /// <summary>
+    /// A Bluetooth LE peripheral the stand-in serves. Services and characteristics are full 128-bit
+    /// UUIDs (16-bit SIG ones on the Bluetooth base UUID). Calls may come from any thread.
+    /// </summary>
+    public interface ISimulatedPeripheral
+    {
+        /// <summary>The 48-bit device address, as wclBluetooth passes it.</summary>
+        long Address { get; }
+
+        /// <summary>The advertised name.</summary>
+        string Name { get; }
+
+        /// <summary>Each service with its characteristics.</summary>
+        IReadOnlyDictionary<Guid, IReadOnlyList<Guid>> Services { get; }
+
+        /// <summary>The characteristic's value, or null when it cannot be read.</summary>
+        byte[] Read(Guid service, Guid characteristic);
+
+        /// <summary>Returns false when the characteristic cannot be written.</summary>
+        bool Write(Guid service, Guid characteristic, byte[] value);
+
+        /// <summary>Sends each new value of the characteristic until the result is disposed.</summary>
+        IDisposable Subscribe(Guid service, Guid characteristic, Action<byte[]> onValueChanged);
+    }
+
+    public static class SimulatedPeripherals
+    {
+        private static readonly List<ISimulatedPeripheral> Peripherals = new();
+
+        public static void Add(ISimulatedPeripheral peripheral)
+        {
+            lock (Peripherals) Peripherals.Add(peripheral);
+        }
+
+        public static void Remove(ISimulatedPeripheral peripheral)
+        {
+            lock (Peripherals) Peripherals.Remove(peripheral);
+        }
+
+        public static void Clear()
+        {
+            lock (Peripherals) Peripherals.Clear();
+        }
+
+        internal static IReadOnlyList<ISimulatedPeripheral> All
+        {
+            get { lock (Peripherals) return Peripherals.ToList(); }
+        }
+
+        internal static ISimulatedPeripheral Find(long address) => All.FirstOrDefault(p => p.Address == address);
+
+        // Addresses with an open GATT connection, which the radio reports as connected.
+        private static readonly Dictionary<long, int> Connections = new();
+
+        internal static void SetConnected(long address, bool connected)
+        {
+            lock (Connections)
+            {
+                Connections.TryGetValue(address, out var count);
+                count += connected ? 1 : -1;
+                if (count > 0) Connections[address] = count;
+                else Connections.Remove(address);
+            }
+        }
+
+        internal static bool IsConnected(long address)
+        {
+            lock (Connections) return Connections.ContainsKey(address);
+        }
+    }
+}
