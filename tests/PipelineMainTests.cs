@@ -29,7 +29,8 @@ namespace CytaZo.Tests
 
                 Assert.NotEmpty(frames);
                 Assert.All(frames, df => Assert.Equal(glove, df.ProfileGlove));
-                Assert.False(PipelineMain.OpenSdkServer.Enabled);
+                Assert.Equal(ConnectionManager.CurrentConnectionMode.Value is ConnectionMode.OPENXR or ConnectionMode.OPENSDK,
+                    PipelineMain.OpenSdkServer.Enabled);
                 Assert.Empty(logger.Errors);
             }
             finally

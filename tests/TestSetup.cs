@@ -22,7 +22,8 @@ namespace CytaZo.Tests
     }
 
     /// <summary>
-    /// Points the pipeline's files at a fresh folder before any test touches it.
+    /// Points the pipeline's files, and the Unity stand-in's (PlayerPrefs), at a fresh folder
+    /// before any test touches them.
     /// </summary>
     public static class TestSetup
     {
@@ -33,6 +34,7 @@ namespace CytaZo.Tests
         {
             Directory.CreateDirectory(DataPath);
             PipelineMain.PersistentDataPath = DataPath;
+            Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(DataPath, "unity"));
         }
     }
 }

@@ -967,6 +967,11 @@ namespace CytaZo.Pipeline
         #endregion
 
         #region Saving and Loading for Unity Streaming GNG 
+        /// <summary>
+        /// The model is kept in a file under the persistent data path, named by its save name.
+        /// </summary>
+        private string ModelFilePath => System.IO.Path.Combine(PipelineMain.PersistentDataPath, _parameters.ModelSaveName);
+
         public bool SaveUnityGNGModel()
         {
             List<String> components = new List<string>();
@@ -978,12 +983,13 @@ namespace CytaZo.Pipeline
             components.Add(JsonConvert.SerializeObject(this._gngEdges));
 
             string combinedSerializeModel = JsonConvert.SerializeObject(components);
+            System.IO.File.WriteAllText(ModelFilePath, combinedSerializeModel);
 
             return true;
         }
         public bool LoadUnityGNGModel()
         {
-            string encodedJSONDataModel = string.Empty;
+            string encodedJSONDataModel = System.IO.File.Exists(ModelFilePath) ? System.IO.File.ReadAllText(ModelFilePath) : string.Empty;
 
             // Without a serialised model there is nothing to load
             if (string.IsNullOrEmpty(encodedJSONDataModel))

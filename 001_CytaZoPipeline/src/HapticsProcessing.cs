@@ -181,6 +181,19 @@ namespace CytaZo.Pipeline
         }
 
         /// <summary>
+        /// The saved flags are loaded first, then the settings view's switches are followed. Haptic
+        /// requests from OSC clients are external haptics.
+        /// </summary>
+        protected override void OnEnable()
+        {
+            LoadHapticPlayerPrefs();
+            UiEvents.InternalHapticsEnabledChanged.Subscribe(SetInternalHapticsEnabled).AddTo(_subscriptions);
+            UiEvents.ExternalHapticsEnabledChanged.Subscribe(SetExternalHapticsEnabled).AddTo(_subscriptions);
+            UiEvents.HapticEventEnabledChanged.Subscribe(SetHapticEventEnabled).AddTo(_subscriptions);
+            OpenSdkServer.HapticsUpdated.Subscribe(_externalHaptics.OnNext).AddTo(_subscriptions);
+        }
+
+        /// <summary>
         /// Clear disposes the current subscriptions but leaves the container usable if the
         /// component is enabled again.
         /// </summary>

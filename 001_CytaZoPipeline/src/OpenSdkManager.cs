@@ -29,27 +29,27 @@ namespace CytaZo.Pipeline
             // change, including the first value.
             _connectionModeSubscription = ConnectionManager.CurrentConnectionMode.Subscribe(connectionMode =>
             {
-                bool openSdk = connectionMode == ConnectionMode.ALL || connectionMode == ConnectionMode.OPENSDK;
-                _openSdkClient.Enabled = openSdk;
-                _openSdkServer.Enabled = openSdk;
-                _openXrTrackerManager.Enabled = openSdk;
+                bool openSdk = connectionMode == ConnectionMode.OPENXR || connectionMode == ConnectionMode.OPENSDK;
 
                 if (openSdk)
                 {
-                    // Only ALL and OPENSDK get here, and ALL falls to the throwing branch, so
-                    // selecting ALL throws inside the subscription after the components have been
-                    // enabled.
+                    // Only OPENXR and OPENSDK get here; every other mode switches all three off.
                     int port = connectionMode switch
                     {
                         ConnectionMode.OPENXR => OpenSdkClient.OPEN_XR_PORT,
                         ConnectionMode.OPENSDK => OpenSdkClient.OPEN_SDK_PORT,
                         _ => throw new ArgumentException($@"Unexpected mode button: {connectionMode}")
                     };
-                    // Takes effect on the next Send, without resubscribing the streams.
+                    // Takes effect on the next Send, without resubscribing the streams. Set before
+                    // the client is enabled, so the states its streams replay on enable go here too.
                     _openSdkClient.Port = port;
 
                     Logger.Log($@"{nameof(ConnectionManager)}: Switched to {connectionMode} mode on port {port}.");
                 }
+
+                _openSdkClient.Enabled = openSdk;
+                _openSdkServer.Enabled = openSdk;
+                _openXrTrackerManager.Enabled = openSdk;
             });
         }
 

@@ -76,9 +76,11 @@ namespace CytaZo.Pipeline
                 {
                     var receiveTask = _udpClient.ReceiveMessageAsync();
                     // ReceiveMessageAsync takes no token, so it is raced against an infinite delay
-                    // tied to the token to let cancellation end the wait.
-                    var completed = await Task.WhenAny(receiveTask, Task.Delay(Timeout.Infinite, token));
-                    if (completed != receiveTask) break;
+                    // tied to the token to let cancellation end the wait. The loop goes on off the
+                    // caller's context, so OnDisable's Wait cannot block it; once cancelled it ends
+                    // whichever finished, since OnDisable cancels before it closes the socket.
+                    await Task.WhenAny(receiveTask, Task.Delay(Timeout.Infinite, token)).ConfigureAwait(false);
+                    if (token.IsCancellationRequested) break;
 
                     var message = await receiveTask;
                     // Errors in one message are logged and the loop keeps listening.
@@ -132,16 +134,16 @@ namespace CytaZo.Pipeline
         }
 
         /// <summary>
-        /// Closing the socket first ends a pending receive, so the listen task can finish before
-        /// the Wait below.
+        /// Cancelling first ends the wait in ListenAsync, so the listen task can finish before the
+        /// Wait below; closing the socket then ends the pending receive, which nobody awaits.
         /// </summary>
         protected override void OnDisable()
         {
+            _cancellationTokenSource?.Cancel();
+
             _udpClient?.Close();
             _udpClient?.Dispose();
             _udpClient = null;
-
-            _cancellationTokenSource?.Cancel();
 
             try
             {

@@ -224,8 +224,8 @@ namespace CytaZo.Pipeline
             AudioEvents.RaiseAudioEvent(AudioEvent.START_TRACKER_CALIBRATION);
 
             // Tell calibrator overlay to start countdown progress (0 -> 100 over CALIBRATION_TIME)
-            _subscriptions.Add(Observable
-                .EveryUpdate()
+            _subscriptions.Add(TimeManager
+                .EveryUpdate
                 .TakeUntil(_cancelCalibration.Where(h => h == handedness))
                 .Scan(new { elapsed = 0.0f }, (acc, _) => new { elapsed = (float)(acc.elapsed + TimeManager.DeltaTime * 1000.0f) })
                 .Select(x => (float)x.elapsed)

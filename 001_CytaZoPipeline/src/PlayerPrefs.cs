@@ -36,6 +36,15 @@ namespace CytaZo.Pipeline
 
         public static void SetString(string key, string value) => Set(key, value);
 
+        public static void DeleteAll()
+        {
+            lock (Lock)
+            {
+                Values.Clear();
+                Save();
+            }
+        }
+
         public static void Save()
         {
             lock (Lock)

@@ -1,8 +1,9 @@
 using System;
-using Unity.Profiling.LowLevel.Unsafe;
+using CytaZo.Pipeline;
+using CytaZo.UI;
 using UnityEngine;
-using UnityEngine.Device;
 using UnityEngine.UIElements;
+using PlayerPrefs = UnityEngine.PlayerPrefs;
 
 namespace CytaZo
 {
@@ -24,7 +25,7 @@ namespace CytaZo
         private readonly UiButton _optInButton;
         private readonly UiButton _optOutButton;
 
-        public AnalyticsConsent(bool darkenBackground = false) : base(darkenBackground, exitable: true, maximizable: false)
+        public AnalyticsConsent(bool darkenBackground = false) : base(darkenBackground, true, false)
         {
             _title.text = LocalizeText.Get("Help Us Improve Your Experience");
             _icon.AddToClassList("icon-info");
@@ -83,11 +84,11 @@ namespace CytaZo
             // Determine analytics preference based on the stored state
             if (_acknowledgementState == AcknowledgementState.OPT_IN)
             {
-                AnalyticsManager.AnalyticsOptIn.OnNext(true);
+                UiEvents.RaiseAnalyticsIsOptIn(true);
             }
             else
             {
-                AnalyticsManager.AnalyticsOptIn.OnNext(false);
+                UiEvents.RaiseAnalyticsIsOptIn(false);
             }
             // Remember that user has visited this page for the first time
             PlayerPrefs.SetInt(PlayerPrefKeys.AcknowledgedAnalytics, 1);

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using CytaZo.Pipeline;
 using R3;
 using UnityEngine;
+using Vector3Int = UnityEngine.Vector3Int;
 
 namespace CytaZo
 {
@@ -63,7 +65,8 @@ namespace CytaZo
             if (_shouldDrawCells)
             {
                 _subscriptions.Add(
-                    TransformLookup.GridPositions
+                    TransformLookup.Instance.GridPositions
+                        .Select(x => (x.Item1, x.Item2, new Vector3Int(x.Item3.X, x.Item3.Y, x.Item3.Z), ToUnity(x.Item4)))
                         .Subscribe(args =>
                         {
                             (Handedness h, Bone bone, Vector3Int sensor, Vector3 pos) = args;
@@ -154,7 +157,7 @@ namespace CytaZo
                                 Vector3Int tessellationCoord = Vector3Int.FloorToInt(scaled);
                                 // The point is turned into world space with TransformPoint, yet it
                                 // is used as a local position under the same wrist transform.
-                                Vector3 tessellationLocation = wrist.TransformPoint(TransformLookup.GridCoordinateToLocation(tessellationCoord));
+                                Vector3 tessellationLocation = wrist.TransformPoint(ToUnity(TransformLookup.GridCoordinateToLocation(new(tessellationCoord.x, tessellationCoord.y, tessellationCoord.z))));
 
                                 if (!_capacitanceCells.ContainsKey(firstSensorIndex))
                                 {
@@ -218,12 +221,12 @@ namespace CytaZo
         /// </summary>
         private void UpdateTipPositions(Handedness h, DigitTipPositions g)
         {
-            foreach ((Bone b, Vector3 p) in g.TipPositions)
+            foreach ((Bone b, System.Numerics.Vector3 p) in g.TipPositions)
             {
                 bool found = GetHandAndTips(h).TipSpheres.Find(b, out GameObject tip);
                 if (!found)
                     throw new Exception($"Cannot find tip sphere for {h} - {b}");
-                tip.transform.localPosition = p;
+                tip.transform.localPosition = ToUnity(p);
             }
         }
 
@@ -279,6 +282,8 @@ namespace CytaZo
             }
         }
 
+        private static Vector3 ToUnity(System.Numerics.Vector3 v) => new(v.X, v.Y, v.Z);
+
         private Color SensorColor(int i)
         {
             // Hue moves 0.1 per index and wraps back, so indices ten apart get the same colour: 3
@@ -296,8 +301,8 @@ namespace CytaZo
         private void ValidateSensorIndicesToDisplay(GloveRevision revision)
         {
             Debug.Log($"Validating sensor indices to display for {revision}");
-            // Revisions missing from RevisionSensorCount throw here.
-            int sensorCount = GloveInformation.RevisionSensorCount[revision];
+            // Revisions missing from RevisionInfo throw here.
+            int sensorCount = GloveInformation.RevisionInfo[revision].SensorCount;
             _sensorsIndicesToDisplay
                 .ForEach(x =>
                 {

@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using R3;
-using R3.Triggers;
 using CytaZo;
-using Unity.VisualScripting;
+using CytaZo.Pipeline;
+using CytaZo.UI;
 using UnityEngine;
-using UnityEngine.InputSystem;
-using UnityEngine.Localization.Settings;
 using UnityEngine.UIElements;
 using static CytaZo.ViewportType;
 
@@ -20,11 +18,6 @@ namespace CytaZo
     /// </summary>
     public class ArticulationProfileWindow : WindowPanel
     {
-        public static event Action<ProfileGloveCapturable<AnimationKey>> StartCapture;
-        public static event Action<ProfileGloveCapturable<AnimationKey>> CancelCapture;
-        public static event Action<ProfileGloveCapturable<AnimationKey>> PlayAnimation;
-        public static event Action<ProfileGloveCapturable<AnimationKey>> AnimationSelected;
-        public static event Action<ProfileGlove> CancelAllCalibrations;
         public static bool ShouldAutoClose = true;
         /// <summary>
         /// One subject per hand, each starting at false, so a subscriber learns right away whether
@@ -58,7 +51,7 @@ namespace CytaZo
 
             _replayButton = new UiButton(LocalizeText.Get("Preview Animation"), () =>
             {
-                PlayAnimation?.Invoke(new ProfileGloveCapturable<AnimationKey>(_profileGlove,
+                UiEvents.RaisePlayAnimation(new ProfileGloveCapturable<AnimationKey>(_profileGlove,
                     new AnimationKey(_profileGlove.Handedness, _animationDropdown.value)));
             });
             _replayButton.AddToClassList("margin-vertical-half");
@@ -82,7 +75,7 @@ namespace CytaZo
 
             _exitButton = new UiButton(LocalizeText.Get("Close"), () =>
             {
-                CancelAllCalibrations?.Invoke(_profileGlove);
+                UiEvents.RaiseCancelAllCalibrations(_profileGlove);
                 SetIsOpen(false);
             });
 
@@ -91,7 +84,7 @@ namespace CytaZo
             List<string> choices = new();
             _animationDropdown = new DropdownField(choices, 0, (x) =>
             {
-                AnimationSelected?.Invoke(new ProfileGloveCapturable<AnimationKey>(_profileGlove, new AnimationKey(_profileGlove.Handedness, x)));
+                UiEvents.RaiseAnimationSelected(new ProfileGloveCapturable<AnimationKey>(_profileGlove, new AnimationKey(_profileGlove.Handedness, x)));
                 return x;
             });
 
@@ -151,9 +144,9 @@ namespace CytaZo
                 .Where(x => x.Id.Label == _animationDropdown.value)
                 .FirstOrDefault() ?? new()
                 {
-                    State = PoseCaptureStatus.UNCAPTURED
+                    Status = PoseCaptureStatus.UNCAPTURED
                 };
-            switch (state.State)
+            switch (state.Status)
             {
                 case PoseCaptureStatus.UNCAPTURED:
                 case PoseCaptureStatus.CAPTURED:
@@ -199,25 +192,27 @@ namespace CytaZo
 
         private void InvokeStartCapture()
         {
-            StartCapture?.Invoke(new ProfileGloveCapturable<AnimationKey>(_profileGlove,
+            UiEvents.RaiseStartCapture(new ProfileGloveCapturable<AnimationKey>(_profileGlove,
                 new AnimationKey(_profileGlove.Handedness, _animationDropdown.value)));
         }
 
         private void InvokeCancel()
         {
-            CancelCapture?.Invoke(new ProfileGloveCapturable<AnimationKey>(_profileGlove,
+            UiEvents.RaiseCancelCapture(new ProfileGloveCapturable<AnimationKey>(_profileGlove,
                 new AnimationKey(_profileGlove.Handedness, _animationDropdown.value)));
         }
 
         /// <summary>
-        /// Besides showing or hiding the window, this publishes the hand's open status and sends
+        /// Besides showing or hiding the window, this publishes the hand's open status, puts the
+        /// hand's preview on the animation while open (back on the model when closed) and sends
         /// AnimationSelected again for the current choice, whether opening or closing.
         /// </summary>
         public void SetIsOpen(bool isOpen)
         {
             this.SetDisplay(isOpen);
             WindowOpenStatus[_profileGlove.Handedness]?.OnNext(isOpen);
-            AnimationSelected?.Invoke(new ProfileGloveCapturable<AnimationKey>(_profileGlove,
+            UiEvents.RaiseAnimationMode((_profileGlove.Handedness, isOpen ? AnimationMode.ANIMATION : AnimationMode.ML));
+            UiEvents.RaiseAnimationSelected(new ProfileGloveCapturable<AnimationKey>(_profileGlove,
                 new AnimationKey(_profileGlove.Handedness, _animationDropdown.value)));
         }
 

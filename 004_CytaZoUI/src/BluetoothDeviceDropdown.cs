@@ -44,7 +44,7 @@ namespace CytaZo.UI
             // Lists devices for this hand, or devices with no hand yet. The list is rebuilt only
             // when the set of UUIDs changes, whatever its order.
             BleManager.DiscoveredDevices
-            .Select(x=>x.Where(a=>a.Handedness == handedness ||  a.Handedness == Handedness.NONE).ToList())
+            .Select(x=>x.Where(a=>a.Handedness == handedness ||  a.Handedness == Handedness.UNKNOWN).ToList())
             .DistinctUntilChangedBy(gloves => string.Join(",", gloves.Select(g=>g.Uuid).OrderBy(x=>x)))
             .Subscribe(AddDevicesToDropdown)
             .AddTo(_subscriptions);

@@ -48,14 +48,14 @@ namespace CytaZo.UI
 
     void Update()
     {
-      var isError = ConnectionState.CurrentState == ConnectionStatus.ERROR;
+      var isError = ConnectionState.CurrentState == ConnectionStatus.DISCONNECTED;
 
-      // The label is collapsed unless the state is ERROR.
+      // The label is collapsed unless the state is DISCONNECTED.
       EnableInClassList("collapse-connection-label", !isError);
       _icon.EnableInClassList("danger", isError);
       _icon.EnableInClassList("enabled", !isError);
 
-      DisplayLabel(ConnectionState.CurrentState != ConnectionStatus.NONE);
+      DisplayLabel(ConnectionState.CurrentState != ConnectionStatus.CONNECTED);
       _status.EnableInClassList("danger", isError);
       _status.EnableInClassList("enabled", !isError);
       // A null or empty message keeps the previous text.

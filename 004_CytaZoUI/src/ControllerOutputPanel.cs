@@ -46,18 +46,18 @@ namespace CytaZo.UI
 
         readonly Dictionary<JoystickTargetPath.Type, string> _dpadDirectionClassNames = new Dictionary<JoystickTargetPath.Type, string>
         {
-            { JoystickTargetPath.Type.ScreenUp, "icon-up" },
-            { JoystickTargetPath.Type.ScreenDown, "icon-down" },
-            { JoystickTargetPath.Type.ScreenLeft, "icon-left" },
-            { JoystickTargetPath.Type.ScreenRight, "icon-right" },
-            { JoystickTargetPath.Type.ScreenOrigin, "icon-circle" },
+            { JoystickTargetPath.Type.DPAD_UP, "icon-up" },
+            { JoystickTargetPath.Type.DPAD_DOWN, "icon-down" },
+            { JoystickTargetPath.Type.DPAD_LEFT, "icon-left" },
+            { JoystickTargetPath.Type.DPAD_RIGHT, "icon-right" },
+            { JoystickTargetPath.Type.DPAD_ORIGIN, "icon-circle" },
         };
 
         public ControllerOutputPanel(ProfileGlove glove)
         {
             _glove = glove;
-            _joystickInput = ProfileGloveButton.FromButton(_glove, ControllerButton.Joystick);
-            _dpadOrigin = ProfileGloveButton.FromDpad(_glove, JoystickTargetPath.Type.ScreenOrigin);
+            _joystickInput = ProfileGloveButton.FromButton(_glove, ControllerButton.JOYSTICK_AXES);
+            _dpadOrigin = ProfileGloveButton.FromDpad(_glove, JoystickTargetPath.Type.DPAD_ORIGIN);
             _displayData = new ControllerButtons().GetHandednessButtons(glove.Handedness);
 
             AddToClassList("controller-output-panel");
@@ -68,7 +68,7 @@ namespace CytaZo.UI
             _multiSelectionToggleArea.RegisterValueChangedCallback(OnToggleChanged);
             _multiSelectionToggleArea.text = LocalizeText.Get("Multi-Select");
 
-            ButtonOutput turnOffControlsButton = GenerateButton(ControllerButton.Grip, glove.Handedness);
+            ButtonOutput turnOffControlsButton = GenerateButton(ControllerButton.DISABLE_CONTROLLER_OUTPUT, glove.Handedness);
             turnOffControlsButton.AddToClassList("turn-off-controls-display");
             topContainer.Add(turnOffControlsButton);
 
@@ -93,11 +93,11 @@ namespace CytaZo.UI
             });
 
             _dpadContainer = ElementFactory.Create("dpad");
-            _dpadContainer.Add(GenerateDpadButton(JoystickTargetPath.Type.ScreenUp, "up"));
-            _dpadContainer.Add(GenerateDpadButton(JoystickTargetPath.Type.ScreenDown, "down"));
-            _dpadContainer.Add(GenerateDpadButton(JoystickTargetPath.Type.ScreenLeft, "left"));
-            _dpadContainer.Add(GenerateDpadButton(JoystickTargetPath.Type.ScreenRight, "right"));
-            _dpadContainer.Add(GenerateDpadButton(JoystickTargetPath.Type.ScreenOrigin, "origin"));
+            _dpadContainer.Add(GenerateDpadButton(JoystickTargetPath.Type.DPAD_UP, "up"));
+            _dpadContainer.Add(GenerateDpadButton(JoystickTargetPath.Type.DPAD_DOWN, "down"));
+            _dpadContainer.Add(GenerateDpadButton(JoystickTargetPath.Type.DPAD_LEFT, "left"));
+            _dpadContainer.Add(GenerateDpadButton(JoystickTargetPath.Type.DPAD_RIGHT, "right"));
+            _dpadContainer.Add(GenerateDpadButton(JoystickTargetPath.Type.DPAD_ORIGIN, "origin"));
 
             _joystickVisualizer.Add(_dpadContainer);
             joystickContainer.Add(_joystickVisualizer);
@@ -110,16 +110,16 @@ namespace CytaZo.UI
             VisualElement buttonsContainer = ElementFactory.Create("buttons-container");
 
             VisualElement buttonsColumn1 = ElementFactory.Create("button-column");
-            buttonsColumn1.Add(GenerateButton(ControllerButton.A, glove.Handedness));
-            buttonsColumn1.Add(GenerateButton(ControllerButton.B, glove.Handedness));
-            buttonsColumn1.Add(GenerateButton(ControllerButton.Flick, glove.Handedness));
+            buttonsColumn1.Add(GenerateButton(ControllerButton.BUTTON_1, glove.Handedness));
+            buttonsColumn1.Add(GenerateButton(ControllerButton.BUTTON_2, glove.Handedness));
+            buttonsColumn1.Add(GenerateButton(ControllerButton.MENU, glove.Handedness));
             buttonsContainer.Add(buttonsColumn1);
 
             VisualElement buttonsColumn2 = ElementFactory.Create("button-column");
-            buttonsColumn2.Add(GenerateButton(ControllerButton.Trigger, glove.Handedness));
+            buttonsColumn2.Add(GenerateButton(ControllerButton.IDLE, glove.Handedness));
             if (FeatureFlagsManager.Flags.Value.PinkyTouch)
             {
-                buttonsColumn2.Add(GenerateButton(ControllerButton.Pinky, glove.Handedness));
+                buttonsColumn2.Add(GenerateButton(ControllerButton.PINKY_TOUCH, glove.Handedness));
             }
 
             buttonsContainer.Add(buttonsColumn2);
@@ -128,14 +128,14 @@ namespace CytaZo.UI
 
             VisualElement scalarControls = ElementFactory.Create("scalar-controls");
 
-            scalarControls.Add(GenerateScalarButton(ControllerButton.Index, glove.Handedness,
-                ModelPostProcessing.ScalarActivationThresholds[ControllerButton.Index][glove.Handedness].Value));
-            scalarControls.Add(GenerateScalarButton(ControllerButton.Middle, glove.Handedness,
-                ModelPostProcessing.ScalarActivationThresholds[ControllerButton.Middle][glove.Handedness].Value));
+            scalarControls.Add(GenerateScalarButton(ControllerButton.TRIGGER, glove.Handedness,
+                ModelPostProcessing.ScalarActivationThresholds[ControllerButton.TRIGGER][glove.Handedness].Value));
+            scalarControls.Add(GenerateScalarButton(ControllerButton.GRIP, glove.Handedness,
+                ModelPostProcessing.ScalarActivationThresholds[ControllerButton.GRIP][glove.Handedness].Value));
             if (FeatureFlagsManager.Flags.Value.Pinch)
             {
-                scalarControls.Add(GenerateScalarButton(ControllerButton.Pinch, glove.Handedness,
-                    ModelPostProcessing.ScalarActivationThresholds[ControllerButton.Pinch][glove.Handedness].Value));
+                scalarControls.Add(GenerateScalarButton(ControllerButton.PINCH, glove.Handedness,
+                    ModelPostProcessing.ScalarActivationThresholds[ControllerButton.PINCH][glove.Handedness].Value));
             }
 
             _scalarDisabledOverlay = ElementFactory.Create<Label>("disabled-overlay");
@@ -175,7 +175,7 @@ namespace CytaZo.UI
                 .Subscribe(df =>
                 {
                     SetButtonDisplayState(df.ProfileGlove, df.Controller);
-                    _joystickVisualizer.UpdateModelReticule(df.Controller.GetButtonState(ControllerButton.Joystick).Axes);
+                    _joystickVisualizer.UpdateModelReticule(df.Controller.GetButtonState(ControllerButton.JOYSTICK_AXES).Axes);
                 })
                 .AddTo(_subscriptions);
 
@@ -202,9 +202,9 @@ namespace CytaZo.UI
                     // Replace DPad button selection with the joystick when joystick mode is enabled
                     if (!isDpadModeEnabled)
                     {
-                        // Modal buttons, the D-pad directions, can't stay selected once D-pad mode
+                        // DPAD buttons, the D-pad directions, can't stay selected once D-pad mode
                         // is off, so the selection falls back to the joystick.
-                        if (GetSelected().Any(x => x.Type == ProfileGloveButton.ButtonType.Modal))
+                        if (GetSelected().Any(x => x.Type == ProfileGloveButton.ButtonType.DPAD))
                         {
                             Select(_joystickInput);
                         }
@@ -284,21 +284,21 @@ namespace CytaZo.UI
                 var button = ProfileGloveButton.FromButton(_glove, poseButton.ButtonDisplayData.Button);
                 _buttons[button].SetCapturedStatus(poseButton.Status);
 
-                if (poseButton.ButtonDisplayData.Button == ControllerButton.Trigger)
+                if (poseButton.ButtonDisplayData.Button == ControllerButton.IDLE)
                 {
-                    // The scalar buttons are locked until the Trigger binding is Bound. In
+                    // The scalar buttons are locked until the Idle binding is CAPTURED. In
                     // headless mode they are never locked.
                     _scalarDisabledOverlay.SetDisplay(poseButton.Status !=
-                                                      PoseCaptureStatus.Bound &&
+                                                      PoseCaptureStatus.CAPTURED &&
                                                       !FeatureFlagsManager.Flags.Value.Headless);
                 }
 
-                if (poseButton.ButtonDisplayData.Button == ControllerButton.Joystick)
+                if (poseButton.ButtonDisplayData.Button == ControllerButton.JOYSTICK_AXES)
                 {
                     // While the joystick is capturing, the D-pad overlay is hidden so the reticule
                     // stays visible.
                     _isJoystickCapturing.OnNext(poseButton.Status ==
-                                                PoseCaptureStatus.Capturing);
+                                                PoseCaptureStatus.CAPTURING);
                 }
             }
         }
@@ -332,7 +332,7 @@ namespace CytaZo.UI
             // from an empty, compatible set.
             if (selected.Length == 1)
             {
-                if (selected.All(x => x.Button == ControllerButton.Joystick))
+                if (selected.All(x => x.Button == ControllerButton.JOYSTICK_AXES))
                 {
                     DeselectAll();
                 }
@@ -415,8 +415,8 @@ namespace CytaZo.UI
         void DeselectAll(params ModelId.Type[] targetTypes)
         {
             // With no arguments, which is how the toggle handler calls it, everything is cleared.
-            // A reset event clears only if it targets PoseController models.
-            if (targetTypes.Length > 0 && !targetTypes.Contains(ModelId.Type.PoseController))
+            // A reset event clears only if it targets GESTURE models.
+            if (targetTypes.Length > 0 && !targetTypes.Contains(ModelId.Type.GESTURE))
             {
                 return;
             }
@@ -518,9 +518,9 @@ namespace CytaZo.UI
         {
             foreach (KeyValuePair<ProfileGloveButton, ButtonOutputBase> kvp in _buttons)
             {
-                // D-pad directions are never offered as SELECTABLE in multi-select. Only non-modal
+                // D-pad directions are never offered as SELECTABLE in multi-select. Only non-DPAD
                 // buttons can join a combination.
-                kvp.Value.SelectedStatus = kvp.Key.Type != ProfileGloveButton.ButtonType.Modal &&
+                kvp.Value.SelectedStatus = kvp.Key.Type != ProfileGloveButton.ButtonType.DPAD &&
                                            _shouldMultiSelect.Value
                     ? SelectedStatus.SELECTABLE
                     : SelectedStatus.UNSELECTED;
@@ -568,7 +568,7 @@ namespace CytaZo.UI
                     // of their own. The exception is the joystick, which is in that map but is
                     // drawn by the visualizer.
                     if (ControllerButtonUtils.MultiButtonInputs.ContainsKey(controllerButton) &&
-                        controllerButton != ControllerButton.Joystick)
+                        controllerButton != ControllerButton.JOYSTICK_AXES)
                     {
                         continue;
                     }

@@ -2,6 +2,7 @@ using System;
 using CytaZo.Pipeline;
 using UnityEngine;
 using UnityEngine.UIElements;
+using PlayerPrefs = UnityEngine.PlayerPrefs;
 namespace CytaZo.UI {
     /// <summary>
     /// Licence agreement window. Accepting records acknowledgement in PlayerPrefs and then reports

@@ -42,7 +42,7 @@ namespace CytaZo.UI {
             _subscription = GloveManager.GloveFrequency(glove)
                 .ObserveOn(Main.MainContext)
                 .Do(frequency => {
-                    float baselineFrequency = GloveInformation.RevisionInfo[GloveRevision.FIDELITY].Frequency;
+                    float baselineFrequency = GloveInformation.RevisionInfo[GloveRevision.REALITY].Frequency;
                     // Deviation is capped at plus or minus 10 Hz. Example: a rate 25 Hz above the
                     // baseline counts as +10.
                     float delta = Mathf.Clamp(frequency - baselineFrequency, -_maxHzDeviation, _maxHzDeviation);

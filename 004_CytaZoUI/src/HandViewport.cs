@@ -8,14 +8,14 @@ namespace CytaZo.UI
 {
     public class HandViewport : VisualElement, IDisposable
     {
-        public HandViewport(Handedness handedness)
+        public HandViewport(Handedness handedness, ViewportType viewportType)
         {
             AddToClassList("hand-viewport");
             VisualElement texture = ElementFactory.Create<VisualElement>("hand-viewport-texture");
             Add(texture);
             // Ready replays its last value, so a viewport built after the textures exist still
             // gets them; Take(1) ignores the empty dictionary sent on destroy.
-            _subscription = HandViewportRenderTextures.Ready
+            _subscription = HandViewportRenderTextures.Ready[viewportType]
                 .Take(1)
                 .Subscribe(textures =>
                 {

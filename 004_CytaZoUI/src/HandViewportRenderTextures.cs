@@ -8,12 +8,17 @@ namespace CytaZo.UI
     public class HandViewportRenderTextures : MonoBehaviour
     {
         /// <summary>
-        /// Buffer size 1 keeps only the latest dictionary for late subscribers; it is static, so it
-        /// outlives any one component.
+        /// One stream per viewport type (the profile panel's USER view and the articulation
+        /// window's ARTICULATION view, each with its own camera). Buffer size 1 keeps only the
+        /// latest dictionary for late subscribers; it is static, so it outlives any one component.
         /// </summary>
-        public static ReplaySubject<Dictionary<Handedness, RenderTexture>> Ready =
-            new ReplaySubject<Dictionary<Handedness, RenderTexture>>(1);
+        public static Dictionary<ViewportType, ReplaySubject<Dictionary<Handedness, RenderTexture>>> Ready = new()
+        {
+            { ViewportType.USER, new ReplaySubject<Dictionary<Handedness, RenderTexture>>(1) },
+            { ViewportType.ARTICULATION, new ReplaySubject<Dictionary<Handedness, RenderTexture>>(1) },
+        };
 
+        [SerializeField] private ViewportType _viewportType;
         [SerializeField] private Shader _cropHalfShader;
         private readonly string _maskDirectionShaderField = "_RenderedPortion";
         private Material _halfMaskMaterial;
@@ -46,10 +51,10 @@ namespace CytaZo.UI
                 camera.aspect = (float)(_leftRenderTexture.width + _rightRenderTexture.width) / _leftRenderTexture.height;
                 // Published only when a camera exists; otherwise subscribers wait forever and the
                 // viewports stay blank.
-                Ready.OnNext(new Dictionary<Handedness, RenderTexture>
+                Ready[_viewportType].OnNext(new Dictionary<Handedness, RenderTexture>
                 {
-                    { Handedness.Left, _leftRenderTexture },
-                    { Handedness.Right, _rightRenderTexture },
+                    { Handedness.LEFT, _leftRenderTexture },
+                    { Handedness.RIGHT, _rightRenderTexture },
                 });
                 return;
             }
@@ -120,7 +125,7 @@ namespace CytaZo.UI
 
             // An empty dictionary tells listeners the textures are gone; later subscribers replay
             // it instead of the released textures.
-            Ready.OnNext(new Dictionary<Handedness, RenderTexture>());
+            Ready[_viewportType].OnNext(new Dictionary<Handedness, RenderTexture>());
         }
     }
 }

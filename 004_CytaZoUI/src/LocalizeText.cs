@@ -13,8 +13,8 @@ namespace CytaZo.UI
 
         private static readonly Dictionary<Handedness, string> OpenSdkHandednessToLabel = new()
         {
-            { Handedness.Left, "Left" },
-            { Handedness.Right, "Right" },
+            { Handedness.LEFT, "Left" },
+            { Handedness.RIGHT, "Right" },
         };
 
         public static string Get(Handedness handedness)

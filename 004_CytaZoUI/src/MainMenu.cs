@@ -5,6 +5,7 @@ using R3;
 using CytaZo.Pipeline;
 using UnityEngine;
 using UnityEngine.UIElements;
+using PlayerPrefs = UnityEngine.PlayerPrefs;
 
 namespace CytaZo.UI
 {

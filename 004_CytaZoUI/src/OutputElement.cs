@@ -25,8 +25,8 @@ namespace CytaZo.UI
 
     public void SetCapturedStatus(PoseCaptureStatus state)
     {
-      // Only NOT_CAPTURED adds the class, and every other status removes it.
-      EnableInClassList("uncaptured-button", state == PoseCaptureStatus.NOT_CAPTURED);
+      // Only UNCAPTURED adds the class, and every other status removes it.
+      EnableInClassList("uncaptured-button", state == PoseCaptureStatus.UNCAPTURED);
     }
 
     public abstract void SetButtonState(ControllerInputState.ButtonState buttonState);

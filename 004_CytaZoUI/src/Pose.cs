@@ -26,23 +26,23 @@ namespace CytaZo.UI
         }
 
         /// <summary>
-        /// READY hides the item, ACTIVE and COMPLETE show it, and INCOMPLETE keeps whatever
+        /// UNCAPTURED hides the item, CAPTURED and CAPTURING show it, and PRECAPTURE keeps whatever
         /// visibility it had.
         /// </summary>
         public virtual void UpdateButtonState(PoseCaptureStatus state)
         {
             switch (state)
             {
-                case PoseCaptureStatus.ACTIVE:
+                case PoseCaptureStatus.CAPTURED:
                     this.SetDisplay(true);
                     break;
-                case PoseCaptureStatus.READY:
+                case PoseCaptureStatus.UNCAPTURED:
                     this.SetDisplay(false);
                     break;
-                case PoseCaptureStatus.COMPLETE:
+                case PoseCaptureStatus.CAPTURING:
                     this.SetDisplay(true);
                     break;
-                case PoseCaptureStatus.INCOMPLETE:
+                case PoseCaptureStatus.PRECAPTURE:
                     break;
             }
         }

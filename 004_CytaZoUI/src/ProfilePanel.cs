@@ -160,13 +160,13 @@ namespace CytaZo.UI
                     ControllerOutputPanel controllerOutput = new(_glove);
                     postProcessingControllerOutputColumn.Add(controllerOutput);
 
-                    HandViewport viewport = new(glove.Handedness);
+                    HandViewport viewport = new(glove.Handedness, ViewportType.USER);
                     postProcessingControllerOutputColumn.Add(viewport);
 
-                    // Only Contoured gloves get the calibration window and button. For other
+                    // Only REALITY gloves get the calibration window and button. For other
                     // revisions the fields keep any earlier value, or stay null, which is why
                     // SetUiMode uses '?.'.
-                    if (glove.Revision == GloveRevision.Contoured)
+                    if (glove.Revision == GloveRevision.REALITY)
                     {
                         VisualElement calibrateContainer = ElementFactory.Create("calibrate-container");
                         _articulationProfileWindow = new ArticulationProfileWindow(_glove);

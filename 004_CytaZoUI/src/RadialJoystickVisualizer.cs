@@ -38,10 +38,10 @@ namespace CytaZo.UI
             PoseState.State.ObserveOn(Main.MainContext)
                 .Select((stateAndEvent) => stateAndEvent.Item1)
                 .Where(state => state.HasPoseState(glove))
-                .Select(state => state.GetPoseState(glove, ControllerButton.Joystick))
+                .Select(state => state.GetPoseState(glove, ControllerButton.JOYSTICK_AXES))
                 .Do(joystickState =>
                 {
-                    if (joystickState.Status == PoseCaptureStatus.RecordingCapture)
+                    if (joystickState.Status == PoseCaptureStatus.CAPTURING)
                     {
                         _targetRecticule.SetDisplay(true);
                         _deadZone.SetDisplay(false);

@@ -26,8 +26,8 @@ namespace CytaZo.UI
             //buttons
             VisualElement resetContainer = ElementFactory.Create<VisualElement>("reset-buttons-container");
             // Bindings resets both the user model and the left-hand user model.
-            resetContainer.Add(GenerateResetButton("Bindings", ModelId.Type.USER_MODEL, ModelId.Type.USER_MODEL_LEFT_HAND));
-            resetContainer.Add(GenerateResetButton("Animations", ModelId.Type.USER_MODEL_ANIM));
+            resetContainer.Add(GenerateResetButton("Bindings", ModelId.Type.GESTURE, ModelId.Type.JOYSTICK));
+            resetContainer.Add(GenerateResetButton("Animations", ModelId.Type.ARTICULATION_BENDS));
             // Passes no types, so targetTypes is an empty array; the receiving handler decides
             // what an empty list means for Both.
             resetContainer.Add(GenerateResetButton("Both"));

@@ -63,19 +63,7 @@ namespace CytaZo.UI
                 icon.AddToClassList(buttonData.IconClassName(buttonData.Button, glove.Handedness));
                 leftContainer.Add(icon);
                 var buttonLabel = ElementFactory.Create<Label>("ss-label", "font-size-medium");
-                // These four labels are used as given. Every other label goes through
-                // localization.
-                if (buttonData.Button == ControllerButton.FINGER_CURLS ||
-                    buttonData.Button == ControllerButton.FINGER_ROLLS ||
-                    buttonData.Button == ControllerButton.FINGER_ABDUCTIONS ||
-                    buttonData.Button == ControllerButton.WRIST_PIVOTS)
-                {
-                    buttonLabel.text = buttonData.Label;
-                }
-                else
-                {
-                    buttonLabel.text = LocalizeText.Get(buttonData.Label);
-                }
+                buttonLabel.text = LocalizeText.Get(buttonData.Label);
 
                 leftContainer.Add(buttonLabel);
             }
@@ -105,7 +93,7 @@ namespace CytaZo.UI
             // right side
             var rightContainer = ElementFactory.Create(SELECTED_POSE_SEGMENT_CLASS, "right");
             // Must match the cases in GetConfigType, or creating this row throws.
-            bool hasConfig = buttonData.Button == ControllerButton.JOYSTICK ||
+            bool hasConfig = buttonData.Button == ControllerButton.JOYSTICK_AXES ||
                 ModelPostProcessing.ScalarSensitivity.ContainsKey(buttonData.Button);
             if (hasConfig)
             {
@@ -139,7 +127,7 @@ namespace CytaZo.UI
 
         private VisualElement GetConfigType(ControllerButton button, Handedness handedness)
         {
-            if (button == ControllerButton.JOYSTICK)
+            if (button == ControllerButton.JOYSTICK_AXES)
             {
                 VisualElement container = new();
                 container.Add(new JoystickDpadToggle(_profileGloveButton.Glove.Handedness));
@@ -165,7 +153,7 @@ namespace CytaZo.UI
         {
             switch (state)
             {
-                case PoseCaptureStatus.AVAILABLE:
+                case PoseCaptureStatus.UNCAPTURED:
                     _capturePoseButton.UpdateIcon("icon-capture");
                     _capturePoseButton.UpdateLabel(LocalizeText.Get(CAPTURE_LABEL));
                     _capturePoseButton.SetEnabled(true);
@@ -215,7 +203,7 @@ namespace CytaZo.UI
         {
             // Throws unless both the incoming button and this row are the joystick. Any other
             // button cannot be swapped.
-            if (button.Button != ControllerButton.JOYSTICK || button.Button != _profileGloveButton.Button)
+            if (button.Button != ControllerButton.JOYSTICK_AXES || button.Button != _profileGloveButton.Button)
             {
                 throw new ArgumentException($"Cannot update button {button.Button} on pose with button {_profileGloveButton.Button}");
             }

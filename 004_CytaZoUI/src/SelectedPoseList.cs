@@ -107,7 +107,7 @@ namespace CytaZo.UI
 
         // Only the thumbstick pose takes the full button, so its joystick sub-state can be
         // refreshed.
-        if (isSelectedPose && button.Button == ControllerButton.THUMBSTICK)
+        if (isSelectedPose && button.Button == ControllerButton.JOYSTICK_AXES)
         {
           _poses[button.Button].UpdateJoystickButton(button);
         }

@@ -58,10 +58,10 @@ namespace CytaZo.UI
             AddDivider();
             
             
-            var leftTracker = new BluetoothDeviceDropdown(Handedness.Left);
+            var leftTracker = new BluetoothDeviceDropdown(Handedness.LEFT);
             settingsContainer.Add(leftTracker);
 
-            var rightTracker = new BluetoothDeviceDropdown(Handedness.Right);
+            var rightTracker = new BluetoothDeviceDropdown(Handedness.RIGHT);
             settingsContainer.Add(rightTracker);
 
             // The wheel thresholds are shown only if AtlanticWheels was set when the panel was
@@ -97,10 +97,10 @@ namespace CytaZo.UI
                     settingsContainer.Add(connectionModeDropdown);
                     
                     // OPEN XR SETTINGS
-                    var leftOpenXrHelper = new OpenXrTrackerOptions(Handedness.Left);
+                    var leftOpenXrHelper = new OpenXrTrackerOptions(Handedness.LEFT);
                     _openXrContainer.Add(leftOpenXrHelper);
 
-                    var rightOpenXrHelper = new OpenXrTrackerOptions(Handedness.Right);
+                    var rightOpenXrHelper = new OpenXrTrackerOptions(Handedness.RIGHT);
                     rightOpenXrHelper.AddToClassList("margin-vertical-full");
                     _openXrContainer.Add(rightOpenXrHelper);
 
@@ -111,9 +111,9 @@ namespace CytaZo.UI
 
                 // STEAM VR SETTINGS
                 {
-                    var leftSteamVrHelper = new SteamVrTrackerSettings(Handedness.Left);
+                    var leftSteamVrHelper = new SteamVrTrackerSettings(Handedness.LEFT);
                     _steamVrContainer.Add(leftSteamVrHelper);
-                    var rightSteamVrHelper = new SteamVrTrackerSettings(Handedness.Right);
+                    var rightSteamVrHelper = new SteamVrTrackerSettings(Handedness.RIGHT);
                     _steamVrContainer.Add(rightSteamVrHelper);
 
                     // Steam VR Path
@@ -239,10 +239,12 @@ namespace CytaZo.UI
                 playerPrefContainer.Add(playerPrefLabel);
                 var clearPlayerPrefsButton = new UiButton("Clear Player Prefs", () =>
                 {
-                    // This wipes every saved preference, not just settings. Save flushes the
-                    // deletion to disk immediately instead of waiting for application quit.
-                    global::PlayerPrefs.DeleteAll();
-                    global::PlayerPrefs.Save();
+                    // This wipes every saved preference, not just settings: the app's and the
+                    // pipeline's. Save flushes the deletion to disk immediately instead of waiting
+                    // for application quit.
+                    UnityEngine.PlayerPrefs.DeleteAll();
+                    UnityEngine.PlayerPrefs.Save();
+                    CytaZo.Pipeline.PlayerPrefs.DeleteAll();
                 });
                 clearPlayerPrefsButton.AddToClassList("danger");
                 playerPrefContainer.Add(clearPlayerPrefsButton);
@@ -286,10 +288,10 @@ namespace CytaZo.UI
             label.text = LocalizeText.Get(@"Mode");
             container.Add(label);
 
-            // BEST_OF_BOTH is removed on Android and OPENSDK is removed unless the flag is set, so
+            // STEAMVR is removed on Android and OPENSDK is removed unless the flag is set, so
             // the choices can be a subset of the enum.
             var modes = Enum.GetValues(typeof(ConnectionMode)).Cast<ConnectionMode>().ToList();
-            if (Main.IsAndroid) modes.Remove(ConnectionMode.BEST_OF_BOTH);
+            if (Main.IsAndroid) modes.Remove(ConnectionMode.STEAMVR);
             if (!FeatureFlagsManager.Flags.Value.OpenSDK) modes.Remove(ConnectionMode.OPENSDK);
 
             // Generate localized dictionary
@@ -330,10 +332,10 @@ namespace CytaZo.UI
                 .DistinctUntilChanged()
                 .Subscribe(mode =>
                 {
-                    // SSH and OPENSDK share the OpenXR options, BEST_OF_BOTH shows the SteamVR
+                    // OPENXR and OPENSDK share the OpenXR options, STEAMVR shows the SteamVR
                     // options, and any other mode shows neither.
-                    _openXrContainer.SetDisplay(mode is ConnectionMode.SSH or ConnectionMode.OPENSDK);
-                    _steamVrContainer.SetDisplay(mode == ConnectionMode.BEST_OF_BOTH);
+                    _openXrContainer.SetDisplay(mode is ConnectionMode.OPENXR or ConnectionMode.OPENSDK);
+                    _steamVrContainer.SetDisplay(mode == ConnectionMode.STEAMVR);
                     // WithoutNotify stops this update from firing the ChangeEvent above and
                     // raising the mode change again.
                     dropdown.SetValueWithoutNotify(LocalizeText.Get(mode.ToString()));

@@ -19,8 +19,8 @@ namespace CytaZo.UI
 
     private static readonly TrackerClass[] TrackerClassOptions =
     {
-      TrackerClass.WaistOrChest,
-      TrackerClass.FeetLegs,
+      TrackerClass.Controller,
+      TrackerClass.Tracker,
     };
 
     /// <summary>
@@ -203,11 +203,11 @@ namespace CytaZo.UI
       // This relies on the offset choices being in the same order as the TrackerMake values.
       _offsetField.index = (int)trackerMake;
 
-      // Disable offset selection for the waist/chest source
-      _offsetField.SetEnabled(trackerClass != TrackerClass.WaistOrChest);
+      // Disable offset selection for the controller class
+      _offsetField.SetEnabled(trackerClass != TrackerClass.Controller);
 
-      // Only show the calibration button for a tracker plugged into a thumb or glove.
-      _calibrateTracker.SetDisplay(trackerMake == TrackerMake.ThumbOrGlove);
+      // Only show the calibration button for the Custom offset.
+      _calibrateTracker.SetDisplay(trackerMake == TrackerMake.Custom);
     }
 
     private void SetConnectionStatusLabel(SteamVrStatus status)
@@ -218,23 +218,23 @@ namespace CytaZo.UI
 
       switch (status)
       {
-        case SteamVrStatus.NO_DATA:
+        case SteamVrStatus.Unset:
           (status_String, status_Color) = (LocalizeText.Get("SteamVR settings are not synced."), Colors.Danger);
           break;
-        case SteamVrStatus.VALID_DATA_AND_TRACKERS_READING:
+        case SteamVrStatus.Synced:
           (status_String, status_Color) = (LocalizeText.Get("SteamVR settings are synced."), Colors.Primary);
           break;
-        case SteamVrStatus.VALID_DATA_BUT_NO_TRACKERS_READING:
+        case SteamVrStatus.PleaseRestartSteamVr:
           (status_String, status_Color) =
             (LocalizeText.Get(RESTART_STEAM_VR_RECONNECT), Colors.Warning);
           break;
-        case SteamVrStatus.INVALID_DATA:
+        case SteamVrStatus.FailedToParseTracker:
           (status_String, status_Color) = (
             LocalizeText.Get("Invalid tracker settings detected in the SteamVR config. Local settings saved.") + "\n" +
             LocalizeText.Get(RESTART_STEAM_VR_RECONNECT),
             Colors.Warning);
           break;
-        case SteamVrStatus.NO_INSTALL:
+        case SteamVrStatus.CannotFindSteamVrInstallationFolder:
           (status_String, status_Color) =
             (LocalizeText.Get("Cannot find SteamVR installation folder."), Colors.Danger);
           break;

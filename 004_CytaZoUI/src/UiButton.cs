@@ -237,7 +237,7 @@ namespace CytaZo.UI
         private void OnDetachFromPanel(DetachFromPanelEvent evt) => Dispose();
         public void Dispose()
         {
-            _button.clicked -= _onClick;
+            _button.clicked -= OnClick;
             _heldSubscription?.Dispose();
             UnregisterCallback<GeometryChangedEvent>(OnGeometryChanged);
             UnregisterCallback<DetachFromPanelEvent>(OnDetachFromPanel);

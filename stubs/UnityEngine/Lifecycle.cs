@@ -58,8 +58,16 @@ namespace UnityEngine
             }
         }
 
+        // While a scene loads, Awake and OnEnable wait until every object of the scene exists.
+        internal static List<MonoBehaviour> Loading;
+
         internal static void Activate(MonoBehaviour mb)
         {
+            if (Loading != null)
+            {
+                if (!Loading.Contains(mb)) Loading.Add(mb);
+                return;
+            }
             var m = For(mb.GetType());
             if (!mb.Awoken)
             {

@@ -121,6 +121,25 @@ namespace UnityEngine
             }
         }
 
+        // Unity's scene load: the objects `build` creates all exist, active, before any of their
+        // Awake runs. Then Awake and OnEnable run per component in the Script Execution Order, which
+        // lists the types that go first, and otherwise in the order they were added.
+        public static void LoadScene(Action build, params Type[] executionOrder)
+        {
+            Lifecycle.Loading = new List<MonoBehaviour>();
+            try
+            {
+                build();
+            }
+            finally
+            {
+                var loaded = Lifecycle.Loading;
+                Lifecycle.Loading = null;
+                foreach (var mb in loaded.OrderBy(mb => Array.IndexOf(executionOrder, mb.GetType()) is var i and >= 0 ? i : executionOrder.Length))
+                    if (mb.gameObject.activeInHierarchy) Lifecycle.Activate(mb);
+            }
+        }
+
         // The key is down for the next frame: Input.GetKeyDown returns true during it and the
         // focused UI element (else the panel's root) gets KeyDownEvent and KeyUpEvent.
         public static void PressKey(KeyCode key) => KeysForNextFrame.Add(key);

@@ -64,6 +64,8 @@ namespace UnityEngine
         public static void ReleaseTemporary(RenderTexture temp) { }
     }
 
+    public class MeshRenderer : Renderer { }
+
     public class Camera : Behaviour
     {
         public RenderTexture targetTexture { get; set; }

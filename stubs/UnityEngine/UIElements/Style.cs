@@ -50,6 +50,7 @@ namespace UnityEngine.UIElements
     public struct StyleEnum<T> where T : struct, IConvertible
     {
         internal T Value;
+        public T value => Value;
         public StyleEnum(T v) => Value = v;
         public static implicit operator StyleEnum<T>(T v) => new(v);
     }

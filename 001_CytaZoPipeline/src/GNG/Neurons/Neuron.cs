@@ -16,7 +16,8 @@ public class NeuronTraceEntry
     public string Label { get; set; }
     public List<float> Values { get; set; }
     public List<float> SourceData { get; set; }
-    public BoneTransforms ExtraInfo { get; set; }
+    // Left out of the saved model: BoneTransforms has no constructor the JSON reader can use.
+    [JsonIgnore] public BoneTransforms ExtraInfo { get; set; }
 }
 
 /// <summary>
