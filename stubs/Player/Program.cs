@@ -5,6 +5,7 @@
 //
 // Commands: screen | click <name or text> | set <name or text> <value> |
 //           choose <name or text> <item> | key <KeyCode> | wait <frames> | quit
+// An element is named by its name, its text ("quoted" when it has spaces) or .its-class.
 using System;
 using System.Collections.Concurrent;
 using System.Globalization;

@@ -60,10 +60,12 @@ namespace CytaZo.Player
         };
 
         /// <summary>
-        /// The first shown element, in screen order, whose name or text is the given one.
+        /// The first shown element, in screen order, whose name or text is the given one, or, for
+        /// ".class", that has the class (an icon without text is known by its icon class).
         /// </summary>
         public static VisualElement Find(IEnumerable<VisualElement> roots, string nameOrText) =>
-            roots.SelectMany(All).FirstOrDefault(e => e.name == nameOrText || Text(e) == nameOrText);
+            roots.SelectMany(All).FirstOrDefault(e => e.name == nameOrText || Text(e) == nameOrText
+                || nameOrText.StartsWith(".") && e.ClassListContains(nameOrText.Substring(1)));
 
         private static IEnumerable<VisualElement> All(VisualElement e) =>
             IsShown(e) ? e.Children().SelectMany(All).Prepend(e) : Enumerable.Empty<VisualElement>();
