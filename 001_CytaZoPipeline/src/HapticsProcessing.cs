@@ -79,6 +79,14 @@ namespace CytaZo.Pipeline
                     Amplitude = 175,
                     DurationMs = 150f
                 }
+            },
+            {
+                HapticEvent.CLAP, new HapticParameters()
+                {
+                    IsEnabled = new BehaviorSubject<bool>(true),
+                    Amplitude = 200,
+                    DurationMs = 300f
+                }
             }
         };
 
@@ -182,7 +190,9 @@ namespace CytaZo.Pipeline
 
         /// <summary>
         /// The saved flags are loaded first, then the settings view's switches are followed. Haptic
-        /// requests from OSC clients are external haptics.
+        /// requests from OSC clients are external haptics; the app's haptic events are internal
+        /// ones, played with their table entry's amplitude and duration while the event is enabled
+        /// and, unless it ignores that switch, while internal haptics are enabled.
         /// </summary>
         protected override void OnEnable()
         {
@@ -191,6 +201,11 @@ namespace CytaZo.Pipeline
             UiEvents.ExternalHapticsEnabledChanged.Subscribe(SetExternalHapticsEnabled).AddTo(_subscriptions);
             UiEvents.HapticEventEnabledChanged.Subscribe(SetHapticEventEnabled).AddTo(_subscriptions);
             OpenSdkServer.HapticsUpdated.Subscribe(_externalHaptics.OnNext).AddTo(_subscriptions);
+            HapticEvents.HapticEvent
+                .Select(e => (e.handedness, parameters: _hapticEvents[e.hapticEvent]))
+                .Where(e => e.parameters.IsEnabled.Value && (e.parameters.ShouldIgnoreInternalHapticsEnabled || AreInternalHapticsEnabled.Value))
+                .Subscribe(e => _internalHaptics.OnNext(new HapticFeedback(e.handedness, e.parameters.Amplitude, e.parameters.DurationMs)))
+                .AddTo(_subscriptions);
         }
 
         /// <summary>

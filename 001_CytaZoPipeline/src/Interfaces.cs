@@ -270,6 +270,25 @@ namespace CytaZo.Pipeline
             Timecode = timecode;
             Values = values;
         }
+
+        /// <summary>
+        /// REV_G frames count as calibrated only when none of the checked bend and splay values is
+        /// NaN. REALITY is always accepted; unknown revisions log an error but are treated as
+        /// calibrated.
+        /// </summary>
+        public readonly bool IsFromHandEngineCalibratedGlove()
+        {
+            switch (ProfileGlove.Revision)
+            {
+                case GloveRevision.REV_G:
+                    return !float.IsNaN(Values.IndexBend1) && !float.IsNaN(Values.IndexBend2) && !float.IsNaN(Values.MiddleBend1) && !float.IsNaN(Values.MiddleBend2) && !float.IsNaN(Values.RingBend1) && !float.IsNaN(Values.RingBend2) && !float.IsNaN(Values.PinkyBend1) && !float.IsNaN(Values.PinkyBend2) && !float.IsNaN(Values.ThumbBend1) && !float.IsNaN(Values.ThumbBend2) && !float.IsNaN(Values.ThumbSplay) && !float.IsNaN(Values.GlobalSplay);
+                case GloveRevision.REALITY:
+                    return true;
+                default:
+                    Logger.LogError($"IsFromHandEngineCalibratedGlove() not implemented for revision {ProfileGlove.Revision}");
+                    return true;
+            }
+        }
     }
 
     public class SaveArticulationData : SaveDataStreamToDisk<ArticulationTrainingData>

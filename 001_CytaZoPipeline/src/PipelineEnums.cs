@@ -23,6 +23,7 @@ namespace CytaZo.Pipeline
         ARTICULATION_COUNTDOWN_FINAL,
         CONTROLLER_BUTTON_PRESSED,
         DISABLE_CONTROLS_TRIGGERED,
+        CLAP,
         Peel,
         Lead,
         GiftCompleted,

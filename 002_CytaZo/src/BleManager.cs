@@ -155,6 +155,13 @@ namespace CytaZo
                     Logger.LogWarning($"No device connected for {haptic.Handedness}. Cannot send haptic feedback.");
             }).AddTo(_subscriptions);
 
+            // A connected glove plays the pipeline's ON_CONNECT haptic. Observed on the main
+            // thread, where Connect stores the glove for its hand.
+            OnConnectsHaptics
+                .ObserveOn(Main.MainContext)
+                .Subscribe(handedness => HapticEvents.RaiseHapticEvent(handedness, HapticEvent.ON_CONNECT))
+                .AddTo(_subscriptions);
+
             // Debug Inspector info
             GloveState(Handedness.LEFT)
                 .Subscribe(state => _leftGloveState = state)
@@ -283,15 +290,14 @@ namespace CytaZo
                 }
             );
             
-            // Store per hand
-            var newDict = new Dictionary<Handedness, IBleRealityGlove>(Gloves.Value)
-            {
-                [deviceInfo.Handedness] = device
-            };
-            // The published dictionary is copied from Gloves now, so a change made before it runs
-            // can be overwritten.
+            // Store per hand. The published dictionary is copied from Gloves when the main thread
+            // runs it, so a glove stored for the other hand in between is kept.
             Main.RunOnMainThread(() =>
             {
+                var newDict = new Dictionary<Handedness, IBleRealityGlove>(Gloves.Value)
+                {
+                    [deviceInfo.Handedness] = device
+                };
                 Gloves.OnNext(newDict);
             });
         }

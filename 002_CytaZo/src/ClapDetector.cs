@@ -121,7 +121,7 @@ namespace CytaZo
                         Debug.Log("Left-Right accelerations are: \n" + string.Join(",", leftAccelerations) + "\n" + string.Join(",", rightAccelerations));
                     }
                     
-                    return _isHighAcceleration;
+                    return _isFacingEachOther && _isHighAcceleration;
                 })
                 .DistinctUntilChanged()
                 .ThrottleFirst(TimeSpan.FromMilliseconds(_throttleTimeInMilliseconds))
@@ -133,6 +133,11 @@ namespace CytaZo
                         ClapDetected.OnNext(Unit.Default);
                     }
                 })
+                .AddTo(_subscriptions);
+
+            // Each clap plays the clap haptic on both gloves, as the pipeline plays its haptic events.
+            ClapDetected
+                .Subscribe(_ => { foreach (var hand in Constants.BOTH_HANDS) HapticEvents.RaiseHapticEvent(hand, HapticEvent.CLAP); })
                 .AddTo(_subscriptions);
             
             // Clap sequence detection

@@ -1,4 +1,5 @@
 using System;
+using CytaZo.Pipeline;
 using R3;
 using UnityEngine;
 

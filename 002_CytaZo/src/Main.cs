@@ -47,7 +47,7 @@ namespace CytaZo
             PipelineMain.PersistentDataPath = Application.persistentDataPath;
             PipelineMain.Start(new DebugLogger(), MainContext, Application.productName);
             PipelineMain.GloveManager.RegisterSensorDataStream(
-                Observable.Merge(BleManager.GloveSensorData(Handedness.LEFT), BleManager.GloveSensorData(Handedness.RIGHT)));
+                Observable.Merge(OpenSDKReceiver.SensorData, BleManager.GloveSensorData(Handedness.LEFT), BleManager.GloveSensorData(Handedness.RIGHT)));
 
             _openGloveManager = FindAnyObjectByType<OpenGloveManager>();
             _openSDKReceiver = FindAnyObjectByType<OpenSDKReceiver>();

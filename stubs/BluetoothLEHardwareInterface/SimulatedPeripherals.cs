@@ -1,10 +1,12 @@
 // Stand-in for the devices around the Android phone the BluetoothLEHardwareInterface plugin scans:
-// the Bluetooth LE peripherals it can find and connect to. There are none until something (a
-// simulated glove) adds one; the plugin's calls find, read, write and subscribe through this
+// the Bluetooth LE peripherals it can find and connect to. The simulated gloves of the frames file
+// named by SIMULATED_GLOVE_FRAMES (stubs/SimulatedGlove) are in range from the start, and none else
+// until something adds one; the plugin's calls find, read, write and subscribe through this
 // registry only.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using BleDevices;
 
 namespace BluetoothLEHardwareInterfaceSimulation
 {
@@ -37,6 +39,11 @@ namespace BluetoothLEHardwareInterfaceSimulation
     {
         private static readonly List<ISimulatedPeripheral> Peripherals = new();
 
+        static SimulatedPeripherals()
+        {
+            foreach (var glove in SimulatedGlove.InRange) Peripherals.Add(new SimulatedGlovePeripheral(glove));
+        }
+
         public static void Add(ISimulatedPeripheral peripheral)
         {
             lock (Peripherals) Peripherals.Add(peripheral);
@@ -59,5 +66,21 @@ namespace BluetoothLEHardwareInterfaceSimulation
 
         internal static ISimulatedPeripheral Find(string address) =>
             All.FirstOrDefault(p => string.Equals(p.Address, address, StringComparison.OrdinalIgnoreCase));
+    }
+
+    /// <summary>
+    /// A simulated glove as a peripheral the plugin finds.
+    /// </summary>
+    public sealed class SimulatedGlovePeripheral : ISimulatedPeripheral
+    {
+        private readonly SimulatedGlove _glove;
+        public SimulatedGlovePeripheral(SimulatedGlove glove) => _glove = glove;
+        public string Address => _glove.AddressText;
+        public string Name => _glove.Name;
+        public IReadOnlyDictionary<Guid, IReadOnlyList<Guid>> Services => _glove.Services;
+        public byte[] Read(Guid service, Guid characteristic) => _glove.Read(service, characteristic);
+        public bool Write(Guid service, Guid characteristic, byte[] value) => _glove.Write(service, characteristic, value);
+        public IDisposable Subscribe(Guid service, Guid characteristic, Action<byte[]> onValueChanged) =>
+            _glove.Subscribe(service, characteristic, onValueChanged);
     }
 }

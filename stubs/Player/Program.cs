@@ -2,6 +2,7 @@
 // and reads typed commands on standard input, delivered as Unity delivers input between frames.
 //
 //   dotnet run --project stubs/Player [-- --product "<product name>"] [--platform Android]
+//                                     [--scene retargeting]  (part 003's tools; default: the app)
 //
 // Commands: screen | click <name or text> | set <name or text> <value> |
 //           choose <name or text> <item> | key <KeyCode> | wait <frames> | quit
@@ -20,15 +21,19 @@ namespace CytaZo.Player
     {
         public static int Main(string[] args)
         {
+            string sceneName = "app";
             for (var i = 0; i + 1 < args.Length; i += 2)
             {
                 if (args[i] == "--product") PlayerLoopHost.ProductName = args[i + 1];
                 else if (args[i] == "--platform") PlayerLoopHost.Platform = Enum.Parse<RuntimePlatform>(args[i + 1]);
+                else if (args[i] == "--scene") sceneName = args[i + 1];
             }
 
             PlayerLoopHost.Install();
             var scene = new Scene();
-            scene.Load();
+            if (sceneName == "retargeting") new RetargetingScene().Load(); // no UI: the app scene stays unloaded
+            else if (sceneName == "app") scene.Load();
+            else throw new ArgumentException("unknown scene " + sceneName);
 
             var commands = new BlockingCollection<string>();
             new Thread(() =>
@@ -81,11 +86,12 @@ namespace CytaZo.Player
                     if (!PlayerLoopHost.Click(Element(scene, rest))) Console.WriteLine("! not clickable: " + rest);
                     return 0;
                 case "set":
-                    Set(Element(scene, FirstWord(rest, out var value)), value);
+                    Set(ScreenText.Field(scene.Roots, FirstWord(rest, out var value).Trim('"'))
+                        ?? throw new ArgumentException("no field is named " + rest), value);
                     return 0;
                 case "choose":
-                    var dropdown = Element(scene, FirstWord(rest, out var item)) as DropdownField
-                        ?? throw new ArgumentException("not a dropdown");
+                    var dropdown = ScreenText.Dropdown(scene.Roots, FirstWord(rest, out var item).Trim('"'))
+                        ?? throw new ArgumentException("no dropdown is named " + rest);
                     dropdown.value = dropdown.choices.First(c => c == item);
                     return 0;
                 case "key":

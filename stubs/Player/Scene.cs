@@ -53,7 +53,25 @@ namespace CytaZo.Player
             new GameObject("OpenGloves").AddComponent<OpenGloveManager>();
             new GameObject("SteamVR Trackers").AddComponent<TrackerManager>();
             new GameObject("VMC Streaming").AddComponent<VmcStreaming>();
-            new GameObject("Clap Detector").AddComponent<ClapDetector>();
+            // Clap tuning, within its [Range]s, for frames at the gloves' 60 Hz with the accelerometer
+            // in m/s^2 (about 9.8 at rest, on the glove's y axis when the palm is down): a clap is
+            // both magnitudes, smoothed over 3 frames, over 20 (about 2 g, above rest and ordinary
+            // moves) in at least 2 of the last 15 frames (a quarter second), with the gloves' y axes
+            // within about 45 degrees of opposite (palms facing) all that time; then at most one
+            // clap per half second (one clap's jolt counts once), and three claps in two seconds make
+            // a sequence. The peak settings are for HasPeaksSynchronized, which nothing calls.
+            var clap = new GameObject("Clap Detector").AddComponent<ClapDetector>();
+            Set(clap, "_vectorUsedForDetectingAllignment", new UnityEngine.Vector3(0, 1, 0));
+            Set(clap, "_facingAlignmentThreshold", 0.7f);
+            Set(clap, "_accelerationMagnitudeThreshold", 20f);
+            Set(clap, "_bufferCount", 15);
+            Set(clap, "_bufferThreshold", 2);
+            Set(clap, "_maxAverageBeforeAndAfterPeak", 15f);
+            Set(clap, "_leftRightPeakMaxDistance", 3);
+            Set(clap, "_throttleTimeInMilliseconds", 500f);
+            Set(clap, "ClapCountRequiredForSequence", 3f);
+            Set(clap, "_clapSequenceTimeWindowInMilliseconds", 2000f);
+            Set(clap, "_accelerationSmoothingBuffer", 3);
             new GameObject("Hand Engine").AddComponent<OpenSDKReceiver>();
             new GameObject("Analytics").AddComponent<AnalyticsManager>();
             new GameObject("Audio").AddComponent<AudioManager>();

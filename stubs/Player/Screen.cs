@@ -67,6 +67,25 @@ namespace CytaZo.Player
             roots.SelectMany(All).FirstOrDefault(e => e.name == nameOrText || Text(e) == nameOrText
                 || nameOrText.StartsWith(".") && e.ClassListContains(nameOrText.Substring(1)));
 
+        /// <summary>
+        /// The dropdown given by its name, or by the text of a label shown before it (its caption).
+        /// </summary>
+        public static DropdownField Dropdown(IEnumerable<VisualElement> roots, string nameOrText)
+        {
+            var element = Find(roots, nameOrText);
+            return roots.SelectMany(All).SkipWhile(e => e != element).OfType<DropdownField>().FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The field (toggle, slider, text field...) given by its name or text, or by the text of a
+        /// label shown before it (its caption, e.g. a settings row's label before its toggle).
+        /// </summary>
+        public static VisualElement Field(IEnumerable<VisualElement> roots, string nameOrText)
+        {
+            var element = Find(roots, nameOrText);
+            return roots.SelectMany(All).SkipWhile(e => e != element).FirstOrDefault(e => Value(e) != null);
+        }
+
         private static IEnumerable<VisualElement> All(VisualElement e) =>
             IsShown(e) ? e.Children().SelectMany(All).Prepend(e) : Enumerable.Empty<VisualElement>();
     }

@@ -1,9 +1,11 @@
 // Stand-in for the devices around a wclBluetooth radio: the Bluetooth LE peripherals it can find and
-// connect to. There are none until something (a simulated glove) adds one; the radio and the GATT
-// client find, read, write and subscribe through this registry only.
+// connect to. The simulated gloves of the frames file named by SIMULATED_GLOVE_FRAMES
+// (stubs/SimulatedGlove) are in range from the start, and none else until something adds one; the
+// radio and the GATT client find, read, write and subscribe through this registry only.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using BleDevices;
 
 namespace wclBluetooth
 {
@@ -35,6 +37,11 @@ namespace wclBluetooth
     public static class SimulatedPeripherals
     {
         private static readonly List<ISimulatedPeripheral> Peripherals = new();
+
+        static SimulatedPeripherals()
+        {
+            foreach (var glove in SimulatedGlove.InRange) Peripherals.Add(new SimulatedGlovePeripheral(glove));
+        }
 
         public static void Add(ISimulatedPeripheral peripheral)
         {
@@ -76,5 +83,21 @@ namespace wclBluetooth
         {
             lock (Connections) return Connections.ContainsKey(address);
         }
+    }
+
+    /// <summary>
+    /// A simulated glove as a peripheral of this radio.
+    /// </summary>
+    public sealed class SimulatedGlovePeripheral : ISimulatedPeripheral
+    {
+        private readonly SimulatedGlove _glove;
+        public SimulatedGlovePeripheral(SimulatedGlove glove) => _glove = glove;
+        public long Address => _glove.Address;
+        public string Name => _glove.Name;
+        public IReadOnlyDictionary<Guid, IReadOnlyList<Guid>> Services => _glove.Services;
+        public byte[] Read(Guid service, Guid characteristic) => _glove.Read(service, characteristic);
+        public bool Write(Guid service, Guid characteristic, byte[] value) => _glove.Write(service, characteristic, value);
+        public IDisposable Subscribe(Guid service, Guid characteristic, Action<byte[]> onValueChanged) =>
+            _glove.Subscribe(service, characteristic, onValueChanged);
     }
 }
