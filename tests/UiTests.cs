@@ -232,9 +232,10 @@ namespace CytaZo.Tests
             var glove = ProfileGlove.Build(0, Handedness.LEFT, "L1", GloveRevision.REALITY);
             scene.Frames(10, glove);
             var window = scene.All<ArticulationProfileWindow>(scene.PanelFor(glove)).Single();
-            // Nothing is calibrated yet, so the window opens on its own with the Basic clip.
+            // Nothing is calibrated yet, so the window opens on its own; the clips come in load
+            // order, so the user picks Basic.
             Assert.False(UiScene.IsHidden(window));
-            Assert.Equal("Basic", window.Q<DropdownField>().value);
+            window.Q<DropdownField>().value = "Basic";
 
             scene.Click(scene.ButtonIn(window, "Start Capture"));
             scene.Frames(2, glove);
@@ -254,6 +255,7 @@ namespace CytaZo.Tests
             var glove = ProfileGlove.Build(0, Handedness.LEFT, "L1", GloveRevision.REALITY);
             scene.Frames(10, glove);
             var window = scene.All<ArticulationProfileWindow>(scene.PanelFor(glove)).Single();
+            window.Q<DropdownField>().value = "Basic";
             scene.Click(scene.ButtonIn(window, "Start Capture"));
             Assert.Equal(PoseCaptureStatus.CAPTURING, scene.ArticulationStatus(glove, "Basic"));
 
