@@ -190,9 +190,10 @@ namespace CytaZo.Pipeline
 
         /// <summary>
         /// The saved flags are loaded first, then the settings view's switches are followed. Haptic
-        /// requests from OSC clients are external haptics; the app's haptic events are internal
-        /// ones, played with their table entry's amplitude and duration while the event is enabled
-        /// and, unless it ignores that switch, while internal haptics are enabled.
+        /// requests from OSC clients and the OpenGloves driver are external haptics; the app's
+        /// haptic events are internal ones, played with their table entry's amplitude and duration
+        /// while the event is enabled and, unless it ignores that switch, while internal haptics
+        /// are enabled.
         /// </summary>
         protected override void OnEnable()
         {
@@ -201,6 +202,7 @@ namespace CytaZo.Pipeline
             UiEvents.ExternalHapticsEnabledChanged.Subscribe(SetExternalHapticsEnabled).AddTo(_subscriptions);
             UiEvents.HapticEventEnabledChanged.Subscribe(SetHapticEventEnabled).AddTo(_subscriptions);
             OpenSdkServer.HapticsUpdated.Subscribe(_externalHaptics.OnNext).AddTo(_subscriptions);
+            OpenGloveLink.HapticsUpdated.Subscribe(_externalHaptics.OnNext).AddTo(_subscriptions);
             HapticEvents.HapticEvent
                 .Select(e => (e.handedness, parameters: _hapticEvents[e.hapticEvent]))
                 .Where(e => e.parameters.IsEnabled.Value && (e.parameters.ShouldIgnoreInternalHapticsEnabled || AreInternalHapticsEnabled.Value))

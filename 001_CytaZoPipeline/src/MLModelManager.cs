@@ -793,9 +793,10 @@ namespace CytaZo.Pipeline
             Handedness handedness = gloveSensorData.ProfileGlove.Handedness;
             (DigitTipPositions tipPositions, bool hadMatch) = TipLocations(gloveSensorData);
             
+            // The splay below changes the bones in place, so the idle pose is taken as a copy.
             var boneTransforms = hadMatch
                 ? _articulationTransformsLookup.Get(handedness, tipPositions)
-                : DefaultIdlePose.BONE_TRANSFORMS[handedness];
+                : new BoneTransforms(DefaultIdlePose.BONE_TRANSFORMS[handedness].Transforms.Values.ToArray());
 
             var sliders = SliderCalculator.Get(boneTransforms, handedness);
 

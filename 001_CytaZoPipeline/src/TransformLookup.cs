@@ -117,8 +117,9 @@ namespace CytaZo.Pipeline
         // Default the pose to wherever there isn't a grid entry to the open idle pose
         public BoneTransforms Get(Handedness h, DigitTipPositions tipPositions)
         {
-            // Digits with no table keep the idle pose, so the result is always a whole hand.
-            var t = DefaultIdlePose.BONE_TRANSFORMS[h];
+            // Digits with no table keep the idle pose, so the result is always a whole hand. The
+            // digits are added to a copy, so the shared idle pose stays idle.
+            var t = new BoneTransforms(DefaultIdlePose.BONE_TRANSFORMS[h].Transforms.Values.ToArray());
 
             if (!_transformsLookup.ContainsKey(h))
             {

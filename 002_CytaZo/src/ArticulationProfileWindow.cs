@@ -79,9 +79,10 @@ namespace CytaZo
                 SetIsOpen(false);
             });
 
-            // The choices start empty and only fill as supported animations arrive in the state
-            // stream.
-            List<string> choices = new();
+            // The choices start with the supported production clips, in their order, so the window
+            // has a clip to show and to announce before the glove's state arrives; any other
+            // supported animation in the state stream is added after them.
+            List<string> choices = ArticulationManager.PROD_LOADED_ANIMATIONS.Where(IsAnimationSupported).ToList();
             _animationDropdown = new DropdownField(choices, 0, (x) =>
             {
                 UiEvents.RaiseAnimationSelected(new ProfileGloveCapturable<AnimationKey>(_profileGlove, new AnimationKey(_profileGlove.Handedness, x)));
@@ -111,8 +112,9 @@ namespace CytaZo
                     else if (change.IsPoseStartCapturingEvent())
                     {
                         SetIsOpen(true);
-                        // Keeps the dropdown on the animation being captured without raising
-                        // AnimationSelected again.
+                        // Keeps the dropdown on the animation being captured; its format
+                        // callback announces that clip again, which rewinds only the clip
+                        // starting anyway.
                         _animationDropdown.SetValueWithoutNotify(change.CapturableId.Value.Label);
                     }
                 })

@@ -52,7 +52,11 @@ namespace CytaZo
             // The pipeline raises its cues off the main thread too; they are played on it.
             AudioEvents.AudioEvent
                 .ObserveOnCurrentSynchronizationContext()
-                .Subscribe(audioEvent => PlayAudio.OnNext(GetOrLoadAudioClip(AudioEventClips[audioEvent])))
+                .Subscribe(audioEvent =>
+                {
+                    Debug.Log($"Playing the {audioEvent} cue, {AudioEventClips[audioEvent]}");
+                    PlayAudio.OnNext(GetOrLoadAudioClip(AudioEventClips[audioEvent]));
+                })
                 .AddTo(_subscriptions);
         }
 

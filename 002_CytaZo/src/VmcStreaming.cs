@@ -63,7 +63,7 @@ namespace CytaZo
         /// Restores saved settings without re-persisting them; an empty or unreadable saved value
         /// falls back to defaults, which are then written back.
         /// </summary>
-        void Awake()
+        void RestoreSavedState()
         {
             var rawPortAndEnabledState = PlayerPrefs.GetString(PlayerPrefKeys.VmcStreamingSettings);
             Debug.Log($"Read VMC state from PlayerPrefs[{PlayerPrefKeys.VmcStreamingSettings}]: {rawPortAndEnabledState}");
@@ -94,6 +94,8 @@ namespace CytaZo
         void OnEnable()
         {
             Debug.Log("OnEnable VMCStreaming Manager");
+            // Here rather than in Awake: SetPortAndEnabled needs the component enabled.
+            RestoreSavedState();
 
             _subscriptions = new CompositeDisposable();
 

@@ -25,9 +25,12 @@ namespace CytaZo.UI
 
       // Pose elements are built once, from the first emission only; later emissions just update
       // them through UpdateButtons, so a button missing from that first list is logged as an error
-      // and never shown.
+      // and never shown. Wheel buttons are left out while AtlanticWheels is off, as capturing them
+      // is refused then (PoseStateManager) and no panel shows them.
       PoseState.GloveButtonStates(glove)
         .ObserveOn(Main.MainContext)
+        .Select(x => x.Where(button => FeatureFlagsManager.Flags.Value.AtlanticWheels ||
+          !ControllerInputState.WheelButtons.Contains(button.ButtonDisplayData.Button)))
         .Do((captureStates) =>
         {
           // Initialise

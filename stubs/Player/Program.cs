@@ -4,8 +4,9 @@
 //   dotnet run --project stubs/Player [-- --product "<product name>"] [--platform Android]
 //                                     [--scene retargeting]  (part 003's tools; default: the app)
 //
-// Commands: screen | click <name or text> | set <name or text> <value> |
-//           choose <name or text> <item> | key <KeyCode> | wait <frames> | quit
+// Commands: screen | click <name or text> | hold <name or text> <frames> |
+//           set <name or text> <value> | choose <name or text> <item> | key <KeyCode> |
+//           wait <frames> | quit
 // An element is named by its name, its text ("quoted" when it has spaces) or .its-class.
 using System;
 using System.Collections.Concurrent;
@@ -84,6 +85,10 @@ namespace CytaZo.Player
                     return 0;
                 case "click":
                     if (!PlayerLoopHost.Click(Element(scene, rest))) Console.WriteLine("! not clickable: " + rest);
+                    return 0;
+                case "hold":
+                    var held = Element(scene, FirstWord(rest, out var frames));
+                    if (!PlayerLoopHost.Hold(held, int.Parse(frames))) Console.WriteLine("! not clickable: " + rest);
                     return 0;
                 case "set":
                     Set(ScreenText.Field(scene.Roots, FirstWord(rest, out var value).Trim('"'))

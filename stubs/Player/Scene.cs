@@ -3,6 +3,7 @@
 // first in the Script Execution Order.
 using System.Collections.Generic;
 using System.Reflection;
+using CytaZo.CompanionApp.Models;
 using CytaZo.Pipeline;
 using CytaZo.UI;
 using UnityEngine;
@@ -50,7 +51,20 @@ namespace CytaZo.Player
             ui.AddComponent<FPSGraph>();
 
             new GameObject("Bluetooth").AddComponent<BleManager>();
-            new GameObject("OpenGloves").AddComponent<OpenGloveManager>();
+            // OpenGloves slider settings: the sliders run 0..1 (SliderCalculator's angle ranges), as
+            // do the driver's flexion and splay (REV_G's splay is capped at 1), and InputData's example
+            // sends an index splay of 0.8 as 0.8 before the curl fade (a 0..1 splay range): so every
+            // scale is 1, every offset 0 and each finger's splay range 0..1. The pinch and pinky-touch
+            // presets replace the sliders while those are held; the code gives no numbers, so each is
+            // the thumb curled across to the half-curled index, or to the curled pinky.
+            var sliderSettings = new OpenGloveSliderSettings(1, 1, 1, 1, 1, 1, 0, 0, 0, 1, 0, 1, 0, 1, 0, 1, 0, 1);
+            var openGloves = new GameObject("OpenGloves").AddComponent<OpenGloveManager>();
+            Set(openGloves, "_sliderSettingsReality", sliderSettings);
+            Set(openGloves, "_sliderSettingsRevG", sliderSettings);
+            openGloves.IndexTouchSliderValues = new SliderValues(thumbBend1: 0.5f, thumbBend2: 0.4f, thumbBend3: 0.3f, thumbSplay: 0.5f,
+                indexBend1: 0.5f, indexBend2: 0.5f, indexBend3: 0.3f);
+            openGloves.PinkyTouchSliderValues = new SliderValues(thumbBend1: 0.9f, thumbBend2: 0.5f, thumbBend3: 0.3f, thumbSplay: 0.9f,
+                pinkyBend1: 0.7f, pinkyBend2: 0.6f, pinkyBend3: 0.4f);
             new GameObject("SteamVR Trackers").AddComponent<TrackerManager>();
             new GameObject("VMC Streaming").AddComponent<VmcStreaming>();
             // Clap tuning, within its [Range]s, for frames at the gloves' 60 Hz with the accelerometer
@@ -79,6 +93,60 @@ namespace CytaZo.Player
             var hands = new GameObject("Hands").AddComponent<HandArticulationApplicator>();
             Set(hands, "_leftHand", leftHand);
             Set(hands, "_rightHand", rightHand);
+            // Its tooltip: the production settings are OpenGloveManager's.
+            Set(hands, "_sliderSettings", sliderSettings);
+
+            // The developer view of the articulation lookup's cells, the fingertips and the
+            // capacitances, drawn under each hand rig, all three on. Its cell prefabs are assets,
+            // kept under an inactive holder. The capacitance cells plot three sensors of each digit
+            // (ArticulationUtils' bend sensors) as a point; the code names none.
+            var prefabs = new GameObject("Debug Cell Prefabs");
+            prefabs.SetActive(false);
+            var articulationCell = new GameObject("ArticulationDebugCell");
+            articulationCell.transform.parent = prefabs.transform;
+            articulationCell.AddComponent<MeshRenderer>();
+            var articulationCellPrefab = articulationCell.AddComponent<ArticulationDebugCell>();
+            Set(articulationCellPrefab, "_min", Color.blue);
+            Set(articulationCellPrefab, "_max", Color.red);
+            Set(articulationCellPrefab, "_countForMaxColor", 60);
+            var capacitanceCell = new GameObject("CapacitanceDebugCell");
+            capacitanceCell.transform.parent = prefabs.transform;
+            capacitanceCell.AddComponent<MeshRenderer>();
+            var capacitanceCellPrefab = capacitanceCell.AddComponent<CapacitanceDebugCell>();
+            var debug = new GameObject("Articulation And Capacitances Debug").AddComponent<ArticulationAndCapacitancesDebugVisualiser>();
+            Set(debug, "_shouldDrawCells", true);
+            Set(debug, "_shouldShowTipPositions", true);
+            Set(debug, "_shouldDrawCapacitances", true);
+            Set(debug, "_articulationCellPrefab", articulationCellPrefab);
+            Set(debug, "_capacitanceCellPrefab", capacitanceCellPrefab);
+            Set(debug, "_sensorsIndicesToDisplay", new List<UnityEngine.Vector3Int> { new(0, 1, 2), new(9, 10, 11), new(13, 14, 15), new(20, 21, 22), new(25, 26, 28) });
+            Set(debug, "_handsAndTips", SerializableDictionary<Handedness, HandAndTips>.FromDictionary(new Dictionary<Handedness, HandAndTips>
+            {
+                { Handedness.LEFT, DebugHand(leftHand, Handedness.LEFT) },
+                { Handedness.RIGHT, DebugHand(rightHand, Handedness.RIGHT) },
+            }));
+        }
+
+        /// <summary>
+        /// A hand rig's debug containers and a sphere for each fingertip, under the rig.
+        /// </summary>
+        private static HandAndTips DebugHand(GameObject rig, Handedness handedness)
+        {
+            GameObject Child(string name)
+            {
+                var child = new GameObject(name);
+                child.transform.parent = rig.transform;
+                return child;
+            }
+
+            var tips = new Dictionary<Bone, GameObject>();
+            foreach (var tip in new[] { Bone.ThumbTip, Bone.IndexTip, Bone.MiddleTip, Bone.RingTip, Bone.LittleTip })
+                tips[tip] = Child(tip + " Sphere");
+            return new HandAndTips
+            {
+                Hand = rig, Handedness = handedness, TipSpheres = SerializableDictionary<Bone, GameObject>.FromDictionary(tips),
+                CellContainer = Child("Articulation Cells"), CapacitancesContainer = Child("Capacitance Cells"),
+            };
         }
 
         /// <summary>

@@ -10,9 +10,10 @@ namespace CytaZo.Player
     public static class ScreenText
     {
         /// <summary>
-        /// One line per shown element: type, #name, .classes, its text and its value. Elements
-        /// hidden by display:none, visibility or the project's "display-hidden" class (a
-        /// stylesheet rule) are left out with their children.
+        /// One line per shown element: type, #name, .classes, its text, its value, and its offset if
+        /// it is moved (@ x,y, e.g. a joystick reticule). Elements hidden by display:none,
+        /// visibility or the project's "display-hidden" class (a stylesheet rule) are left out with
+        /// their children.
         /// </summary>
         public static string Print(IEnumerable<VisualElement> roots)
         {
@@ -30,6 +31,8 @@ namespace CytaZo.Player
             if (Text(e) is { Length: > 0 } t) line.Append(" \"").Append(Shorten(t.Replace("\n", " "))).Append('"');
             if (Value(e) is string v) line.Append(" = ").Append(v);
             if (e is DropdownField d) line.Append(" [").Append(string.Join(" | ", d.choices)).Append(']');
+            var p = e.transform.position;
+            if (p.x != 0 || p.y != 0) line.Append(System.FormattableString.Invariant($" @ {p.x:0.#;-0.#;0},{p.y:0.#;-0.#;0}"));
             if (!e.enabledInHierarchy) line.Append(" (disabled)");
             text.AppendLine(line.ToString());
             foreach (var child in e.Children()) Print(child, depth + 1, text);
@@ -61,11 +64,12 @@ namespace CytaZo.Player
 
         /// <summary>
         /// The first shown element, in screen order, whose name or text is the given one, or, for
-        /// ".class", that has the class (an icon without text is known by its icon class).
+        /// ".class" (or ".class.other"), that has the classes (an icon without text is known by its
+        /// icon class).
         /// </summary>
         public static VisualElement Find(IEnumerable<VisualElement> roots, string nameOrText) =>
             roots.SelectMany(All).FirstOrDefault(e => e.name == nameOrText || Text(e) == nameOrText
-                || nameOrText.StartsWith(".") && e.ClassListContains(nameOrText.Substring(1)));
+                || nameOrText.StartsWith(".") && nameOrText.Substring(1).Split('.').All(e.ClassListContains));
 
         /// <summary>
         /// The dropdown given by its name, or by the text of a label shown before it (its caption).

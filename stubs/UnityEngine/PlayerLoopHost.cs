@@ -149,6 +149,15 @@ namespace UnityEngine
         // Returns false, doing nothing, when the element is not in a panel or is disabled.
         public static bool Click(UIElements.VisualElement element) => UIElements.PanelHost.Click(element);
 
+        // The mouse pressed on a UI element and held while the frames run, then released over it
+        // (a Button's clicked, as a click). Returns false, as Click does.
+        public static bool Hold(UIElements.VisualElement element, int frames)
+        {
+            if (!UIElements.PanelHost.Press(element)) return false;
+            RunFrames(frames);
+            return UIElements.PanelHost.Release(element);
+        }
+
         // Saves PlayerPrefs, then destroys every object (OnDisable/OnDestroy), as Unity does on quit.
         public static void Shutdown()
         {

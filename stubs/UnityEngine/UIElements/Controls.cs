@@ -125,11 +125,21 @@ namespace UnityEngine.UIElements
     {
         public DropdownField() { }
 
-        // The format callbacks only change how Unity draws the choice; nothing is drawn here.
+        private readonly Func<string, string> _formatSelectedValueCallback;
+
+        // Unity formats the shown value with the callback each time the value is set (also
+        // without notify, and at the default index); nothing is drawn here, but it is called.
         public DropdownField(List<string> choices, int defaultIndex, Func<string, string> formatSelectedValueCallback = null)
         {
+            _formatSelectedValueCallback = formatSelectedValueCallback;
             this.choices = choices;
             index = defaultIndex;
+        }
+
+        public override void SetValueWithoutNotify(string newValue)
+        {
+            base.SetValueWithoutNotify(newValue);
+            _formatSelectedValueCallback?.Invoke(newValue);
         }
 
         public List<string> choices { get; set; } = new();

@@ -152,13 +152,20 @@ namespace UnityEngine.UIElements
 
         // A mouse click on the element, as Unity's input delivers it: focus moves to the nearest
         // focusable element, then PointerDownEvent, PointerUpEvent and ClickEvent go to it.
-        internal static bool Click(VisualElement element)
+        internal static bool Click(VisualElement element) => Press(element) && Release(element);
+
+        internal static bool Press(VisualElement element)
         {
             if (element?.panel == null || !element.enabledInHierarchy) return false;
             var focus = element;
             while (focus != null && !focus.focusable) focus = focus.parent;
             element.focusController.SetFocus(focus);
             element.SendEvent(new PointerDownEvent { button = 0 });
+            return true;
+        }
+
+        internal static bool Release(VisualElement element)
+        {
             element.SendEvent(new PointerUpEvent { button = 0 });
             element.SendEvent(new ClickEvent { button = 0 });
             return true;

@@ -29,6 +29,7 @@ namespace UnityEngine.UIElements
         internal Length Value;
         internal bool IsSet;
         public StyleLength(Length v) { Value = v; IsSet = true; }
+        public Length value => Value;
         public static implicit operator StyleLength(float v) => new(new Length(v));
         public static implicit operator StyleLength(Length v) => new(v);
     }
