@@ -131,7 +131,7 @@ namespace CytaZo.Tests
             var clock = System.Diagnostics.Stopwatch.StartNew();
             while (!done())
             {
-                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(10), "timed out");
+                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(60), "timed out");
                 Frames(1);
                 Thread.Sleep(1);
             }

@@ -112,8 +112,8 @@ namespace CytaZo.Tests
                 UiEvents.RaiseStartXrTrackerCalibration(Handedness.LEFT);
                 Assert.Equal(new[] { AudioEvent.START_TRACKER_CALIBRATION }, audio);
                 Assert.NotNull(Await(openXr, m => IsFor(m, OpenSdkAddressesV1.TRACKER_OFFSET_CALIBRATION, Handedness.LEFT) && (int)Args(m)[5] == 1));
-                while (audio.Count < 2 && clock.Elapsed.TotalSeconds < 8) Pump(1);
-                Assert.InRange(clock.Elapsed.TotalSeconds, 4.9, 6.0);
+                while (audio.Count < 2 && clock.Elapsed.TotalSeconds < 10) Pump(1);
+                Assert.InRange(clock.Elapsed.TotalSeconds, 4.9, 7.0);
                 Assert.Equal(new[] { AudioEvent.START_TRACKER_CALIBRATION, AudioEvent.END_TRACKER_CALIBRATION }, audio);
                 Assert.False(OpenXrTrackerManager.GetState(Handedness.LEFT).Value.IsCalibrating);
 

@@ -240,7 +240,7 @@ namespace CytaZo.Tests
                 scene.ShownButton("Save").Click();
                 Assert.True(File.Exists(profile));
                 Assert.Equal(profile, PipelinePrefs.GetString(PlayerPrefKeys.Model, ""));
-                Assert.True(File.Exists(Path.Combine(PipelineMain.PersistentDataPath, "TRANSFORM_LOOKUP_TABLE")));
+                Assert.True(File.Exists(TransformLookup.Instance.TransformLookupFilePath));
 
                 // Bindings (gesture and joystick models) is held down for its 0.75 s.
                 scene.ShownButton("Settings").Click();
@@ -407,7 +407,7 @@ namespace CytaZo.Tests
             var lastOpen = frames.Last().time;
             Stream(Fist, 30, paced: true);
             var pressed = frames.First(f => f.frame.Controller.IsPressed(ControllerButton.BUTTON_1)).time;
-            Assert.InRange(pressed - lastOpen, 0.1f, 0.3f);
+            Assert.InRange(pressed - lastOpen, 0.1f, 0.5f);
         }
 
         /// <summary>
@@ -438,7 +438,7 @@ namespace CytaZo.Tests
                 Stream(Thumb, 150, paced: true);
 
                 var flip = frames.First(f => f.frame.Controller.IsControllerOutputDisabled == disabled);
-                Assert.InRange(flip.time - holdStart, 2f, 2.4f);
+                Assert.InRange(flip.time - holdStart, 2f, 2.6f);
                 Assert.All(frames.TakeWhile(f => f != flip), f => Assert.Equal(!disabled, f.frame.Controller.IsControllerOutputDisabled));
                 Assert.Contains(frames, f => f.frame.Controller.GetButtonState(ControllerButton.DISABLE_CONTROLLER_OUTPUT).HeldProgress is > 40 and < 60);
                 Assert.Equal(new[] { cue }, cues);

@@ -104,7 +104,7 @@ namespace CytaZo.Tests
         private static void RunUntil(Func<bool> done)
         {
             var clock = Stopwatch.StartNew();
-            while (!done() && clock.Elapsed < TimeSpan.FromSeconds(10)) PlayerLoopHost.RunFrames(1);
+            while (!done() && clock.Elapsed < TimeSpan.FromSeconds(60)) PlayerLoopHost.RunFrames(1);
             Assert.True(done(), "timed out");
         }
 

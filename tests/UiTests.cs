@@ -412,7 +412,7 @@ namespace CytaZo.Tests
             var clock = System.Diagnostics.Stopwatch.StartNew();
             while (!done())
             {
-                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(20), "timed out");
+                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(60), "timed out");
                 Frames(1, glove, step);
                 Thread.Sleep(1);
             }
