@@ -11,7 +11,6 @@ using CytaZo.Player;
 using R3;
 using UnityEngine.UIElements;
 using Xunit;
-using PipelinePrefs = CytaZo.Pipeline.PlayerPrefs;
 using PlayerLoopHost = UnityEngine.PlayerLoopHost;
 using UnityPrefs = UnityEngine.PlayerPrefs;
 
@@ -116,9 +115,7 @@ namespace CytaZo.Tests
         public App(string productName)
         {
             PlayerLoopHost.Reset();
-            ClearPrefs();
-            UnityPrefs.SetInt(PlayerPrefKeys.AcknowledgedAnalytics, 1);
-            UnityPrefs.SetInt(PlayerPrefKeys.AcknowledgedEULA, 1);
+            TestSetup.ClearPrefs(onboarded: true);
             PlayerLoopHost.ProductName = productName;
             Scene.Load();
             Frames(5);
@@ -126,16 +123,11 @@ namespace CytaZo.Tests
 
         public void Frames(int count) => PlayerLoopHost.RunFrames(count, paced: false);
 
-        public void FramesUntil(Func<bool> done)
+        public void FramesUntil(Func<bool> done) => TestSetup.Until(done, () =>
         {
-            var clock = System.Diagnostics.Stopwatch.StartNew();
-            while (!done())
-            {
-                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(60), "timed out");
-                Frames(1);
-                Thread.Sleep(1);
-            }
-        }
+            Frames(1);
+            Thread.Sleep(1);
+        });
 
         public void Click(string nameOrText)
         {
@@ -171,18 +163,11 @@ namespace CytaZo.Tests
             }
         }
 
-        private static void ClearPrefs()
-        {
-            UnityPrefs.DeleteAll();
-            UnityPrefs.Save();
-            PipelinePrefs.DeleteAll();
-        }
-
         public void Dispose()
         {
             PlayerLoopHost.Shutdown();
             PlayerLoopHost.Reset();
-            ClearPrefs();
+            TestSetup.ClearPrefs();
         }
     }
 }

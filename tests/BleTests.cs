@@ -95,22 +95,13 @@ namespace CytaZo.Tests
     internal sealed class BleApp : IDisposable
     {
         public readonly IReadOnlyList<GloveDevice> Gloves;
-        private readonly List<Action> _undo = new();
 
         public BleApp(bool android, params string[] frames)
         {
             PlayerLoopHost.Reset();
             Main.SetAndroidMode(android);
             Gloves = GloveDevice.Parse(frames);
-            foreach (var glove in Gloves)
-            {
-                var windows = new wclBluetooth.SimulatedGlovePeripheral(glove);
-                var phone = new BluetoothLEHardwareInterfaceSimulation.SimulatedGlovePeripheral(glove);
-                wclBluetooth.SimulatedPeripherals.Add(windows);
-                BluetoothLEHardwareInterfaceSimulation.SimulatedPeripherals.Add(phone);
-                _undo.Add(() => wclBluetooth.SimulatedPeripherals.Remove(windows));
-                _undo.Add(() => BluetoothLEHardwareInterfaceSimulation.SimulatedPeripherals.Remove(phone));
-            }
+            foreach (var glove in Gloves) BleDevices.SimulatedPeripherals.Add(glove);
             PlayerLoopHost.ProductName = "XR Train";
             new Scene().Load();
         }
@@ -126,25 +117,15 @@ namespace CytaZo.Tests
 
         public void Frames(int count) => PlayerLoopHost.RunFrames(count);
 
-        public void FramesUntil(Func<bool> done)
-        {
-            var clock = System.Diagnostics.Stopwatch.StartNew();
-            while (!done())
-            {
-                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(60), "timed out");
-                PlayerLoopHost.RunFrames(1);
-            }
-        }
+        public void FramesUntil(Func<bool> done) => TestSetup.Until(done);
 
         public void Dispose()
         {
             PipelineMain.Destroy();
             PlayerLoopHost.Reset();
-            _undo.ForEach(undo => undo());
+            foreach (var glove in Gloves) BleDevices.SimulatedPeripherals.Remove(glove);
             Main.SetAndroidMode(false);
-            UnityEngine.PlayerPrefs.DeleteAll();
-            UnityEngine.PlayerPrefs.Save();
-            CytaZo.Pipeline.PlayerPrefs.DeleteAll();
+            TestSetup.ClearPrefs();
         }
     }
 }

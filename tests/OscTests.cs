@@ -57,7 +57,7 @@ namespace CytaZo.Tests
                 // Each sending mode is entered from one that sends nothing, so whatever reaches the
                 // other port was sent there.
                 foreach (var (mode, port, other) in new[] { (ConnectionMode.OPENXR, openXr, openSdk), (ConnectionMode.STEAMVR, null, null),
-                             (ConnectionMode.OPENSDK, openSdk, openXr), (ConnectionMode.ALL, null, null) })
+                             (ConnectionMode.OPENSDK, openSdk, openXr) })
                 {
                     UiEvents.RaiseConnectionModeChanged(mode);
                     Assert.Equal((int)mode, PlayerPrefs.GetInt(PlayerPrefKeys.ConnectionType));

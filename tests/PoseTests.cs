@@ -79,12 +79,7 @@ namespace CytaZo.Tests
         /// <summary>The left panel's output (ButtonOutput, ScalarButton) showing the icon.</summary>
         private static VisualElement Output(App app, string icon) => Shown(app, ".button-output." + icon).parent;
 
-        private static PoseControllerButton Pose(ControllerButton button)
-        {
-            PoseControllerButton pose = null;
-            using (PoseState.State.Take(1).Subscribe(s => pose = s.Item1.GetPoseState(Left, button))) { }
-            return pose;
-        }
+        private static PoseControllerButton Pose(ControllerButton button) => TestSetup.Pose(Left, button);
 
         private void Bind(ProfileGloveButton button, Func<int, float> pose)
         {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using CytaZo.Retargeting;
@@ -101,13 +100,6 @@ namespace CytaZo.Tests
             return (retargetter, left, right, constraints);
         }
 
-        private static void RunUntil(Func<bool> done)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!done() && clock.Elapsed < TimeSpan.FromSeconds(60)) PlayerLoopHost.RunFrames(1);
-            Assert.True(done(), "timed out");
-        }
-
         private static AnimationGenerator AddGenerator(GameObject retargetter, string name, params Slider[] poses)
         {
             var go = new GameObject("Generator");
@@ -173,7 +165,7 @@ namespace CytaZo.Tests
                 File.Delete(file);
                 generator.gameObject.SetActive(true);
 
-                RunUntil(() => File.Exists(file));
+                TestSetup.Until(() => File.Exists(file));
 
                 // Ended closed: the index finger's joints carry the fist.
                 Assert.Equal(Quaternion.Euler(80f, 0f, 0f).ToString(), left.Bone("index_03_l").localRotation.ToString());
@@ -286,8 +278,8 @@ namespace CytaZo.Tests
             var generator = AddGenerator(retargetter, "Wild", wild, wild);
             generator.gameObject.SetActive(true);
 
-            RunUntil(() => generator.currentHandAnimationSequence.isRunning);
-            RunUntil(() => !generator.runAnimationSequence);
+            TestSetup.Until(() => generator.currentHandAnimationSequence.isRunning);
+            TestSetup.Until(() => !generator.runAnimationSequence);
 
             // Default limits: finger bend1 -0.3..1, bend2 0..1, splay held at 0.3, twist at 0; thumb 0..1.
             foreach (var hand in retargetter.GetComponents<RetargetHand>())

@@ -290,7 +290,7 @@ namespace CytaZo.Tests
             {
                 scene.ShownButton("Settings").Click();
                 var mode = scene.Shown<SettingsPanel>().Q<DropdownField>(null, "tracker-container");
-                Assert.Equal(new[] { "OPENXR", "STEAMVR", "OPENSDK", "ALL" }, mode.choices);
+                Assert.Equal(new[] { "OPENXR", "STEAMVR", "OPENSDK" }, mode.choices);
                 Assert.Equal("OPENXR", mode.value);
                 Assert.NotNull(scene.Shown<OpenXrTrackerOptions>());
                 Assert.Null(scene.Shown<SteamVrTrackerSettings>());
@@ -309,7 +309,7 @@ namespace CytaZo.Tests
                 using var android = new UiScene("XR Train");
                 android.ShownButton("Settings").Click();
                 var mode = android.Shown<SettingsPanel>().Q<DropdownField>(null, "tracker-container");
-                Assert.Equal(new[] { "OPENXR", "OPENSDK", "ALL" }, mode.choices);
+                Assert.Equal(new[] { "OPENXR", "OPENSDK" }, mode.choices);
             }
             finally
             {
@@ -352,12 +352,7 @@ namespace CytaZo.Tests
             _productName = productName;
             _analytics = analytics;
             PlayerLoopHost.Reset();
-            ClearPrefs();
-            if (onboarded)
-            {
-                UnityPrefs.SetInt(PlayerPrefKeys.AcknowledgedAnalytics, 1);
-                UnityPrefs.SetInt(PlayerPrefKeys.AcknowledgedEULA, 1);
-            }
+            TestSetup.ClearPrefs(onboarded);
             Load();
         }
 
@@ -385,13 +380,6 @@ namespace CytaZo.Tests
             Load();
         }
 
-        private static void ClearPrefs()
-        {
-            UnityPrefs.DeleteAll();
-            UnityPrefs.Save();
-            PipelinePrefs.DeleteAll();
-        }
-
         public void Frames(int count, ProfileGlove? glove = null, float step = 1f / 60)
         {
             for (var i = 0; i < count; i++)
@@ -407,16 +395,11 @@ namespace CytaZo.Tests
             }
         }
 
-        public void FramesUntil(Func<bool> done, ProfileGlove? glove = null, float step = 1f / 60)
+        public void FramesUntil(Func<bool> done, ProfileGlove? glove = null, float step = 1f / 60) => TestSetup.Until(done, () =>
         {
-            var clock = System.Diagnostics.Stopwatch.StartNew();
-            while (!done())
-            {
-                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(60), "timed out");
-                Frames(1, glove, step);
-                Thread.Sleep(1);
-            }
-        }
+            Frames(1, glove, step);
+            Thread.Sleep(1);
+        });
 
         public static bool IsHidden(VisualElement e)
         {
@@ -460,12 +443,8 @@ namespace CytaZo.Tests
             Frames(1);
         }
 
-        public PoseCaptureStatus PoseStatus(ProfileGlove glove, ControllerButton button)
-        {
-            var status = PoseCaptureStatus.UNKNOWN;
-            using (PoseState.State.Take(1).Subscribe(s => status = s.Item1.GetPoseState(glove, button).Status)) { }
-            return status;
-        }
+        public PoseCaptureStatus PoseStatus(ProfileGlove glove, ControllerButton button) =>
+            TestSetup.Pose(glove, button)?.Status ?? PoseCaptureStatus.UNKNOWN;
 
         public PoseCaptureStatus ArticulationStatus(ProfileGlove glove, string clip)
         {
@@ -479,7 +458,7 @@ namespace CytaZo.Tests
         {
             PipelineMain.Destroy();
             PlayerLoopHost.Reset();
-            ClearPrefs();
+            TestSetup.ClearPrefs();
         }
     }
 
@@ -497,7 +476,7 @@ namespace CytaZo.Tests
     /// A Reality glove in Bluetooth range until disposed: it advertises, reports its battery (read
     /// and notified) and its device information, as the glove's firmware does.
     /// </summary>
-    internal sealed class SimulatedGlove : wclBluetooth.ISimulatedPeripheral, IDisposable
+    internal sealed class SimulatedGlove : BleDevices.ISimulatedPeripheral, IDisposable
     {
         private static readonly Guid BatteryService = Sig(0x180F), BatteryLevel = Sig(0x2A19);
         private static readonly Guid DeviceInformation = Sig(0x180A);
@@ -510,10 +489,10 @@ namespace CytaZo.Tests
             Address = address;
             Name = name;
             _battery = battery;
-            wclBluetooth.SimulatedPeripherals.Add(this);
+            BleDevices.SimulatedPeripherals.Add(this);
         }
 
-        public void Dispose() => wclBluetooth.SimulatedPeripherals.Remove(this);
+        public void Dispose() => BleDevices.SimulatedPeripherals.Remove(this);
 
         public long Address { get; }
         public string Name { get; }

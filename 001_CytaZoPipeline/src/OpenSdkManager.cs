@@ -33,7 +33,7 @@ namespace CytaZo.Pipeline
 
                 if (openSdk)
                 {
-                    // Only OPENXR and OPENSDK get here; every other mode switches all three off.
+                    // Only OPENXR and OPENSDK get here; STEAMVR switches all three off.
                     int port = connectionMode switch
                     {
                         ConnectionMode.OPENXR => OpenSdkClient.OPEN_XR_PORT,

@@ -7,7 +7,6 @@ namespace CytaZo
         /// </summary>
         OPENXR,
         STEAMVR,
-        OPENSDK,
-        ALL
+        OPENSDK
     };
 }

@@ -333,7 +333,7 @@ namespace CytaZo.UI
                 .Subscribe(mode =>
                 {
                     // OPENXR and OPENSDK share the OpenXR options, STEAMVR shows the SteamVR
-                    // options, and any other mode shows neither.
+                    // options.
                     _openXrContainer.SetDisplay(mode is ConnectionMode.OPENXR or ConnectionMode.OPENSDK);
                     _steamVrContainer.SetDisplay(mode == ConnectionMode.STEAMVR);
                     // WithoutNotify stops this update from firing the ChangeEvent above and

@@ -1,12 +1,13 @@
 // Stand-in for the plugin's static BluetoothLEHardwareInterface: only the members BleAndroid and
 // BleRealityGloveAndroid call. UUIDs are strings in any Guid format (the plugin's own callbacks
 // give the full lower-case form); callbacks come on the main thread (the thread that called
-// Initialise), as the plugin's messages do, or at once when there is no main thread.
+// Initialise), as the plugin's messages do, or at once when there is no main thread. The
+// peripherals are those in BleDevices.SimulatedPeripherals (stubs/SimulatedGlove).
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using BluetoothLEHardwareInterfaceSimulation;
+using BleDevices;
 
 public static class BluetoothLEHardwareInterface
 {
@@ -46,7 +47,7 @@ public static class BluetoothLEHardwareInterface
             if (wanted is { Count: > 0 } && !wanted.Any(peripheral.Services.ContainsKey)) continue;
             Post(() =>
             {
-                if (s_scanning) action?.Invoke(peripheral.Address, peripheral.Name);
+                if (s_scanning) action?.Invoke(Address(peripheral), peripheral.Name);
             });
         }
     }
@@ -60,7 +61,7 @@ public static class BluetoothLEHardwareInterface
     public static void ConnectToPeripheral(string name, Action<string> connectAction, Action<string, string> serviceAction,
         Action<string, string, string> characteristicAction, Action<string> disconnectAction = null)
     {
-        var peripheral = SimulatedPeripherals.Find(name);
+        var peripheral = Find(name);
         if (peripheral == null) return;
         lock (Connected) Connected[name] = peripheral;
         DisconnectActions[name] = disconnectAction;
@@ -126,6 +127,13 @@ public static class BluetoothLEHardwareInterface
     {
         lock (Connected) return Connected.TryGetValue(address, out var peripheral) ? peripheral : null;
     }
+
+    // Android writes an address as text, most significant byte first: "C0:FF:EE:00:00:01".
+    private static string Address(ISimulatedPeripheral peripheral) =>
+        string.Join(":", Enumerable.Range(0, 6).Select(i => ((peripheral.Address >> (40 - 8 * i)) & 0xFF).ToString("X2")));
+
+    private static ISimulatedPeripheral Find(string address) =>
+        SimulatedPeripherals.All.FirstOrDefault(p => string.Equals(Address(p), address, StringComparison.OrdinalIgnoreCase));
 
     private static string Uuid(Guid uuid) => uuid.ToString("D");
 

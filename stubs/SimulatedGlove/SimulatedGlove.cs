@@ -22,7 +22,7 @@ using Google.Protobuf;
 
 namespace BleDevices
 {
-    public sealed class SimulatedGlove
+    public sealed class SimulatedGlove : ISimulatedPeripheral
     {
         public const string FramesSetting = "SIMULATED_GLOVE_FRAMES";
 
@@ -70,9 +70,6 @@ namespace BleDevices
 
         /// <summary>The 48-bit device address, C0:FF:EE:00:00:01 for the file's first glove.</summary>
         public long Address { get; }
-
-        /// <summary>The address as Android writes it.</summary>
-        public string AddressText => string.Join(":", Enumerable.Range(0, 6).Select(i => ((Address >> (40 - 8 * i)) & 0xFF).ToString("X2")));
 
         public IReadOnlyDictionary<Guid, IReadOnlyList<Guid>> Services { get; } = new Dictionary<Guid, IReadOnlyList<Guid>>
         {

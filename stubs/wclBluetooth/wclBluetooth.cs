@@ -1,12 +1,13 @@
 // Stand-in for wclBluetooth's Bluetooth LE classes (wclBluetoothManager, wclBluetoothRadio,
 // wclGattClient and their types) and wclCommon's message processing setting: only the members
 // BleWindows and BleRealityGloveWindows call. Results are WCL-style int codes, 0 for success.
-// Discovery reports the peripherals in SimulatedPeripherals; events are raised on a worker
-// thread, as with asynchronous message processing.
+// Discovery reports the peripherals in BleDevices.SimulatedPeripherals (stubs/SimulatedGlove);
+// events are raised on a worker thread, as with asynchronous message processing.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using BleDevices;
 
 namespace wclCommon
 {
@@ -165,7 +166,7 @@ namespace wclBluetooth
 
         public int GetRemoteConnectedStatus(long address, out bool connected)
         {
-            connected = SimulatedPeripherals.IsConnected(address);
+            connected = wclGattClient.IsConnected(address);
             return SimulatedPeripherals.Find(address) == null ? wclErrors.WCL_E_BLUETOOTH_DEVICE_NOT_FOUND : wclErrors.WCL_E_SUCCESS;
         }
     }
@@ -181,6 +182,25 @@ namespace wclBluetooth
 
         public long Address { get; set; }
 
+        // Addresses with an open GATT connection, which the radio reports as connected.
+        private static readonly Dictionary<long, int> Connections = new();
+
+        private static void SetConnected(long address, bool connected)
+        {
+            lock (Connections)
+            {
+                Connections.TryGetValue(address, out var count);
+                count += connected ? 1 : -1;
+                if (count > 0) Connections[address] = count;
+                else Connections.Remove(address);
+            }
+        }
+
+        internal static bool IsConnected(long address)
+        {
+            lock (Connections) return Connections.ContainsKey(address);
+        }
+
         public event wclClientConnectionConnectEvent OnConnect;
         public event wclClientConnectionDisconnectEvent OnDisconnect;
         public event wclGattCharacteristicChangedEvent OnCharacteristicChanged;
@@ -194,7 +214,7 @@ namespace wclBluetooth
             var peripheral = SimulatedPeripherals.Find(Address);
             if (peripheral == null) return wclErrors.WCL_E_BLUETOOTH_DEVICE_NOT_FOUND;
             _peripheral = peripheral;
-            SimulatedPeripherals.SetConnected(Address, true);
+            SetConnected(Address, true);
             Task.Run(() => OnConnect?.Invoke(this, wclErrors.WCL_E_SUCCESS));
             return wclErrors.WCL_E_SUCCESS;
         }
@@ -208,7 +228,7 @@ namespace wclBluetooth
                 _subscriptions.Clear();
             }
             _peripheral = null;
-            SimulatedPeripherals.SetConnected(Address, false);
+            SetConnected(Address, false);
             OnDisconnect?.Invoke(this, wclErrors.WCL_E_SUCCESS);
             return wclErrors.WCL_E_SUCCESS;
         }
