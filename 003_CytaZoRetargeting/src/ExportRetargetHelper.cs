@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json;
 using UnityEngine;
 
 namespace CytaZo.Retargeting
@@ -76,7 +78,8 @@ namespace CytaZo.Retargeting
 
         /// <summary>
         /// gloveType must be a key of RevisionNameLookup, otherwise the dictionary indexer throws
-        /// before any hand is processed.
+        /// before any hand is processed. The data is written as JSON to
+        /// "<persistent data path>/<characterName> retarget.json".
         /// </summary>
         public void Export(string characterName, GloveType gloveType, List<TargetTransform> leftTtList, List<TargetTransform> rightTtList, SerializableDictionary<string, string> jointLookup)
         {
@@ -89,6 +92,9 @@ namespace CytaZo.Retargeting
             handEngineData.Right = new List<HandEngineRetargetProfile>();
             handEngineData.Right = LoadHand(rightTtList, handEngineData.Right, jointLookup, "Right");
             
+            string file = Path.Combine(Application.persistentDataPath, characterName + " retarget.json");
+            File.WriteAllText(file, JsonConvert.SerializeObject(handEngineData, Formatting.Indented));
+            Debug.Log("Retarget export written: " + file);
         }
 
         /// <summary>

@@ -4,7 +4,7 @@
 // own script, RetargetingSteps, takes the steps a user takes in the editor, each once the one
 // before has done its work: the generator runs its sequence (PoseCapture writes the lookup table),
 // then LookupIK is switched on and the fingertip targets are moved to a pose the hand can reach,
-// then the exporter builds its data, which is written to a file. It logs what each step made.
+// then the exporter writes its export. It logs what each step made.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,7 +12,6 @@ using System.Linq;
 using System.Reflection;
 using CytaZo.Retargeting;
 using CytaZo.RigControl;
-using Newtonsoft.Json;
 using UnityEngine;
 
 namespace CytaZo.Player
@@ -235,12 +234,6 @@ namespace CytaZo.Player
                     return;
                 case Step.Export:
                     exporter.ExportRetarget();
-                    // What the export built, kept by the exporter's helper (the code writes no file).
-                    var data = ((ExportRetargetHelper)typeof(RetargetCharacterExporter)
-                        .GetField("m_ExportTargetTransformHelper", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(exporter)).handEngineData;
-                    string file = Path.Combine(Application.persistentDataPath, exporter.transform.root.name + " retarget.json");
-                    File.WriteAllText(file, JsonConvert.SerializeObject(data, Formatting.Indented));
-                    Debug.Log($"Retarget export ({data.revision}, {data.Left.Count} left and {data.Right.Count} right joints) written: {file}");
                     _step = Step.Done;
                     return;
             }
