@@ -78,8 +78,8 @@ namespace CytaZo.Retargeting
 
         /// <summary>
         /// gloveType must be a key of RevisionNameLookup, otherwise the dictionary indexer throws
-        /// before any hand is processed. The data is written as JSON to
-        /// "<persistent data path>/<characterName> retarget.json".
+        /// before any hand is processed. The data is written as JSON to the persistent data path,
+        /// in a file named after the character ("Manny retarget.json").
         /// </summary>
         public void Export(string characterName, GloveType gloveType, List<TargetTransform> leftTtList, List<TargetTransform> rightTtList, SerializableDictionary<string, string> jointLookup)
         {
