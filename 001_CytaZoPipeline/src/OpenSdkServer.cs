@@ -70,6 +70,8 @@ namespace CytaZo.Pipeline
 
         private async Task ListenAsync(CancellationToken token)
         {
+            // Messages are handled on the context OnEnable runs on (the main thread).
+            var context = SynchronizationContext.Current;
             try
             {
                 while (!token.IsCancellationRequested)
@@ -86,7 +88,7 @@ namespace CytaZo.Pipeline
                     // Errors in one message are logged and the loop keeps listening.
                     try
                     {
-                        HandleOscMessage(message);
+                        ThreadUtils.RunOnContext(() => HandleOscMessage(message), context);
                     }
                     catch (Exception e)
                     {

@@ -18,8 +18,8 @@ namespace CytaZo
         private static readonly Dictionary<string, AudioClip> Clips = new();
 
         /// <summary>
-        /// The clip for each pipeline cue, as the shell loaded them before the pipeline raised
-        /// AudioEvents.
+        /// The Resources path of the clip each pipeline cue plays; OpenGloveManager loads the same
+        /// calibration clips.
         /// </summary>
         private static readonly IReadOnlyDictionary<AudioEvent, string> AudioEventClips = new Dictionary<AudioEvent, string>
         {

@@ -155,8 +155,8 @@ namespace CytaZo
                     Logger.LogWarning($"No device connected for {haptic.Handedness}. Cannot send haptic feedback.");
             }).AddTo(_subscriptions);
 
-            // A connected glove plays the pipeline's ON_CONNECT haptic. Observed on the main
-            // thread, where Connect stores the glove for its hand.
+            // A connected glove plays the pipeline's ON_CONNECT haptic, on the main thread, once
+            // Connect has stored the glove for its hand.
             OnConnectsHaptics
                 .ObserveOn(Main.MainContext)
                 .Subscribe(handedness => HapticEvents.RaiseHapticEvent(handedness, HapticEvent.ON_CONNECT))
@@ -274,14 +274,19 @@ namespace CytaZo
         {
             // The glove is stored right away, before the connect result, so a failed connect still
             // occupies the hand until replaced.
-            var device = _ble.Connect(
+            IBleRealityGlove device = null;
+            device = _ble.Connect(
                 deviceInfo: deviceInfo,
                 onComplete: result => 
                 {
                     if (result is ResultSuccess)
                     {
                         Logger.Log($"Device {deviceInfo} connected.");
-                        OnConnectsHaptics.OnNext(deviceInfo.Handedness);
+                        // Raised once this glove is stored for its hand: the main thread stores it
+                        // below, which can run after this callback.
+                        Gloves.Where(gloves => gloves.TryGetValue(deviceInfo.Handedness, out var stored) && stored == device)
+                            .Take(1)
+                            .Subscribe(_ => OnConnectsHaptics.OnNext(deviceInfo.Handedness));
                     }
                     else if (result is ResultError ( string errorMessage ))
                     {

@@ -94,7 +94,8 @@ namespace CytaZo
         void OnEnable()
         {
             Debug.Log("OnEnable VMCStreaming Manager");
-            // Here rather than in Awake: SetPortAndEnabled needs the component enabled.
+            // Restores the saved settings on each enable, as SetPortAndEnabled refuses while the
+            // component is disabled.
             RestoreSavedState();
 
             _subscriptions = new CompositeDisposable();

@@ -25,7 +25,7 @@ namespace CytaZo.UI
 
             //buttons
             VisualElement resetContainer = ElementFactory.Create<VisualElement>("reset-buttons-container");
-            // Bindings resets both the user model and the left-hand user model.
+            // Bindings resets both the gesture model and the joystick model.
             resetContainer.Add(GenerateResetButton("Bindings", ModelId.Type.GESTURE, ModelId.Type.JOYSTICK));
             resetContainer.Add(GenerateResetButton("Animations", ModelId.Type.ARTICULATION_BENDS));
             // Passes no types, so targetTypes is an empty array; the receiving handler decides

@@ -136,7 +136,11 @@ namespace UnityEngine.UIElements
             public VisualElement this[int index] => _owner._children[index];
         }
 
-        public void Add(VisualElement child) => contentContainer.InsertPhysical(contentContainer._children.Count, child);
+        // As in Unity, Add does nothing with a null child (hierarchy.Add throws).
+        public void Add(VisualElement child)
+        {
+            if (child != null) contentContainer.InsertPhysical(contentContainer._children.Count, child);
+        }
         public void RemoveFromHierarchy() => parent?.RemovePhysical(this);
 
         public void Clear()
