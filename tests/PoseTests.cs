@@ -362,7 +362,7 @@ namespace CytaZo.Tests
             Assert.Equal(frames.Last().frame.SensorData.CapacitancesRaw, chart.Q<VisualElement>(null, "raw-bars").Children().Select(b => b.style.bottom.value.value));
             // The debug visualiser's live cell for each sensor triple stands at that frame's cell.
             var cells = UnityEngine.Object.FindAnyObjectByType<CapacitanceDebugCell>().transform.parent;
-            var triples = new[] { (0, 1, 2), (9, 10, 11), (13, 14, 15), (20, 21, 22), (25, 26, 28) };
+            var triples = new[] { (0, 1, 2), (9, 10, 11), (13, 14, 15) };
             Assert.Equal(triples.Length, cells.childCount);
             for (var i = 0; i < triples.Length; i++)
             {

@@ -12,6 +12,7 @@ namespace CytaZo.Pipeline
         public bool[] RealityJoystickMask;
         public bool[] RealityGestureMask;
         public bool[] RealityArticulationMask;
+        public bool[] StudioJoystickMask;
         public float ScalarEpsilon;
         public float JoystickEpsilon;
         public float ButtonDebounceDurationSeconds;
@@ -20,6 +21,7 @@ namespace CytaZo.Pipeline
         bool[] IReadOnlyModelManagerParameters.RealityJoystickMask => RealityJoystickMask;
         bool[] IReadOnlyModelManagerParameters.RealityGestureMask => RealityGestureMask;
         bool[] IReadOnlyModelManagerParameters.RealityArticulationMask => RealityArticulationMask;
+        bool[] IReadOnlyModelManagerParameters.StudioJoystickMask => StudioJoystickMask;
         float IReadOnlyModelManagerParameters.ScalarEpsilon => ScalarEpsilon;
         float IReadOnlyModelManagerParameters.JoystickEpsilon => JoystickEpsilon;
         float IReadOnlyModelManagerParameters.ButtonDebounceDurationSeconds => ButtonDebounceDurationSeconds;
@@ -29,8 +31,8 @@ namespace CytaZo.Pipeline
     public class ModelManagerParametersLoader : ConfigLoader<ModelManagerParameters>
     {
         /// <summary>
-        /// Every mask must have exactly 32 entries; a missing (null) mask fails the same check and
-        /// reports an empty length.
+        /// Every mask must have exactly one entry per sensor of its glove (32 on a Reality glove, 16
+        /// on a Studio glove); a missing (null) mask fails the same check and reports an empty length.
         /// </summary>
         protected override void Validate(ModelManagerParameters settings)
         {
@@ -45,6 +47,7 @@ namespace CytaZo.Pipeline
             ValidateMask(settings.RealityJoystickMask, 32, nameof(settings.RealityJoystickMask));
             ValidateMask(settings.RealityGestureMask, 32, nameof(settings.RealityGestureMask));
             ValidateMask(settings.RealityArticulationMask, 32, nameof(settings.RealityArticulationMask));
+            ValidateMask(settings.StudioJoystickMask, 16, nameof(settings.StudioJoystickMask));
         }
     }
 }

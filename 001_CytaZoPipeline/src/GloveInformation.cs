@@ -19,10 +19,12 @@ namespace CytaZo.Pipeline
 
         /// <summary>
         /// Frequency here is 60 for Reality, which is separate from the 20 Hz haptics limit above.
+        /// REV_G, the Studio glove that Hand Engine streams, is given the same.
         /// </summary>
         public static readonly Dictionary<GloveRevision, GloveInfo> RevisionInfo =
         new()
         {
+            {GloveRevision.REV_G, new GloveInfo(16, "Studio Glove", 60)},
             {GloveRevision.REALITY, new GloveInfo(REALITY_SENSOR_COUNT, "Reality Glove", 60)}
         };
 
@@ -37,10 +39,15 @@ namespace CytaZo.Pipeline
         **/
         public static GloveRevision GetGloveRevision(string revision)
         {
-            // Only these two exact spellings are accepted. "reality" or " Reality" throws.
+            // Only these exact spellings are accepted. "reality" or " Reality" throws.
             if (revision == "Reality" || revision =="REALITY")
             {
                 return GloveRevision.REALITY;
+            }
+
+            if (revision == "RevG" || revision == "REV_G")
+            {
+                return GloveRevision.REV_G;
             }
 
             throw new ArgumentException("Invalid glove revision: " + revision);

@@ -48,6 +48,8 @@ namespace CytaZo.Pipeline
         private SplayModel _splayModel;
         private IWheelModel _wheelModel;
         private ScalarsFromSliders _scalarsFromSliders;
+        // Studio gloves' (REV_G) sliders, from Hand Engine; the host hands them in.
+        private Observable<HandSlider> _handSliders = Observable.Never<HandSlider>();
 
         public void Initialise(ModelPostProcessing modelPostProcessing, SplayModel splayModel, IWheelModel wheelModel, ScalarsFromSliders scalarsFromSliders)
         {
@@ -55,6 +57,11 @@ namespace CytaZo.Pipeline
             _splayModel = splayModel;
             _wheelModel = wheelModel;
             _scalarsFromSliders = scalarsFromSliders;
+        }
+
+        public void RegisterHandSliderStream(Observable<HandSlider> handSliders)
+        {
+            _handSliders = handSliders;
         }
 
         protected override void OnAwake()
@@ -372,8 +379,15 @@ namespace CytaZo.Pipeline
         {  
             Handedness handedness = glove.Handedness;
             
-            // Only REALITY gloves produce articulations. Any other revision throws while the
-            // per-glove dictionary is being built.
+            // A Studio glove has no tip or articulation model: its sliders come from Hand Engine,
+            // those of this glove, with defined (zero) bone transforms and no tips.
+            if (glove.Revision == GloveRevision.REV_G)
+            {
+                return _handSliders.Where(s => s.ProfileGlove == glove).Select(s => (new DigitTipPositions(), new BoneTransforms(true), s.Values)).Share();
+            }
+
+            // REALITY gloves produce articulations from their capacitances. Any other revision
+            // throws while the per-glove dictionary is being built.
             if (glove.Revision == GloveRevision.REALITY)  
             {    
                 return sensorData
@@ -491,7 +505,7 @@ namespace CytaZo.Pipeline
         private void SetDllParameters(string model, ModelParameters container)
         {
             // The revision comes from the model id. For gesture models, any revision other than
-            // REALITY throws.
+            // REV_G and REALITY throws.
             GloveRevision glove = ModelId.Parse(model).Item1;
             MLModelDLL.Parameters parameters;
             ModelId.Type type = ModelId.GetType(model);
@@ -499,7 +513,11 @@ namespace CytaZo.Pipeline
             {
                 case ModelId.Type.GESTURE:
                     MLModelDLL.Parameters gloveParameters;
-                    if (glove == GloveRevision.REALITY)
+                    if (glove == GloveRevision.REV_G)
+                    {
+                        gloveParameters = container.StudioGesture;
+                    }
+                    else if (glove == GloveRevision.REALITY)
                     {
                         gloveParameters = container.RealityGesture;
                     }
@@ -997,7 +1015,11 @@ namespace CytaZo.Pipeline
         {
             bool[] mask;
             
-            if (c.ProfileGlove.Revision == GloveRevision.REALITY)
+            if (c.ProfileGlove.Revision == GloveRevision.REV_G)
+            {
+                mask = ManagerParameters.StudioJoystickMask;
+            }
+            else if (c.ProfileGlove.Revision == GloveRevision.REALITY)
             {
                 mask = ManagerParameters.RealityJoystickMask;
             }

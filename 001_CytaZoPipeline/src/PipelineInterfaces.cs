@@ -51,6 +51,7 @@ namespace CytaZo.Pipeline
         bool[] RealityJoystickMask { get; }
         bool[] RealityGestureMask { get; }
         bool[] RealityArticulationMask { get; }
+        bool[] StudioJoystickMask { get; }
         float ScalarEpsilon { get; }
         float JoystickEpsilon { get; }
         float ButtonDebounceDurationSeconds { get; }

@@ -43,11 +43,12 @@ namespace CytaZo
             Application.targetFrameRate = TargetFrameRate;
 
             // The pipeline starts first, with its feature flags, and then takes the gloves' frames
-            // from the Unity side.
+            // and the Studio gloves' sliders from the Unity side.
             PipelineMain.PersistentDataPath = Application.persistentDataPath;
             PipelineMain.Start(new DebugLogger(), MainContext, Application.productName);
             PipelineMain.GloveManager.RegisterSensorDataStream(
                 Observable.Merge(OpenSDKReceiver.SensorData, BleManager.GloveSensorData(Handedness.LEFT), BleManager.GloveSensorData(Handedness.RIGHT)));
+            PipelineMain.MLModelManager.RegisterHandSliderStream(OpenSDKReceiver.HandSlider);
 
             _openGloveManager = FindAnyObjectByType<OpenGloveManager>();
             _openSDKReceiver = FindAnyObjectByType<OpenSDKReceiver>();

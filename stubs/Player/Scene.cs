@@ -98,8 +98,9 @@ namespace CytaZo.Player
 
             // The developer view of the articulation lookup's cells, the fingertips and the
             // capacitances, drawn under each hand rig, all three on. Its cell prefabs are assets,
-            // kept under an inactive holder. The capacitance cells plot three sensors of each digit
-            // (ArticulationUtils' bend sensors) as a point; the code names none.
+            // kept under an inactive holder. The capacitance cells plot three sensors of the thumb,
+            // the index and the middle finger (ArticulationUtils' bend sensors) as a point; the code
+            // names none. None is past 15: a Studio glove (REV_G) has 16 sensors.
             var prefabs = new GameObject("Debug Cell Prefabs");
             prefabs.SetActive(false);
             var articulationCell = new GameObject("ArticulationDebugCell");
@@ -119,7 +120,7 @@ namespace CytaZo.Player
             Set(debug, "_shouldDrawCapacitances", true);
             Set(debug, "_articulationCellPrefab", articulationCellPrefab);
             Set(debug, "_capacitanceCellPrefab", capacitanceCellPrefab);
-            Set(debug, "_sensorsIndicesToDisplay", new List<UnityEngine.Vector3Int> { new(0, 1, 2), new(9, 10, 11), new(13, 14, 15), new(20, 21, 22), new(25, 26, 28) });
+            Set(debug, "_sensorsIndicesToDisplay", new List<UnityEngine.Vector3Int> { new(0, 1, 2), new(9, 10, 11), new(13, 14, 15) });
             Set(debug, "_handsAndTips", SerializableDictionary<Handedness, HandAndTips>.FromDictionary(new Dictionary<Handedness, HandAndTips>
             {
                 { Handedness.LEFT, DebugHand(leftHand, Handedness.LEFT) },
