@@ -24,44 +24,31 @@ namespace CytaZo.Tests
         private int _timecode;
 
         [Fact]
-        public void CaptureThenQuery_GivesEachDigitItsTrainedTipBack_AndThatTipsBonesThroughTheLookup()
+        public void BasicCapture_GloveFollowingTheClip_ThenAnOpenFrameGivesAnOpenHand_AFistABentOne_EachDigitByItsSensors()
         {
             var open = Pattern(100f);
-            var bent = Pattern(300f);
-            // The thumb and index sensors (0-11) of the open hand, the other fingers' of the bent one.
-            var mixed = open.Take(12).Concat(bent.Skip(12)).ToArray();
+            var fist = Pattern(300f);
+            // The thumb and index sensors (0-11) of the open hand, the other fingers' of the fist.
+            var mixed = open.Take(12).Concat(fist.Skip(12)).ToArray();
             try
             {
                 Start("XR Train");
-                var trained = new List<ArticulationTrainingData>();
-                using var _ = ArticulationManager.TrainingData.Subscribe(trained.Add);
-                DataFrame frame = null;
-                using var __ = MLModelManager.MergedGloveDataFrames.Subscribe(df => frame = df);
+                SliderValues sliders = default;
+                using var _ = MLModelManager.MergedGloveDataFrames.Subscribe(df => sliders = df.Sliders.Value);
                 Frames(10, open, Left);
-                UiEvents.RaiseStartCapture(new ProfileGloveCapturable<AnimationKey>(Left, new AnimationKey(Handedness.LEFT, "Basic")));
-                Frames(10, open, Left);
-                var basic = trained.Last();
+                var basic = new ProfileGloveCapturable<AnimationKey>(Left, new AnimationKey(Handedness.LEFT, "Basic"));
+                UiEvents.RaiseStartCapture(basic);
+                // The glove closes as the clip does: its sensors rise with the capture's progress.
+                var state = PipelineMain.ArticulationManager.State;
+                while (state.GetPoseState(basic).Status == PoseCaptureStatus.CAPTURING)
+                    Frames(1, Pattern(100f + 2f * state.GetPoseState(basic).CaptureProgress), Left);
 
-                // A second pose for the bent hand: every digit bone turned, every tip moved.
-                var bentBones = new BoneTransforms(true);
-                foreach (var digit in ArticulationUtils.AllDigits)
-                    bentBones.AddDigit(new DigitTransforms(digit, basic.BoneTransforms.GetDigit(digit).BoneTransforms.ToDictionary(
-                        b => b.Key, b => new BoneTransform(b.Value.Position, Quaternion.CreateFromAxisAngle(Vector3.UnitX, 1f) * b.Value.Rotation))));
-                var bentTips = new DigitTipPositions(basic.TipPositions.FlattenedPositions.Select(v => v - 0.03f).ToArray());
-                Frames(10, bent, Left);
-                Assert.True(PipelineMain.MLModelManager.BindArticulation(frame.SensorData, bentTips, default, "Basic",
-                    IMLBindArticulation.DigitArticulationType.BEND, bentBones).IsSuccess);
-
-                foreach (var (caps, fromOpen) in new[] { (open, ArticulationUtils.AllDigits), (bent, new List<Digit>()), (mixed, new List<Digit> { Digit.Thumb, Digit.Index }) })
+                foreach (var (caps, bent) in new[] { (open, new Digit[0]), (fist, ArticulationUtils.AllDigits.ToArray()), (mixed, new[] { Digit.Middle, Digit.Ring, Digit.Little }) })
                 {
                     Frames(10, caps, Left);
                     foreach (var digit in ArticulationUtils.AllDigits)
-                    {
-                        var (tips, bones) = fromOpen.Contains(digit) ? (basic.TipPositions, basic.BoneTransforms) : (bentTips, bentBones);
-                        Assert.Equal(tips.TipPositions[Digits.Tips[digit]], frame.DigitTipPositions.TipPositions[Digits.Tips[digit]]);
-                        foreach (var bone in Digits.Bones[digit])
-                            Assert.True(Math.Abs(Quaternion.Dot(bones.Transforms[bone].Rotation, frame.BoneTransforms.Transforms[bone].Rotation)) > 0.9999f, $"{digit} {bone}");
-                    }
+                        foreach (var bend in Bends(sliders, digit))
+                            Assert.True(bent.Contains(digit) ? bend > 0.7f : bend < 0.3f, $"{digit} {bend}");
                 }
             }
             finally
@@ -88,12 +75,12 @@ namespace CytaZo.Tests
                 Frames(120, Pattern(150f), Left, Right);
 
                 // Both hands active at 0 s; 2 s later the countdown: three ticks and the final one, a
-                // second apart, the last starting the capture, which the clip's three frames finish.
+                // second apart, the last starting the capture, which the clip's 20 frames finish.
                 Assert.Equal(new[]
                 {
                     "UNCAPTURED at 0s", "PRECAPTURE at 2s",
                     "haptic 164 500ms at 3s", "haptic 164 500ms at 4s", "haptic 164 500ms at 5s", "haptic 207 1000ms at 6s",
-                    "CAPTURING at 6s", "CAPTURED at 6s",
+                    "CAPTURING at 6s", "CAPTURED at 8s",
                 }, events);
             }
             finally
@@ -128,6 +115,15 @@ namespace CytaZo.Tests
                 Stop();
             }
         }
+
+        private static float[] Bends(SliderValues s, Digit digit) => digit switch
+        {
+            Digit.Thumb => new[] { s.ThumbBend1, s.ThumbBend2, s.ThumbBend3 },
+            Digit.Index => new[] { s.IndexBend1, s.IndexBend2, s.IndexBend3 },
+            Digit.Middle => new[] { s.MiddleBend1, s.MiddleBend2, s.MiddleBend3 },
+            Digit.Ring => new[] { s.RingBend1, s.RingBend2, s.RingBend3 },
+            _ => new[] { s.PinkyBend1, s.PinkyBend2, s.PinkyBend3 },
+        };
 
         /// <summary>
         /// Every sensor at one value.
