@@ -2,43 +2,43 @@ using System.Linq;
 using CytaZo.Pipeline;
 using CytaZo.Player;
 using UnityEngine;
+using UnityEngine.CrashReportHandler;
 using Xunit;
 
 namespace CytaZo.Tests
 {
     public class AppStartTests
     {
+        /// <summary>
+        /// The onboarding goes analytics, EULA, early access, then the main screen; the analytics
+        /// choice reaches AnalyticsManager and, with the answers, is kept: the next start shows
+        /// only the early access notice.
+        /// </summary>
         [Fact]
-        public void Player_StartsMainAndThePipeline_AndReachesTheMainScreenThroughOnboarding()
+        public void Player_StartsMainAndThePipeline_ItsOnboardingLeadsToTheMainScreen_AndOnlyEarlyAccessIsShownAgain()
         {
-            PlayerLoopHost.Reset();
-            UnityEngine.PlayerPrefs.DeleteAll();
-            PlayerLoopHost.ProductName = "XR Game";
-            var scene = new Scene();
-            try
+            using var app = new App("XR Game", onboarded: false);
+            Assert.True(PipelineMain.MLModelManager.Enabled);
+            Assert.False(CrashReportHandler.enableCaptureExceptions);
+            // Continue waits for a choice.
+            Assert.False(PlayerLoopHost.Click(ScreenText.Find(app.Scene.Roots, "Continue")));
+            foreach (var (step, window) in new[] { ("Yes, I agree", "AnalyticsConsent"), ("Continue", "AnalyticsConsent"), ("Accept", "EulaWindow"), ("Accept", "EarlyAccess") })
             {
-                scene.Load();
-                Assert.NotNull(PipelineMain.MLModelManager);
-                PlayerLoopHost.RunFrames(5, paced: false);
-
-                foreach (var step in new[] { "No, thanks", "Continue", "Accept", "Accept" })
-                {
-                    Assert.DoesNotContain("ProfilePanel", ScreenText.Print(scene.Roots));
-                    Assert.True(PlayerLoopHost.Click(ScreenText.Find(scene.Roots, step)), step);
-                    PlayerLoopHost.RunFrames(3, paced: false);
-                }
-
-                var screen = ScreenText.Print(scene.Roots);
-                Assert.Equal(2, screen.Split('\n').Count(line => line.TrimStart().StartsWith("ProfilePanel")));
-                Assert.True(PlayerLoopHost.Click(ScreenText.Find(scene.Roots, ".icon-settings")));
-                PlayerLoopHost.RunFrames(3, paced: false);
-                Assert.Contains("SettingsPanel", ScreenText.Print(scene.Roots));
+                Assert.Contains(window, app.Screen);
+                Assert.DoesNotContain("ProfilePanel", app.Screen);
+                app.Click(step);
             }
-            finally
-            {
-                PlayerLoopHost.Shutdown();
-                PlayerLoopHost.Reset();
-            }
+            Assert.True(AnalyticsManager.AnalyticsOptIn.Value);
+            Assert.True(CrashReportHandler.enableCaptureExceptions);
+            Assert.Equal(2, app.Screen.Split('\n').Count(line => line.TrimStart().StartsWith("ProfilePanel")));
+
+            app.Restart();
+            Assert.True(AnalyticsManager.AnalyticsOptIn.Value);
+            Assert.DoesNotContain("AnalyticsConsent", app.Screen);
+            Assert.DoesNotContain("EulaWindow", app.Screen);
+            Assert.Contains("EarlyAccess", app.Screen);
+            // Quitting stops the pipeline.
+            app.Dispose();
             Assert.False(PipelineMain.MLModelManager.Enabled);
         }
     }

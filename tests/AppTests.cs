@@ -44,10 +44,24 @@ namespace CytaZo.Tests
             Assert.Null(UnityEngine.Object.FindAnyObjectByType<ClapDetector>());
             Assert.False(UnityEngine.Object.FindAnyObjectByType<CytaZo.UI.FPSGraph>().enabled);
             // The screen is rebuilt without the internal overlay, and the new settings show the flags.
-            Assert.DoesNotContain("InternalBuildOverlay", ScreenText.Print(app.Scene.Roots));
+            Assert.DoesNotContain("InternalBuildOverlay", app.Screen);
             app.Click(".icon-settings");
             Assert.True(((Toggle)ScreenText.Field(app.Scene.Roots, "Headless")).value);
             Assert.False(((Toggle)ScreenText.Field(app.Scene.Roots, "INTERNAL")).value);
+        }
+
+        [Fact]
+        public void SlashKey_ShowsAndHidesTheFpsGraph_InAnInternalBuild()
+        {
+            using var app = new App("XR Train INTERNAL");
+            // The graph is built a second after the start.
+            app.Frames(60);
+            foreach (var shown in new[] { true, false })
+            {
+                PlayerLoopHost.PressKey(UnityEngine.KeyCode.Slash);
+                app.Frames(2);
+                Assert.Equal(shown, app.Screen.Contains("Label \"FPS: "));
+            }
         }
 
         [Fact]
@@ -105,21 +119,55 @@ namespace CytaZo.Tests
 
     /// <summary>
     /// The app as the Player loads it (its scene, Main first), for a product name, past the
-    /// onboarding; saved settings start empty and are wiped at the end.
+    /// onboarding unless asked; saved settings start empty and are wiped at the end. The errors
+    /// and exceptions logged are kept.
     /// </summary>
     internal sealed class App : IDisposable
     {
-        public readonly Scene Scene = new();
+        public Scene Scene { get; private set; }
+        public readonly List<string> Errors = new();
+        private readonly string _productName;
         private int _timecode;
 
-        public App(string productName)
+        public App(string productName, bool onboarded = true)
         {
+            _productName = productName;
             PlayerLoopHost.Reset();
-            TestSetup.ClearPrefs(onboarded: true);
-            PlayerLoopHost.ProductName = productName;
+            TestSetup.ClearPrefs(onboarded);
+            PlayerLoopHost.Logged += OnLogged;
+            Load();
+        }
+
+        private void OnLogged(UnityEngine.LogType type, string message)
+        {
+            if (type is UnityEngine.LogType.Error or UnityEngine.LogType.Exception) lock (Errors) Errors.Add(message);
+        }
+
+        private void Load()
+        {
+            PlayerLoopHost.ProductName = _productName;
+            Scene = new Scene();
             Scene.Load();
             Frames(5);
         }
+
+        /// <summary>
+        /// Quits as Unity does (PlayerPrefs saved) and starts again.
+        /// </summary>
+        public void Restart()
+        {
+            PlayerLoopHost.Shutdown();
+            PlayerLoopHost.Reset();
+            Load();
+        }
+
+        public string Screen => ScreenText.Print(Scene.Roots);
+
+        /// <summary>Every element of the screen, shown or not.</summary>
+        public IEnumerable<T> All<T>() where T : VisualElement => Scene.Roots.SelectMany(All<T>);
+
+        private static IEnumerable<T> All<T>(VisualElement e) where T : VisualElement =>
+            e.Children().SelectMany(All<T>).Prepend(e).OfType<T>();
 
         public void Frames(int count) => PlayerLoopHost.RunFrames(count, paced: false);
 
@@ -165,6 +213,7 @@ namespace CytaZo.Tests
 
         public void Dispose()
         {
+            PlayerLoopHost.Logged -= OnLogged;
             PlayerLoopHost.Shutdown();
             PlayerLoopHost.Reset();
             TestSetup.ClearPrefs();

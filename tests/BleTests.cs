@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using CytaZo.Pipeline;
 using CytaZo.Player;
+using CytaZo.UI;
 using Google.Protobuf;
 using R3;
 using UnityEngine;
@@ -83,27 +84,54 @@ namespace CytaZo.Tests
                 Assert.Equal(new[] { Packet(164, 500f), Packet(121, 50f), Packet(207, 300f) }, written);
         }
 
+        /// <summary>
+        /// The gloves chosen in the settings' lists connect: their panels' link stops warning, and
+        /// each shows its glove's battery, on the lowest of its four steps and in danger at 10% or
+        /// less, on the next at 11%.
+        /// </summary>
+        [Fact]
+        public void GlovesChosenInTheSettings_Connect_AndTheirPanelsShowTheLinkAndTheBattery()
+        {
+            // The first address goes to headphones: a glove that a scan under way finds as it is
+            // chosen is connected twice (BleManager.OnDeviceFound), and the first connection, never
+            // closed, keeps the address from the next tests' scans.
+            using var ble = new BleApp(false, "H name Headphones", "L battery 10", "R battery 11");
+            var app = ble.App;
+            Assert.Contains("\"Glove Disconnected.\"", app.Screen);
+            app.Click(".icon-settings");
+            foreach (var (list, glove) in new[] { ("LEFT BLE Glove", ble.Gloves[1]), ("RIGHT BLE Glove", ble.Gloves[2]) })
+            {
+                var choices = ScreenText.Dropdown(app.Scene.Roots, list);
+                ble.FramesUntil(() => choices.choices.Any(c => c.StartsWith(glove.Name)));
+                choices.value = choices.choices.First(c => c.StartsWith(glove.Name));
+            }
+            ble.FramesUntil(() => app.Screen.Contains("\"10%\"") && app.Screen.Contains("\"11%\""));
+            app.Click(".icon-cross");
+
+            Assert.DoesNotContain("\"Glove Disconnected.\"", app.Screen);
+            Assert.Equal(new[] { ("battery-0", true), ("battery-25", false) }, app.All<BatteryDisplay>().Select(b => b.ElementAt(0))
+                .Select(icon => (icon.GetClasses().Single(c => c.StartsWith("battery-")), icon.ClassListContains("danger"))));
+        }
+
         private static byte[] Packet(uint amplitude, float duration) =>
             new HapticPacket { Direct = new HapticPacket.Types.HapticDirectDrive { WaveformAmplitude = amplitude, WaveformDuration = duration } }.ToByteArray();
     }
 
     /// <summary>
-    /// The app's scene, loaded as the Player loads it, with the simulated gloves of the given
-    /// frames-file lines in range of both Bluetooth libraries; Android mode on request. Saved
-    /// settings are wiped at the end.
+    /// The app as the Player loads it, with the simulated gloves of the given frames-file lines in
+    /// range of both Bluetooth libraries; Android mode on request.
     /// </summary>
     internal sealed class BleApp : IDisposable
     {
         public readonly IReadOnlyList<GloveDevice> Gloves;
+        public readonly App App;
 
         public BleApp(bool android, params string[] frames)
         {
-            PlayerLoopHost.Reset();
             Main.SetAndroidMode(android);
             Gloves = GloveDevice.Parse(frames);
             foreach (var glove in Gloves) BleDevices.SimulatedPeripherals.Add(glove);
-            PlayerLoopHost.ProductName = "XR Train";
-            new Scene().Load();
+            App = new App("XR Train");
         }
 
         /// <summary>
@@ -121,11 +149,9 @@ namespace CytaZo.Tests
 
         public void Dispose()
         {
-            PipelineMain.Destroy();
-            PlayerLoopHost.Reset();
+            App.Dispose();
             foreach (var glove in Gloves) BleDevices.SimulatedPeripherals.Remove(glove);
             Main.SetAndroidMode(false);
-            TestSetup.ClearPrefs();
         }
     }
 }

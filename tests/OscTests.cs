@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -14,31 +13,14 @@ using Xunit;
 namespace CytaZo.Tests
 {
     /// <summary>
-    /// OpenSdkServer, OpenSdkClient and OpenXrTrackerManager as OpenSdkManager joins them after
-    /// PipelineMain.Start, over UDP on the code's loopback ports: each message is encoded, sent and
-    /// decoded.
+    /// OpenSdkServer, OpenSdkClient and OpenXrTrackerManager as the app runs them (the Player's
+    /// scene, Main first, in the OPENXR mode of the XR Train build), over UDP on the code's loopback
+    /// ports: each message is encoded, sent and decoded. The frames run at a fixed step, and R3's
+    /// timers (the status interval) with them.
     /// </summary>
-    public class OscTests : IDisposable
+    public class OscTests
     {
         private const string PRODUCT = "XR Train INTERNAL";
-
-        // A Unity-host test may have left R3's timers on its frame loop; these run on the system
-        // clock, with states resent every 0.2 s, and put both back afterwards.
-        private readonly TimeProvider _timeProvider = ObservableSystem.DefaultTimeProvider;
-        private readonly float _interval = OpenSdkClient.StatusIntervalSeconds;
-
-        public OscTests()
-        {
-            ObservableSystem.DefaultTimeProvider = TimeProvider.System;
-            OpenSdkClient.StatusIntervalSeconds = 0.2f;
-        }
-
-        public void Dispose()
-        {
-            ObservableSystem.DefaultTimeProvider = _timeProvider;
-            OpenSdkClient.StatusIntervalSeconds = _interval;
-        }
-
         private static readonly ProfileGlove Left = ProfileGlove.Build(0, Handedness.LEFT, "L1", GloveRevision.REALITY);
         private static readonly ProfileGlove Right = ProfileGlove.Build(0, Handedness.RIGHT, "R1", GloveRevision.REALITY);
         private int _frame;
@@ -50,42 +32,32 @@ namespace CytaZo.Tests
             using var openSdk = Peer(OpenSdkClient.OPEN_SDK_PORT);
             var offsets = new ConcurrentQueue<Handedness>();
             using var offsetSubscription = OpenSdkServer.OffsetsUpdated.Subscribe(x => offsets.Enqueue(x.Item1));
-            var logger = new TestLogger();
-            try
+            using var app = new App(PRODUCT);
+            // Each sending mode is entered from one that sends nothing, so whatever reaches the
+            // other port was sent there.
+            foreach (var (mode, port, other) in new[] { (ConnectionMode.OPENXR, openXr, openSdk), (ConnectionMode.STEAMVR, null, null),
+                         (ConnectionMode.OPENSDK, openSdk, openXr) })
             {
-                Start(logger, ConnectionMode.OPENXR);
-                // Each sending mode is entered from one that sends nothing, so whatever reaches the
-                // other port was sent there.
-                foreach (var (mode, port, other) in new[] { (ConnectionMode.OPENXR, openXr, openSdk), (ConnectionMode.STEAMVR, null, null),
-                             (ConnectionMode.OPENSDK, openSdk, openXr) })
+                UiEvents.RaiseConnectionModeChanged(mode);
+                Assert.Equal((int)mode, PlayerPrefs.GetInt(PlayerPrefKeys.ConnectionType));
+                if (port == null)
                 {
-                    UiEvents.RaiseConnectionModeChanged(mode);
-                    Assert.Equal((int)mode, PlayerPrefs.GetInt(PlayerPrefKeys.ConnectionType));
-                    if (port == null)
-                    {
-                        // Client, server and tracker are off: nothing is sent and the server's port is free.
-                        Assert.False(PipelineMain.OpenSdkClient.Enabled || PipelineMain.OpenSdkServer.Enabled || PipelineMain.OpenXrTrackerManager.Enabled);
-                        Settle(openXr, openSdk);
-                        Pump(20);
-                        Thread.Sleep(100);
-                        Assert.Equal(0, openXr.Available + openSdk.Available);
-                        new UdpClient(OpenSdkServer.Port).Dispose();
-                        continue;
-                    }
-
-                    Assert.NotNull(Await(port, m => m.Address.Value == OpenSdkAddressesV1.CONTROLLER));
-                    Assert.Equal(0, other.Available);
-                    Assert.True(PipelineMain.OpenXrTrackerManager.Enabled);
-                    offsets.Clear();
-                    Send(OpenSdkAddressesV1.CALIBRATED_TRACKER_OFFSET, 1, 0f, 0f, 0f, 0f, 0f, 0f, 1f);
-                    Assert.True(SpinWait.SpinUntil(() => !offsets.IsEmpty, 2000));
+                    // Client, server and tracker are off: nothing is sent, over more frames than a
+                    // status interval, and the server's port is free.
+                    Assert.False(PipelineMain.OpenSdkClient.Enabled || PipelineMain.OpenSdkServer.Enabled || PipelineMain.OpenXrTrackerManager.Enabled);
+                    Drain(openXr, openSdk);
+                    Pump((int)(OpenSdkClient.StatusIntervalSeconds * 60) + 10, app);
+                    Assert.Equal(0, openXr.Available + openSdk.Available);
+                    new UdpClient(OpenSdkServer.Port).Dispose();
+                    continue;
                 }
 
-                Assert.Empty(logger.Errors);
-            }
-            finally
-            {
-                PipelineMain.Destroy();
+                Await(port, m => m.Address.Value == OpenSdkAddressesV1.CONTROLLER, app);
+                Assert.Equal(0, other.Available);
+                Assert.True(PipelineMain.OpenXrTrackerManager.Enabled);
+                offsets.Clear();
+                Send(OpenSdkAddressesV1.CALIBRATED_TRACKER_OFFSET, 1, 0f, 0f, 0f, 0f, 0f, 0f, 1f);
+                app.FramesUntil(() => !offsets.IsEmpty);
             }
         }
 
@@ -95,106 +67,83 @@ namespace CytaZo.Tests
             using var openXr = Peer(OpenSdkClient.OPEN_XR_PORT);
             var audio = new ConcurrentQueue<AudioEvent>();
             using var audioSubscription = AudioEvents.AudioEvent.Subscribe(audio.Enqueue);
-            try
+            using var app = new App(PRODUCT);
+            Send(OpenSdkAddressesV1.CALIBRATED_TRACKER_OFFSET, 1, 0.1f, 0.2f, 0.3f, 0f, 0f, 0.6f, 0.8f);
+            var offset = Await(openXr, m => IsFor(m, OpenSdkAddressesV1.SET_TRACKER_OFFSET, Handedness.LEFT) && (float)Args(m)[5] == 0.1f, app);
+            Assert.Equal(new object[] { 0.1f, 0.2f, 0.3f, 0f, 0f, 0.6f, 0.8f }, Args(offset).Skip(5));
+
+            UiEvents.RaiseLocationUpdated(Handedness.LEFT, OpenXrTrackerLocation.WRIST);
+            UiEvents.RaiseSourceUpdated(Handedness.LEFT, OpenXrTrackerSource.TRACKER);
+            Await(openXr, m => IsFor(m, OpenSdkAddressesV1.SET_TRACKER_LOCATION, Handedness.LEFT) && (int)Args(m)[5] == (int)OpenXrTrackerLocation.WRIST, app);
+            Await(openXr, m => IsFor(m, OpenSdkAddressesV1.SET_TRACKER_SOURCE, Handedness.LEFT) && (int)Args(m)[5] == (int)OpenXrTrackerSource.TRACKER, app);
+
+            // Start cue, the calibrating flag on the wire, and the end cue at the first frame past
+            // 5 s on the pipeline's clock (it runs in real time).
+            var start = TimeManager.TimeSinceStartup;
+            UiEvents.RaiseStartXrTrackerCalibration(Handedness.LEFT);
+            Assert.Equal(new[] { AudioEvent.START_TRACKER_CALIBRATION }, audio);
+            Await(openXr, m => IsFor(m, OpenSdkAddressesV1.TRACKER_OFFSET_CALIBRATION, Handedness.LEFT) && (int)Args(m)[5] == 1, app);
+            var before = start;
+            TestSetup.Until(() => audio.Count == 2, () =>
             {
-                Start(new TestLogger(), ConnectionMode.OPENXR);
-                Send(OpenSdkAddressesV1.CALIBRATED_TRACKER_OFFSET, 1, 0.1f, 0.2f, 0.3f, 0f, 0f, 0.6f, 0.8f);
-                var offset = Await(openXr, m => IsFor(m, OpenSdkAddressesV1.SET_TRACKER_OFFSET, Handedness.LEFT) && (float)Args(m)[5] == 0.1f);
-                Assert.Equal(new object[] { 0.1f, 0.2f, 0.3f, 0f, 0f, 0.6f, 0.8f }, Args(offset).Skip(5));
+                before = TimeManager.TimeSinceStartup;
+                Pump(1, app);
+            });
+            Assert.InRange(5f, before - start - 0.001f, TimeManager.TimeSinceStartup - start + 0.001f);
+            Assert.Equal(new[] { AudioEvent.START_TRACKER_CALIBRATION, AudioEvent.END_TRACKER_CALIBRATION }, audio);
+            Assert.False(OpenXrTrackerManager.GetState(Handedness.LEFT).Value.IsCalibrating);
 
-                UiEvents.RaiseLocationUpdated(Handedness.LEFT, OpenXrTrackerLocation.WRIST);
-                UiEvents.RaiseSourceUpdated(Handedness.LEFT, OpenXrTrackerSource.TRACKER);
-                Assert.NotNull(Await(openXr, m => IsFor(m, OpenSdkAddressesV1.SET_TRACKER_LOCATION, Handedness.LEFT) && (int)Args(m)[5] == (int)OpenXrTrackerLocation.WRIST));
-                Assert.NotNull(Await(openXr, m => IsFor(m, OpenSdkAddressesV1.SET_TRACKER_SOURCE, Handedness.LEFT) && (int)Args(m)[5] == (int)OpenXrTrackerSource.TRACKER));
-
-                // Start cue, the calibrating flag on the wire, and the end cue once 5 s have passed.
-                var clock = Stopwatch.StartNew();
-                UiEvents.RaiseStartXrTrackerCalibration(Handedness.LEFT);
-                Assert.Equal(new[] { AudioEvent.START_TRACKER_CALIBRATION }, audio);
-                Assert.NotNull(Await(openXr, m => IsFor(m, OpenSdkAddressesV1.TRACKER_OFFSET_CALIBRATION, Handedness.LEFT) && (int)Args(m)[5] == 1));
-                while (audio.Count < 2 && clock.Elapsed.TotalSeconds < 10) Pump(1);
-                Assert.InRange(clock.Elapsed.TotalSeconds, 4.9, 7.0);
-                Assert.Equal(new[] { AudioEvent.START_TRACKER_CALIBRATION, AudioEvent.END_TRACKER_CALIBRATION }, audio);
-                Assert.False(OpenXrTrackerManager.GetState(Handedness.LEFT).Value.IsCalibrating);
-
-                // Kept in PlayerPrefs: a restarted pipeline loads them back.
-                PipelineMain.Destroy();
-                Start(new TestLogger(), ConnectionMode.OPENXR);
-                var state = OpenXrTrackerManager.GetState(Handedness.LEFT).Value;
-                Assert.Equal((OpenXrTrackerLocation.WRIST, OpenXrTrackerSource.TRACKER, new Vector3(0.1f, 0.2f, 0.3f)),
-                    (state.TrackerLocation, state.TrackerSource, state.Offsets.Position));
-            }
-            finally
-            {
-                PipelineMain.Destroy();
-            }
+            // Kept in PlayerPrefs: the next start loads them back.
+            app.Restart();
+            var state = OpenXrTrackerManager.GetState(Handedness.LEFT).Value;
+            Assert.Equal((OpenXrTrackerLocation.WRIST, OpenXrTrackerSource.TRACKER, new Vector3(0.1f, 0.2f, 0.3f)),
+                (state.TrackerLocation, state.TrackerSource, state.Offsets.Position));
         }
 
         [Fact]
         public void HapticRequest_ReachesHapticsProcessing_Rescaled_AndAnUnknownHandIsLoggedAndDropped()
         {
-            var logger = new TestLogger();
             var haptics = new ConcurrentQueue<HapticFeedback>();
-            try
-            {
-                Start(logger, ConnectionMode.OPENXR);
-                UiEvents.RaiseExternalHapticsEnabledChanged(true);
-                using var subscription = PipelineMain.HapticsProcessing.HapticsUpdated.Subscribe(haptics.Enqueue);
-                Send(OpenSdkAddressesV1.HAPTIC, 0, 100, 0, 20f);
-                Send(OpenSdkAddressesV1.HAPTIC, 2, 100, 0, 20f);
-                Assert.True(SpinWait.SpinUntil(() => !haptics.IsEmpty, 2000));
-                Thread.Sleep(100);
-                Assert.Equal(new HapticFeedback(Handedness.RIGHT, 121, 50f), Assert.Single(haptics));
-                Assert.True(SpinWait.SpinUntil(() => logger.Errors.ToArray().Any(e => e.Contains("Unknown handedness")), 2000));
-                Assert.Contains(logger.Errors, e => e.Contains("invalid handedness value: 0"));
-            }
-            finally
-            {
-                PipelineMain.Destroy();
-            }
+            using var app = new App(PRODUCT);
+            using var subscription = PipelineMain.HapticsProcessing.HapticsUpdated.Subscribe(haptics.Enqueue);
+            // The server handles one message after the other: once the right hand's request has
+            // come through, the unknown hand's, sent first, has been handled.
+            Send(OpenSdkAddressesV1.HAPTIC, 0, 100, 0, 20f);
+            Send(OpenSdkAddressesV1.HAPTIC, 2, 100, 0, 20f);
+            app.FramesUntil(() => !haptics.IsEmpty);
+            Assert.Equal(new HapticFeedback(Handedness.RIGHT, 121, 50f), Assert.Single(haptics));
+            app.FramesUntil(() => app.Errors.ToArray().Any(e => e.Contains("Unknown handedness")));
+            Assert.Contains(app.Errors, e => e.Contains("invalid handedness value: 0"));
         }
 
         [Fact]
         public void GestureAddAndDelete_CaptureThenUnbindTheButton_AndAWrongArgumentCountIsLoggedWhileListeningGoesOn()
         {
             using var openXr = Peer(OpenSdkClient.OPEN_XR_PORT);
-            var logger = new TestLogger();
-            try
-            {
-                Start(logger, ConnectionMode.OPENXR);
-                Assert.NotNull(Await(openXr, m => IsFor(m, OpenSdkAddressesV1.CONTROLLER, Handedness.LEFT)));
-                Send(OpenSdkAddressesV1.GESTURE_ADD, 1);
-                Send(OpenSdkAddressesV1.GESTURE_ADD, 1, (int)OpenSdkControllerButton.TRIGGER);
-                foreach (var status in new[] { PoseCaptureStatus.CAPTURING, PoseCaptureStatus.CAPTURED })
-                    Assert.NotNull(Await(openXr, m => IsGestureState(m, OpenSdkControllerButton.TRIGGER, status), 10000));
-                Assert.True(SpinWait.SpinUntil(() => logger.Errors.ToArray().Any(e => e.Contains($"{OpenSdkAddressesV1.GESTURE_ADD}: expected 2 elements but received 1")), 2000));
+            using var app = new App(PRODUCT);
+            Await(openXr, m => IsFor(m, OpenSdkAddressesV1.CONTROLLER, Handedness.LEFT), app);
+            Send(OpenSdkAddressesV1.GESTURE_ADD, 1);
+            Send(OpenSdkAddressesV1.GESTURE_ADD, 1, (int)OpenSdkControllerButton.TRIGGER);
+            foreach (var status in new[] { PoseCaptureStatus.CAPTURING, PoseCaptureStatus.CAPTURED })
+                Await(openXr, m => IsGestureState(m, OpenSdkControllerButton.TRIGGER, status), app);
+            Assert.Equal(new[] { "TRIGGER" }, MLModelDLL.GetModelBindings(ModelId.Get(Left, ModelId.Type.GESTURE)));
+            Assert.Contains(app.Errors, e => e.Contains($"{OpenSdkAddressesV1.GESTURE_ADD}: expected 2 elements but received 1"));
 
-                Send(OpenSdkAddressesV1.GESTURE_DELETE, 1, (int)OpenSdkControllerButton.TRIGGER);
-                Assert.NotNull(Await(openXr, m => IsGestureState(m, OpenSdkControllerButton.TRIGGER, PoseCaptureStatus.UNCAPTURED)));
-            }
-            finally
-            {
-                PipelineMain.Destroy();
-            }
+            Send(OpenSdkAddressesV1.GESTURE_DELETE, 1, (int)OpenSdkControllerButton.TRIGGER);
+            Await(openXr, m => IsGestureState(m, OpenSdkControllerButton.TRIGGER, PoseCaptureStatus.UNCAPTURED), app);
+            Assert.Empty(MLModelDLL.GetModelBindings(ModelId.Get(Left, ModelId.Type.GESTURE)));
         }
 
         [Fact]
         public void ArticulationAddAndDelete_CaptureBasicThenResetTheGlovesModel()
         {
             using var openXr = Peer(OpenSdkClient.OPEN_XR_PORT);
-            try
-            {
-                Start(new TestLogger(), ConnectionMode.OPENXR);
-                Assert.NotNull(Await(openXr, m => IsFor(m, OpenSdkAddressesV1.CONTROLLER, Handedness.RIGHT)));
-                Send(OpenSdkAddressesV1.ARTICULATION_ADD, 2, 0);
-                Assert.NotNull(Await(openXr, m => IsBasicState(m, PoseCaptureStatus.CAPTURED)));
-                Send(OpenSdkAddressesV1.ARTICULATION_DELETE, 2, 0);
-                Assert.NotNull(Await(openXr, m => IsBasicState(m, PoseCaptureStatus.UNCAPTURED)));
-            }
-            finally
-            {
-                PipelineMain.Destroy();
-            }
+            using var app = new App(PRODUCT);
+            Await(openXr, m => IsFor(m, OpenSdkAddressesV1.CONTROLLER, Handedness.RIGHT), app);
+            Send(OpenSdkAddressesV1.ARTICULATION_ADD, 2, 0);
+            Await(openXr, m => IsBasicState(m, PoseCaptureStatus.CAPTURED), app);
+            Send(OpenSdkAddressesV1.ARTICULATION_DELETE, 2, 0);
+            Await(openXr, m => IsBasicState(m, PoseCaptureStatus.UNCAPTURED), app);
         }
 
         /// <summary>
@@ -235,19 +184,10 @@ namespace CytaZo.Tests
 
         private static List<float> Shape(float p) => new() { 100 * p, 100 - 100 * p, 50 * p, 50 };
 
-        private static void Start(TestLogger logger, ConnectionMode savedMode)
-        {
-            PlayerPrefs.SetInt(PlayerPrefKeys.ConnectionType, (int)savedMode);
-            // A Unity-host test may have left its main-thread context on this thread; with the plain
-            // one, socket callbacks and logs from other threads run on the thread pool.
-            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
-            PipelineMain.Start(logger, SynchronizationContext.Current, PRODUCT);
-        }
-
         /// <summary>
-        /// One sensor frame per glove, then one pipeline frame.
+        /// One sensor frame per glove, then one frame.
         /// </summary>
-        private void Pump(int frames)
+        private void Pump(int frames, App app)
         {
             for (var i = 0; i < frames; i++, _frame++)
             {
@@ -255,8 +195,8 @@ namespace CytaZo.Tests
                 foreach (var glove in new[] { Left, Right })
                     GloveManager.TestSensorData.OnNext(new GloveSensorData(glove, _frame, 0, caps,
                         new GloveOrientation(Quaternion.Identity, Vector3.Zero, Vector3.Zero)));
-                PipelineMain.Update();
-                Thread.Sleep(4);
+                app.Frames(1);
+                Thread.Sleep(1);
             }
         }
 
@@ -270,32 +210,27 @@ namespace CytaZo.Tests
         }
 
         /// <summary>
-        /// Pumps frames until the peer receives a message that matches, or null after the timeout.
+        /// Pumps frames until the peer receives a message that matches.
         /// </summary>
-        private CoreOSC.OscMessage Await(UdpClient peer, Func<CoreOSC.OscMessage, bool> match, int timeoutMs = 5000)
+        private CoreOSC.OscMessage Await(UdpClient peer, Func<CoreOSC.OscMessage, bool> match, App app)
         {
-            var clock = Stopwatch.StartNew();
-            while (clock.ElapsedMilliseconds < timeoutMs)
+            CoreOSC.OscMessage found = null;
+            TestSetup.Until(() =>
             {
-                Pump(1);
-                while (peer.Available > 0)
-                {
-                    IPEndPoint from = null;
-                    var message = CoreOSC.OscMessage.Parse(peer.Receive(ref from));
-                    if (match(message)) return message;
-                }
-            }
-
-            return null;
+                IPEndPoint from = null;
+                while (found == null && peer.Available > 0)
+                    if (CoreOSC.OscMessage.Parse(peer.Receive(ref from)) is var message && match(message)) found = message;
+                return found != null;
+            }, () => Pump(1, app));
+            return found;
         }
 
         /// <summary>
-        /// Lets messages already queued for the previous port arrive, then drops them.
+        /// Drops the messages the peers have had; the client sends within the frames, on this
+        /// thread, so none is on its way.
         /// </summary>
-        private void Settle(params UdpClient[] peers)
+        private static void Drain(params UdpClient[] peers)
         {
-            Pump(5);
-            Thread.Sleep(200);
             IPEndPoint from = null;
             foreach (var peer in peers)
                 while (peer.Available > 0) peer.Receive(ref from);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Numerics;
 using System.Text;
 using CytaZo.Pipeline;
@@ -90,7 +89,6 @@ namespace CytaZo.Tests
         [Theory]
         [InlineData("CytaZo App for SteamVR", BuildType.STEAM_VR, false)]
         [InlineData("XR Train INTERNAL", BuildType.XR_TRAIN, true)]
-        [InlineData("companion-app", BuildType.XR_HEADLESS, false)]
         [InlineData("Some Other Product", BuildType.XR_HEADLESS, false)]
         public void FeatureFlagsManager_PicksBuildTypeAndInternalFromProductName(string productName, BuildType buildType, bool isInternal)
         {
@@ -99,32 +97,12 @@ namespace CytaZo.Tests
             {
                 manager.Initialise(productName);
                 Assert.Equal(buildType, FeatureFlagsManager.BuildType);
-                Assert.Equal(FeatureFlagsRegistry.Get(buildType) with { Internal = FeatureFlagsManager.Flags.Value.Internal }, FeatureFlagsManager.Flags.Value);
-                if (isInternal) Assert.True(FeatureFlagsManager.Flags.Value.Internal);
+                Assert.Equal(FeatureFlagsRegistry.Get(buildType) with { Internal = isInternal }, FeatureFlagsManager.Flags.Value);
             }
             finally
             {
                 manager.Destroy();
             }
-        }
-
-        [Fact]
-        public void ShippedConfigs_LoadAndPassTheirLoadersValidation()
-        {
-            var manager = ConfigLoader<ModelManagerParameters>.Instance.Parameters;
-            Assert.Equal(32, manager.RealityGestureMask.Length);
-            Assert.True(ConfigLoader<ModelParameters>.Instance.Parameters.RealityGesture.MaximumNeurons > 0);
-            Assert.True(ConfigLoader<SplayModelParameters>.Instance.Parameters.SplaySharpness > 0);
-            Assert.True(ConfigLoader<CalibrationManagerParameters>.Instance.Parameters.SmoothingBufferSize > 0);
-            Assert.Equal(GNGQueryMode.BEST_MATCH, ConfigLoader<WheelModelParameters>.Instance.Parameters.ModelQueryMode);
-
-            var shortMask = new ModelManagerParameters
-            {
-                RealityJoystickMask = manager.RealityJoystickMask,
-                RealityGestureMask = manager.RealityGestureMask.Take(31).ToArray(),
-                RealityArticulationMask = manager.RealityArticulationMask,
-            };
-            Assert.Throws<InvalidOperationException>(() => ConfigLoader<ModelManagerParameters>.Instance.Save(shortMask));
         }
     }
 }

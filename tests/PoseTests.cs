@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using CytaZo.Pipeline;
 using CytaZo.Player;
 using CytaZo.UI;
@@ -19,24 +17,12 @@ using Vector3 = System.Numerics.Vector3;
 namespace CytaZo.Tests
 {
     /// <summary>
-    /// Poses and controller output, run as the Player runs the app (its scene, Main first; the
-    /// profile test in UiScene, which restarts keeping the saved settings): a left Reality glove's
-    /// frames, each pose a capacitance pattern, bound through the screen, OSC or UiEvents to the ML
-    /// library, and read back from the screen and the pipeline's data frames.
+    /// Poses and controller output, run as the Player runs the app (its scene, Main first): a left
+    /// Reality glove's frames, each pose a capacitance pattern, bound through the screen or UiEvents
+    /// to the ML library, and read back from the screen and the pipeline's data frames.
     /// </summary>
-    public class PoseTests : IDisposable
+    public class PoseTests
     {
-        private readonly List<string> _errors = new();
-
-        public PoseTests() => PlayerLoopHost.Logged += OnLogged;
-
-        public void Dispose() => PlayerLoopHost.Logged -= OnLogged;
-
-        private void OnLogged(UnityEngine.LogType type, string message)
-        {
-            if (type is UnityEngine.LogType.Error or UnityEngine.LogType.Exception) lock (_errors) _errors.Add(message);
-        }
-
         private static readonly ProfileGlove Left = ProfileGlove.Build(0, Handedness.LEFT, "L1", GloveRevision.REALITY);
         private static readonly string Gesture = ModelId.Get(Left, ModelId.Type.GESTURE);
 
@@ -98,60 +84,48 @@ namespace CytaZo.Tests
             return frames;
         }
 
-        private static IEnumerable<T> All<T>(VisualElement e) where T : VisualElement =>
-            e.Children().SelectMany(All<T>).Prepend(e).OfType<T>();
-
-        private static IEnumerable<T> All<T>(App app) where T : VisualElement => app.Scene.Roots.SelectMany(All<T>);
-
         /// <summary>The icons of the outputs shown pressed.</summary>
-        private static string[] Pressed(App app) => All<ButtonOutputBase>(app)
+        private static string[] Pressed(App app) => app.All<ButtonOutputBase>()
             .Where(b => b.ClassListContains("pressed"))
             .Select(b => b.Q<VisualElement>(null, "button-output").GetClasses().First(c => c.StartsWith("icon-"))).ToArray();
 
+        /// <summary>
+        /// The pose list has a row for each of the glove's buttons but the wheel ones, left out in
+        /// this build (AtlanticWheels off; they have no icon); the scalar outputs stay locked (their
+        /// overlay shown) until Idle is bound.
+        /// </summary>
         [Fact]
-        public void CapturePose_FromTheScreenAndFromOsc_TrainsTheGestureModel_ShowsItsProgress_PlaysTheBindHaptic_AndUnbinds()
+        public void CapturePose_FromTheScreen_TrainsTheGestureModel_ShowsItsProgress_PlaysTheBindHaptic_AndUnbinds()
         {
             using var app = Start();
             var haptics = new List<HapticFeedback>();
             using var _ = PipelineMain.HapticsProcessing.HapticsUpdated.Subscribe(haptics.Add);
+            Assert.NotNull(Shown(app, ".disabled-overlay"));
+            List<PoseControllerButton> buttons = null;
+            using (PoseState.GloveButtonStates(Left).Take(1).Subscribe(b => buttons = b)) { }
+            Assert.Equal(buttons.Select(b => b.ButtonDisplayData.Button).Except(ControllerInputState.WheelButtons).Select(b => SelectedPoseList.GetViewDataKey(b, Left)),
+                app.All<SelectedPose>().Select(p => p.viewDataKey));
+            Assert.DoesNotContain(app.Errors, e => e.Contains("WHEEL"));
 
             app.Click(".button-output.icon-hand-idle");
             app.Click("Bind Pose");
             Stream(Open, 90);
             var progress = (ProgressBar)Shown(app, ".ss-capture-progress");
             Assert.InRange(progress.value, 40, 60);
-            Assert.NotNull(Shown(app, "Binding"));
+            // A second press cannot restart the capture that is running.
+            Assert.False(PlayerLoopHost.Click(Shown(app, "Binding")));
             Assert.Equal(new HapticFeedback(Handedness.LEFT, 207, 300f), haptics.Single());
             Stream(Open, 95);
             Assert.NotNull(Shown(app, "Tune"));
             Assert.Equal(new[] { "IDLE" }, MLModelDLL.GetModelBindings(Gesture));
             Assert.True(Output(app, "icon-hand-idle").ClassListContains("pressed"));
+            Assert.Null(Shown(app, ".disabled-overlay"));
 
-            // An OSC client binds button 2 (OpenSdkControllerButton.BUTTON_2) on the left hand.
-            using var client = new UdpClient();
-            void Send(string address) =>
-                client.Send(OscMessage.Construct(address, 1, (int)OpenSdkControllerButton.BUTTON_2), new IPEndPoint(IPAddress.Loopback, OpenSdkServer.Port));
-            Send(OpenSdkAddressesV1.GESTURE_ADD);
-            app.FramesUntil(() => Pose(ControllerButton.BUTTON_2).Status == PoseCaptureStatus.CAPTURING);
-            Stream(Fist, 185);
-            Assert.Equal(new[] { "IDLE", "BUTTON_2" }, MLModelDLL.GetModelBindings(Gesture));
-            Assert.False(Output(app, "icon-button2").ClassListContains("uncaptured-button"));
-            Send(OpenSdkAddressesV1.GESTURE_DELETE);
-            app.FramesUntil(() => Pose(ControllerButton.BUTTON_2).Status == PoseCaptureStatus.UNCAPTURED);
-            app.Frames(3);
-            Assert.True(Output(app, "icon-button2").ClassListContains("uncaptured-button"));
-
-            // Idle's row again (the capture showed button 2's): its trash button unbinds when held
-            // down for its 0.75 s.
-            app.Click(".button-output.icon-button1");
-            app.Click(".button-output.icon-hand-idle");
+            // Its trash button unbinds when held down for its 0.75 s.
             Assert.True(PlayerLoopHost.Hold(Shown(app, ".icon-trash"), 60));
             app.Frames(3);
             Assert.Empty(MLModelDLL.GetModelBindings(Gesture));
             Assert.Equal(PoseCaptureStatus.UNCAPTURED, Pose(ControllerButton.IDLE).Status);
-            Assert.Equal(2, haptics.Count(h => h.Amplitude == 207));
-            // The pose list leaves out the wheel buttons of this build (AtlanticWheels off).
-            Assert.DoesNotContain(_errors, e => e.Contains("WHEEL"));
         }
 
         [Fact]
@@ -224,39 +198,38 @@ namespace CytaZo.Tests
             var profile = Path.Combine(folder, "bindings.dat");
             var notes = Path.Combine(folder, "notes.dat");
             File.WriteAllText(notes, "not a model");
-            using var scene = new UiScene("XR Train INTERNAL");
+            using var app = Start("XR Train INTERNAL");
             Environment.SetEnvironmentVariable(SFB.StandaloneFileBrowser.PathSetting, profile);
             try
             {
-                scene.Frames(10, Left);
-                UiEvents.RaiseCapturePose(ProfileGloveButton.FromButton(Left, ControllerButton.IDLE));
-                scene.FramesUntil(() => scene.PoseStatus(Left, ControllerButton.IDLE) == PoseCaptureStatus.CAPTURED, Left);
-
-                scene.ShownButton("Save").Click();
+                Bind(ControllerButton.IDLE, Open);
+                app.Click(".icon-save");
                 Assert.True(File.Exists(profile));
                 Assert.Equal(profile, PipelinePrefs.GetString(PlayerPrefKeys.Model, ""));
                 Assert.True(File.Exists(TransformLookup.Instance.TransformLookupFilePath));
 
                 // Bindings (gesture and joystick models) is held down for its 0.75 s.
-                scene.ShownButton("Settings").Click();
-                Assert.True(PlayerLoopHost.Hold(scene.ShownButton("Bindings").Q<Button>(), 60));
+                app.Click(".icon-settings");
+                Assert.True(PlayerLoopHost.Hold(Shown(app, "Bindings"), 60));
                 Assert.DoesNotContain(Gesture, MLModelDLL.GetModelList());
-                Assert.Equal(PoseCaptureStatus.UNCAPTURED, scene.PoseStatus(Left, ControllerButton.IDLE));
-                scene.ShownButton("Load").Click();
-                Assert.Equal(PoseCaptureStatus.CAPTURED, scene.PoseStatus(Left, ControllerButton.IDLE));
-                scene.ShownButton("Reset All").Click();
+                Assert.Equal(PoseCaptureStatus.UNCAPTURED, Pose(ControllerButton.IDLE).Status);
+                app.Click(".icon-load");
+                Assert.Equal(PoseCaptureStatus.CAPTURED, Pose(ControllerButton.IDLE).Status);
+                // The button after its caption.
+                Assert.True(PlayerLoopHost.Click(ScreenText.Find(new[] { Shown(app, "Reset All").parent }, ".icon-trash")));
+                app.Frames(3);
                 Assert.Empty(MLModelDLL.GetModelList());
 
                 Environment.SetEnvironmentVariable(SFB.StandaloneFileBrowser.PathSetting, notes);
-                scene.ShownButton("Load").Click();
-                Assert.Contains(scene.Logger.Errors, e => e.StartsWith("Model load failed") && e.EndsWith(notes));
+                app.Click(".icon-load");
+                Assert.Contains(app.Errors, e => e.Contains("Model load failed") && e.EndsWith(notes));
                 Assert.Empty(MLModelDLL.GetModelList());
                 Assert.Equal(profile, PipelinePrefs.GetString(PlayerPrefKeys.Model, ""));
 
-                scene.Restart();
-                scene.Frames(5, Left);
+                app.Restart();
+                Stream(Open, 5);
                 Assert.Equal(new[] { "IDLE" }, MLModelDLL.GetModelBindings(Gesture));
-                Assert.Equal(PoseCaptureStatus.CAPTURED, scene.PoseStatus(Left, ControllerButton.IDLE));
+                Assert.Equal(PoseCaptureStatus.CAPTURED, Pose(ControllerButton.IDLE).Status);
             }
             finally
             {
@@ -272,8 +245,14 @@ namespace CytaZo.Tests
 
         private static string Columns(string name, int count) => string.Join(",", Enumerable.Range(0, count).Select(i => name + i));
 
+        /// <summary>
+        /// Once switched on in the internal settings, each capture's frames and each query's are
+        /// written to CSV files under the persistent data folder: the frame's header fields, its
+        /// smoothed then raw capacitances, orientation, accelerometer and gyroscope, then (training)
+        /// the joystick target and the label.
+        /// </summary>
         [Fact]
-        public void SaveTrainingAndQueryData_FromTheInternalSettings_WriteTheGlovesCsvFilesUnderThePersistentDataFolder()
+        public void SaveTrainingAndQueryData_WriteEachCapturedAndQueriedFramesValuesToCsvFiles()
         {
             using var app = Start("XR Train INTERNAL");
             foreach (var file in SavedFiles()) File.Delete(file);
@@ -282,33 +261,12 @@ namespace CytaZo.Tests
 
             app.Setting("Save Training Data", true);
             app.Setting("Save Query Data", true);
-            Bind(ControllerButton.BUTTON_1, Fist);
-
-            var training = File.ReadAllLines(SavedFiles().Single(f => f.EndsWith($"_{Left}_Training.csv")));
-            Assert.Equal($"Timecode,GloveRevision,GloveSize,ProfileGlove,{Columns("Capacitances", 32)},{Columns("Raw", 32)},OrientationX,OrientationY,OrientationZ,OrientationW," +
-                         "AccelerometerX,AccelerometerY,AccelerometerZ,GyroscopeX,GyroscopeY,GyroscopeZ,JoystickPositionX,JoystickPositionY,Label", training[0]);
-            Assert.Equal(PoseState.FrameTotalForCapturingGestures, training.Length - 1);
-            var query = File.ReadAllLines(SavedFiles().Single(f => f.EndsWith($"_{Left}_Querying.csv")));
-            Assert.Equal($"ModelId,Timecode,GloveRevision,GloveSize,ProfileGlove,{Columns("Capacitances", 32)},{Columns("Raw", 32)},OrientationX,OrientationY,OrientationZ,OrientationW," +
-                         "AccelerometerX,AccelerometerY,AccelerometerZ,GyroscopeX,GyroscopeY,GyroscopeZ", query[0]);
-            Assert.Contains(query, row => row.StartsWith(Gesture + ","));
-        }
-
-        [Fact]
-        public void SavedCsvRows_HoldTheFramesValuesInTheHeadersColumns_WithTheJoystickTargetAndLabelForTraining()
-        {
-            using var app = Start("XR Train INTERNAL");
-            foreach (var file in SavedFiles()) File.Delete(file);
-            app.Setting("Save Training Data", true);
-            app.Setting("Save Query Data", true);
             Stream(Point, 40, steady: true);
             var timecode = _timecode;
             // A D-pad direction trains with the direction as the joystick's position.
             UiEvents.RaiseCapturePose(ProfileGloveButton.FromDpad(Left, JoystickTargetPath.Type.DPAD_RIGHT));
             Stream(Point, 190, steady: true);
 
-            // Each row: the frame's header fields, its smoothed then raw capacitances, orientation,
-            // accelerometer and gyroscope, then (training) the joystick target and the label.
             var raw = Enumerable.Range(0, 32).Select(s => Point(s)).ToArray();
             void AssertFrame(string[] row, int at)
             {
@@ -317,18 +275,21 @@ namespace CytaZo.Tests
                 Assert.Equal(raw, row[(at + 35)..(at + 67)].Select(float.Parse));
                 Assert.Equal(new[] { "0", "0", "0", "1", "0", "-9.81", "0", "0", "0", "0" }, row[(at + 67)..(at + 77)]);
             }
-            var training = File.ReadAllLines(SavedFiles().Single(f => f.EndsWith("_Training.csv"))).Select(r => r.Split(',')).ToArray();
-            Assert.Equal(180, training.Length - 1);
-            Assert.All(training, row => Assert.Equal(training[0].Length, row.Length));
+            const string frame = "GloveRevision,GloveSize,ProfileGlove,{0},{1},OrientationX,OrientationY,OrientationZ,OrientationW," +
+                                 "AccelerometerX,AccelerometerY,AccelerometerZ,GyroscopeX,GyroscopeY,GyroscopeZ";
+            var columns = string.Format(frame, Columns("Capacitances", 32), Columns("Raw", 32));
+            var training = File.ReadAllLines(SavedFiles().Single(f => f.EndsWith($"_{Left}_Training.csv"))).Select(r => r.Split(',')).ToArray();
+            Assert.Equal($"Timecode,{columns},JoystickPositionX,JoystickPositionY,Label", string.Join(",", training[0]));
+            Assert.Equal(PoseState.FrameTotalForCapturingGestures, training.Length - 1);
             Assert.All(training.Skip(1), row =>
             {
                 AssertFrame(row, 1);
                 Assert.Equal(new[] { "1", "0", "JOYSTICK_AXES" }, row[^3..]);
             });
-            var query = File.ReadAllLines(SavedFiles().Single(f => f.EndsWith("_Querying.csv"))).Select(r => r.Split(',')).ToArray();
+            var query = File.ReadAllLines(SavedFiles().Single(f => f.EndsWith($"_{Left}_Querying.csv"))).Select(r => r.Split(',')).ToArray();
+            Assert.Equal($"ModelId,Timecode,{columns}", string.Join(",", query[0]));
             Assert.All(query, row => Assert.Equal(query[0].Length, row.Length));
-            var queried = query.Single(row => row[0] == Gesture && row[1] == timecode.ToString());
-            AssertFrame(queried, 2);
+            AssertFrame(query.Single(row => row[0] == Gesture && row[1] == timecode.ToString()), 2);
         }
 
         [Fact]
@@ -354,7 +315,7 @@ namespace CytaZo.Tests
 
             // The bar chart, given the height of its largest reading, draws each processed
             // reading as a bar that high and each raw reading as a tip at that height.
-            var chart = All<CapacitancesBarChart>(app).First();
+            var chart = app.All<CapacitancesBarChart>().First();
             chart.style.height = 495;
             Stream(Pinch, 3, steady: true);
             var caps = frames.Last().frame.SensorData.Capacitances;
@@ -379,9 +340,12 @@ namespace CytaZo.Tests
             public int GetHashCode((bool, float) x) => x.Item1.GetHashCode();
         }
 
+        private static bool IsPressed(DataFrame frame, ControllerButton button) => frame.Controller.IsPressed(button);
+
         /// <summary>
         /// A change of pressed buttons reaches the output once it has lasted the debounce time
-        /// (0.1 s) since the last frame that went out; a shorter blip never does.
+        /// (0.1 s, on the pipeline's clock, which runs in real time) since the last frame that went
+        /// out; a shorter blip never does.
         /// </summary>
         [Fact]
         public void Debounce_HoldsBackAPressUntilItHasLastedATenthOfASecond_AndDropsAShorterBlip()
@@ -393,21 +357,30 @@ namespace CytaZo.Tests
             var frames = Record(subscriptions);
             Stream(Open, 20, paced: true);
             frames.Clear();
-            var blipStart = TimeManager.TimeSinceStartup;
-            Stream(Fist, 1, paced: true);
-            Stream(Open, 20, paced: true);
-            Assert.True(TimeManager.TimeSinceStartup - blipStart > 0.1f);
-            Assert.DoesNotContain(frames, f => f.frame.Controller.IsPressed(ControllerButton.BUTTON_1));
-
+            Stream(Open, 1);
             var lastOpen = frames.Last().time;
-            Stream(Fist, 30, paced: true);
-            var pressed = frames.First(f => f.frame.Controller.IsPressed(ControllerButton.BUTTON_1)).time;
-            Assert.InRange(pressed - lastOpen, 0.1f, 0.5f);
+            // A blip of 3 frames, then as many as the smoothing keeps, run at once: far shorter
+            // than 0.1 s unless the machine paused meanwhile.
+            Stream(Fist, 3);
+            Stream(Open, 5);
+            var blip = frames.Last().time - lastOpen;
+            Stream(Open, 20, paced: true);
+            Assert.True(blip >= 0.1f || !frames.Any(f => IsPressed(f.frame, ControllerButton.BUTTON_1)));
+
+            lastOpen = frames.Last().time;
+            var held = frames.Count;
+            TestSetup.Until(() => IsPressed(frames.Last().frame, ControllerButton.BUTTON_1), () => Stream(Fist, 1, paced: true));
+            var pressed = frames.Count - 1;
+            Assert.True(frames[pressed].time - lastOpen >= 0.1f);
+            // ... at the first frame 0.1 s after the last that went out: by the fist's 5th frame the
+            // smoothing's 5 frames hold nothing else, so that one was no later.
+            Assert.True(frames[pressed - 1].time - frames[Math.Min(held + 4, pressed - 1)].time < 0.1f);
         }
 
         /// <summary>
-        /// Holding the disable gesture for 2 s turns the output off, with its haptic and its sound
-        /// cue (played by the scene's AudioManager); holding it again turns the output back on.
+        /// Holding the disable gesture for 2 s (on the pipeline's clock) turns the output off, with
+        /// its haptic and its sound cue (played by the scene's AudioManager), its progress the
+        /// share of the 2 s held meanwhile; holding it again turns the output back on.
         /// </summary>
         [Fact]
         public void DisableGesture_HeldForTwoSeconds_TogglesTheOutputWithItsCue_AndItsProgressShowsMeanwhile()
@@ -430,18 +403,24 @@ namespace CytaZo.Tests
                 frames.Clear();
                 cues.Clear();
                 var holdStart = TimeManager.TimeSinceStartup;
-                Stream(Thumb, 150, paced: true);
+                TestSetup.Until(() => cues.Count > 0, () => Stream(Thumb, 1, paced: true));
 
-                var flip = frames.First(f => f.frame.Controller.IsControllerOutputDisabled == disabled);
-                Assert.InRange(flip.time - holdStart, 2f, 2.6f);
-                Assert.All(frames.TakeWhile(f => f != flip), f => Assert.Equal(!disabled, f.frame.Controller.IsControllerOutputDisabled));
-                Assert.Contains(frames, f => f.frame.Controller.GetButtonState(ControllerButton.DISABLE_CONTROLLER_OUTPUT).HeldProgress is > 40 and < 60);
+                var flip = frames.FindIndex(f => f.frame.Controller.IsControllerOutputDisabled == disabled);
+                Assert.Equal(frames.Count - 1, flip);
+                Assert.True(frames[flip].time - holdStart > 2f);
+                // ... at the first frame 2 s after the gesture was first seen, by its 5th frame at
+                // the latest (the smoothing's 5 frames hold the thumb only by then).
+                Assert.True(frames[flip - 1].time - frames[Math.Min(4, flip - 1)].time <= 2f);
+                var held = frames.Take(flip).Where(f => IsPressed(f.frame, ControllerButton.DISABLE_CONTROLLER_OUTPUT)).ToList();
+                Assert.All(frames.Take(flip), f => Assert.Equal(!disabled, f.frame.Controller.IsControllerOutputDisabled));
+                float Progress(int i) => held[i].frame.Controller.GetButtonState(ControllerButton.DISABLE_CONTROLLER_OUTPUT).HeldProgress;
+                Assert.Equal(50 * (held[^1].time - held[0].time), Progress(held.Count - 1) - Progress(0), 0.01f);
                 Assert.Equal(new[] { cue }, cues);
+                app.Frames(3);
                 Assert.Equal(disabled, Shown(app, "Disabled") != null);
             }
             Assert.Equal(2, played);
             Assert.Equal(2, haptics.Count(h => h == HapticEvent.DISABLE_CONTROLS_TRIGGERED));
         }
-
     }
 }

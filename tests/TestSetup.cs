@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using CytaZo.Pipeline;
 using R3;
@@ -11,6 +12,7 @@ using UnityPrefs = UnityEngine.PlayerPrefs;
 // The pipeline keeps its state in statics and singletons, as the program does, so tests run one
 // at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: CytaZo.Tests.NewProcess]
 
 namespace CytaZo.Tests
 {
@@ -23,6 +25,17 @@ namespace CytaZo.Tests
         public void Log(string message) { }
         public void LogWarning(string message) { }
         public void LogError(string message) => Errors.Add(message);
+    }
+
+    /// <summary>
+    /// Each test starts as a new process would: FeatureFlagsManager.IS_INTERNAL is set once for the
+    /// process by its product name and never cleared, and the tests start builds of several names.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Assembly)]
+    public class NewProcessAttribute : Xunit.Sdk.BeforeAfterTestAttribute
+    {
+        public override void Before(MethodInfo methodUnderTest) =>
+            typeof(FeatureFlagsManager).GetProperty(nameof(FeatureFlagsManager.IS_INTERNAL))!.SetValue(null, false);
     }
 
     /// <summary>
