@@ -146,7 +146,7 @@ namespace CytaZo.Tests
             PipelinePrefs.DeleteAll();
             TransformLookup.Instance.Reset();
             Main.MainContext = SynchronizationContext.Current;
-            PipelineMain.Start(new TestLogger(), Main.MainContext, product);
+            PipelineMain.Start(new DebugLogger(), Main.MainContext, product);
         }
 
         private static void Stop()

@@ -17,17 +17,6 @@ using UnityPrefs = UnityEngine.PlayerPrefs;
 namespace CytaZo.Tests
 {
     /// <summary>
-    /// Keeps the pipeline's errors for the test to check.
-    /// </summary>
-    public class TestLogger : ILogger
-    {
-        public readonly System.Collections.Generic.List<string> Errors = new();
-        public void Log(string message) { }
-        public void LogWarning(string message) { }
-        public void LogError(string message) => Errors.Add(message);
-    }
-
-    /// <summary>
     /// Each test starts as a new process would: FeatureFlagsManager.IS_INTERNAL is set once for the
     /// process by its product name and never cleared, and the tests start builds of several names.
     /// </summary>
