@@ -10,8 +10,8 @@
 //
 // The lines of one glove are its frames, sent in file order, over and over (once with --once).
 // Each frame is /v1/sensor_data/all and, when the line has sliders, /v1/animation/slider/all, both
-// headed: i timecode (the frame's count), i performer id (0), i hand (1 left, 2 right), s glove id,
-// s revision.
+// headed: i timecode (the frame's count, from 1), i performer id (0), i hand (1 left, 2 right),
+// s glove id, s revision.
 using System;
 using System.Buffers.Binary;
 using System.Collections.Generic;
@@ -58,7 +58,7 @@ namespace HandEngine
                     var frame = glove.ElementAt(timecode % glove.Count());
                     var header = new object[]
                     {
-                        timecode, 0, frame[0][0] == "L" ? 1 : 2, frame[0][1], frame[0][2]
+                        timecode + 1, 0, frame[0][0] == "L" ? 1 : 2, frame[0][1], frame[0][2]
                     };
                     var sensors = frame[2].Concat(frame[3]).Concat(frame[4]).Concat(frame[1]);
                     Send(udp, endPoint, "/v1/sensor_data/all", header, sensors);
