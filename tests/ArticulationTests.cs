@@ -116,6 +116,34 @@ namespace CytaZo.Tests
             }
         }
 
+        [Fact]
+        public void AdvancedCapture_TrainsSplayInTheClipsSplayPart_SoSplayFollowsTheGloveAfterIt()
+        {
+            try
+            {
+                Start("XR Game");
+                var advanced = new ProfileGloveCapturable<AnimationKey>(Left, new AnimationKey(Handedness.LEFT, "Advanced"));
+                Frames(10, Splay(0f), Left);
+                UiEvents.RaiseStartCapture(advanced);
+                // The glove bends in the clip's bend part (300 frames), then spreads its fingers.
+                var state = PipelineMain.ArticulationManager.State;
+                while (state.GetPoseState(advanced).Status == PoseCaptureStatus.CAPTURING)
+                {
+                    var captured = state.GetPoseState(advanced).FramesCapturedCount;
+                    Frames(1, captured <= 300 ? Pattern(100f + captured) : Splay(5f * (captured - 300)), Left);
+                }
+
+                float IndexSplay(float metric) =>
+                    PipelineMain.SplayModel.GetFingerSplays(Left, Splay(metric), 0, 0, 0, 0).fingerSplays.IndexSplay;
+                Assert.Equal(0f, IndexSplay(0f));
+                Assert.Equal(1f, IndexSplay(300f));
+            }
+            finally
+            {
+                Stop();
+            }
+        }
+
         private static float[] Bends(SliderValues s, Digit digit) => digit switch
         {
             Digit.Thumb => new[] { s.ThumbBend1, s.ThumbBend2, s.ThumbBend3 },
