@@ -104,8 +104,6 @@ namespace CytaZo.Tests
                 // The index splay is sensor 12 less sensor 8 (ArticulationUtils); the capture saw this range.
                 var seen = trained.Select(t => t.SensorData.Capacitances[12] - t.SensorData.Capacitances[8]).ToList();
                 Assert.True(seen.Max() > seen.Min());
-                float IndexSplay(float metric) =>
-                    PipelineMain.SplayModel.GetFingerSplays(Left, Splay(metric), 0, 0, 0, 0).fingerSplays.IndexSplay;
                 Assert.Equal(0.5f, IndexSplay((seen.Min() + seen.Max()) / 2), 3);
                 Assert.Equal(0f, IndexSplay(seen.Min() - 50f));
                 Assert.Equal(1f, IndexSplay(seen.Max() + 50f));
@@ -133,8 +131,6 @@ namespace CytaZo.Tests
                     Frames(1, captured <= 300 ? Pattern(100f + captured) : Splay(5f * (captured - 300)), Left);
                 }
 
-                float IndexSplay(float metric) =>
-                    PipelineMain.SplayModel.GetFingerSplays(Left, Splay(metric), 0, 0, 0, 0).fingerSplays.IndexSplay;
                 Assert.Equal(0f, IndexSplay(0f));
                 Assert.Equal(1f, IndexSplay(300f));
             }
@@ -152,6 +148,9 @@ namespace CytaZo.Tests
             Digit.Ring => new[] { s.RingBend1, s.RingBend2, s.RingBend3 },
             _ => new[] { s.PinkyBend1, s.PinkyBend2, s.PinkyBend3 },
         };
+
+        private static float IndexSplay(float metric) =>
+            PipelineMain.SplayModel.GetFingerSplays(Left, Splay(metric), 0, 0, 0, 0).fingerSplays.IndexSplay;
 
         /// <summary>
         /// Every sensor at one value.
