@@ -14,12 +14,12 @@ namespace CytaZo.Pipeline
         private readonly Dictionary<Handedness, Animator> _animators = new();
         public static readonly Subject<ArticulationTrainingData> TrainingData = new();
         /// <summary>
-        /// ReplaySubject replays every earlier animator pose to each new subscriber, in order.
+        /// ReplaySubject replays the latest animator pose to each new subscriber.
         /// </summary>
         private static readonly Dictionary<Handedness, ReplaySubject<BoneTransforms>> AnimatorOutput = new()
         {
-            { Handedness.LEFT, new ReplaySubject<BoneTransforms>() },
-            { Handedness.RIGHT, new ReplaySubject<BoneTransforms>() },
+            { Handedness.LEFT, new ReplaySubject<BoneTransforms>(1) },
+            { Handedness.RIGHT, new ReplaySubject<BoneTransforms>(1) },
         };
         private static readonly Dictionary<Handedness, IDisposable> ActivePreviewAnimation = new()
         {
@@ -241,6 +241,25 @@ namespace CytaZo.Pipeline
 
         public void StartCapturing(ProfileGloveCapturable<AnimationKey> x)
         {
+            // The preview is rewound before the state checks below, so a rejected start still
+            // leaves the animator at frame zero.
+            SetAnimationToFrameZero(x);
+
+            var clip = _animators[x.Glove.Handedness].GetClip(x.Capturable.Label);
+
+            if (!State.HasPoseState(x.Glove))
+            {
+                throw new Exception($"No articulation state exists for {x.Glove}");
+            }
+
+            // Only one capture per glove may run at a time, whichever clip it is.
+            var capturing = State.GetPoseState(x.Glove)
+                .Where(d => d.Status == PoseCaptureStatus.CAPTURING);
+            if (capturing.Count() > 0)
+            {
+                throw new Exception($"Articulation capture for {capturing.First().Id} is already in progress");
+            }
+
             // Splay and Advanced require the FingerSplay flag. They reset only the splay ranges,
             // not the whole articulation model. Other clips reset the model only when
             // ResetArticulationsOnCapture is set, and a failed reset is logged without stopping
@@ -262,25 +281,6 @@ namespace CytaZo.Pipeline
                 {
                     Logger.LogError(res.ErrorMessage);
                 }
-            }
-
-            // The preview is rewound before the state checks below, so a rejected start still
-            // leaves the animator at frame zero.
-            SetAnimationToFrameZero(x);
-
-            var clip = _animators[x.Glove.Handedness].GetClip(x.Capturable.Label);
-
-            if (!State.HasPoseState(x.Glove))
-            {
-                throw new Exception($"No articulation state exists for {x.Glove}");
-            }
-
-            // Only one capture per glove may run at a time, whichever clip it is.
-            var capturing = State.GetPoseState(x.Glove)
-                .Where(d => d.Status == PoseCaptureStatus.CAPTURING);
-            if (capturing.Count() > 0)
-            {
-                throw new Exception($"Articulation capture for {capturing.First().Id} is already in progress");
             }
 
             // The clip's frame count is passed so that capture progress can be computed as a
