@@ -159,9 +159,11 @@ namespace CytaZo.Pipeline
             var gloves = GetAllGloves();
             foreach (var glove in gloves)
             {
-                // Keeps each glove but empties its poses, so HasPoseState(glove) stays true while
-                // every per-key lookup fails until InitialisePoseState runs again.
-                _capturableStates[glove] = new Dictionary<AnimationKey, CapturableState<AnimationKey>>();
+                // Keeps each glove and each of its poses, setting every pose back to UNCAPTURED.
+                foreach (var key in _capturableStates[glove].Keys.ToList())
+                {
+                    _capturableStates[glove][key] = new CapturableState<AnimationKey> { Id = key, Status = PoseCaptureStatus.UNCAPTURED };
+                }
             }
             State.OnNext((this, CapturableStateChange<AnimationKey>.AllGlovePosesChanged(gloves)));
         }
