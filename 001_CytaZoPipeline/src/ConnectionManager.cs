@@ -64,7 +64,7 @@ namespace CytaZo.Pipeline
 
         protected override void OnDisable()
         {
-            _subscriptions.Dispose();
+            _subscriptions.Clear();
         }
 
         private ConnectionMode GetDefaultConnectionMode()
