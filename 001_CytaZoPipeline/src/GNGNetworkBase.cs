@@ -254,11 +254,11 @@ namespace CytaZo.Pipeline
 
                 List<int> neighs = _gngEdges.LocateNeighbours(n.NeuronID.Value);
 
-                // A single neuron with no edges ends the whole method, so no stats or thresholds
-                // are updated after that point.
+                // A neuron with no edges is skipped, so it adds nothing to the stats gathered
+                // here.
                 if (neighs.Count == 0)
                 {
-                    return;
+                    continue;
                 }
 
                 List<float> neighDistance = new List<float>();
