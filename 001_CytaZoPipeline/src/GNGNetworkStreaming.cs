@@ -331,12 +331,11 @@ namespace CytaZo.Pipeline
             List<(float distance, List<float> Values, string label)> neighbourData = new();
             for (int i = 0; i < _parameters.KNearest; i++)
             {
-                // Every one of the first KNearest entries under the threshold repeats the same
-                // lookup around the winner, so neighbourData holds up to KNearest copies of the
-                // same nearest trace.
+                // Each of the first KNearest entries under the threshold adds the nearest trace
+                // found around that neuron.
                 if (queryMap[i].Key < _parameters.ActivationThreshold)
                 {
-                    int bestNodeID = queryMap[0].Value;
+                    int bestNodeID = queryMap[i].Value;
                     List<int> neighbours = _gngEdges.LocateNeighbours(bestNodeID);
                     neighbours.Add(bestNodeID); // Include the best node itself
 
@@ -706,6 +705,7 @@ namespace CytaZo.Pipeline
                         // Sort Trace Neurons from min to max based on the reference trace 
                         List<NeuronTraceEntry> orderedCombinedTraces = SortTraces(clusterCombinedTrace);
 
+                        this.ResetWorkingNode();
                         foreach (NeuronTraceEntry trace in orderedCombinedTraces)
                         {
                             Pattern pattern = new Pattern(trace.SourceData, new List<float>(trace.Values), key, null);
@@ -906,10 +906,9 @@ namespace CytaZo.Pipeline
                 }
 
                 List<int> neighbourIDs = _gngEdges.LocateNeighbours(neuron.NeuronID.Value);
-                // This returns rather than skipping, so neurons after the first one without
-                // neighbours keep their old thresholds.
+                // A neuron without neighbours is skipped and keeps its old threshold.
                 if (neighbourIDs.Count == 0)
-                    return;
+                    continue;
 
                 // Compute Euclidean Distance to valid neighbours
                 List<float> distances = new List<float>();
