@@ -58,6 +58,8 @@ namespace CytaZo.Pipeline
             // SetupSensorDataByGlove includes the new stream.
             _inputSensorData.Add(sensorData);
             SetupSensorSubscriptions();
+
+            SetupGloveFrequencyWarnings();
         }
 
         // Manages whether each glove subscription should execute on its own thread or not.
@@ -71,6 +73,10 @@ namespace CytaZo.Pipeline
             // Clearing first drops the previous merge and update loops so readings are not routed
             // twice after a rebuild.
             _subscriptions.Clear();
+
+            // Known gloves are removed so their queues and drain loops are recreated by the next
+            // reading under the new subscriptions.
+            ShutdownGloveThreads();
 
             SetupActiveGloves();
 
@@ -282,8 +288,6 @@ namespace CytaZo.Pipeline
 
             // Subscriptions are rebuilt here because OnDisable clears them.
             SetupSensorSubscriptions();
-
-            SetupGloveFrequencyWarnings();
         }
 
         // Used for notifying the user when a glove isn't emitting at the expected frequency
@@ -326,9 +330,8 @@ namespace CytaZo.Pipeline
             // shutting down.
             ShutdownGloveThreads();
 
-            // Input streams are cleared, so after re-enable only streams added by the constructor
-            // are gone too; they must be registered again.
-            _inputSensorData.Clear();
+            // Input streams are kept, so after re-enable the default sources and every registered
+            // stream are merged again.
             _profileGloveSensorDataInternal.Clear();
             // Publishes an empty map so ActiveGloves and GloveFrequency see every glove disappear.
             SensorDataByGlove.OnNext(new Dictionary<ProfileGlove, Observable<GloveSensorData>>());
