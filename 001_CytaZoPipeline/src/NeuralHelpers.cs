@@ -62,10 +62,10 @@ public static class NeuralHelpers
         float sum = 0;
         for (int i = 0; i < source.Length; i++)
         {
-            sum += MathF.Abs(target[i] - source[i]);
+            sum += (target[i] - source[i]) * (target[i] - source[i]);
             // The sum only grows, so once its root passes best it stays above best, and -1 is
-            // returned early. Example: diffs [3,4] with best 2 give sqrt(3) ≈ 1.73, then sqrt(7) ≈
-            // 2.65 > 2, so the result is -1.
+            // returned early. Example: diffs [3,4] with best 4 give sqrt(9) = 3, then sqrt(25) =
+            // 5 > 4, so the result is -1.
             if (MathF.Sqrt(sum) > best) return -1f;
         }
         return MathF.Sqrt(sum);
@@ -107,10 +107,10 @@ public static class NeuralHelpers
             // and everything goes to the tail.
             int limit = n - stride;
 
+            Span<float> leftBuf = stackalloc float[stride];
+            Span<float> rightBuf = stackalloc float[stride];
             while (i <= limit)
             {
-                Span<float> leftBuf = stackalloc float[stride];
-                Span<float> rightBuf = stackalloc float[stride];
                 left.Slice(i, stride).CopyTo(leftBuf);
                 right.Slice(i, stride).CopyTo(rightBuf);
 

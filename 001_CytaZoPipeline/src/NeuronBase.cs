@@ -53,8 +53,7 @@ namespace CytaZo.Pipeline
                 var noPruningResult = NeuralHelpers.EuclideanDistance(srcWeights, Weights);
                 return noPruningResult;
             } 
-            // The pruned path roots a sum of absolute differences, so diffs [3,4] give sqrt(7) ≈
-            // 2.65 here and 5 on the unpruned path. It returns -1 once best is exceeded.
+            // The pruned path returns -1 once best is exceeded.
             var dist = NeuralHelpers.EuclideanEarly(srcWeights, Weights, best);
             Activation = dist;
             return Activation;
