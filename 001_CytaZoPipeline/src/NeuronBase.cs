@@ -100,7 +100,7 @@ namespace CytaZo.Pipeline
                 var calcSub = (Weights[i] - srcWeights[i]) * adjust;
                 Weights[i] -= calcSub;
             }
-            return false;
+            return true;
         }
 
         protected bool AdjustWeights(ReadOnlySpan<float> srcWeights, float adjust)
