@@ -173,11 +173,18 @@ namespace CytaZo.Pipeline
 
         /// <summary>
         /// Disposing also stops any running calibration timer, because its subscription lives in
-        /// the same composite. The end callback does not run then, so IsCalibrating may stay true.
+        /// the same composite. The end callback does not run then, so IsCalibrating is cleared here.
         /// </summary>
         protected override void OnDisable()
         {
             _subscriptions?.Dispose();
+            foreach (var handedness in Constants.BOTH_HANDS)
+            {
+                if (State[handedness].Value.IsCalibrating)
+                {
+                    SetTrackerState(handedness, null, null, null, false, 0);
+                }
+            }
         }
 
         protected override void OnDestroy()
