@@ -113,9 +113,10 @@ namespace CytaZo.Pipeline
             updatedLR.IsWithinBounds = bestResult.value < DisconnectThresholdLR.Value;
             _wheelStates[WheelType.LR] = updatedLR;
 
-            // Runs only on the frame SwitchingClusters confirms a cluster. Resetting puts
-            // LastValue back to NaN, so the new wheel starts from a fresh baseline.
-            if (_movingCluster & wheelClusterActive) ResetWheelState(candidateWheel);
+            // Runs only on the frame SwitchingClusters confirms a cluster whose wheel differs from
+            // the current one. Resetting puts LastValue back to NaN, so the new wheel starts from a
+            // fresh baseline.
+            if (_movingCluster & wheelClusterActive && candidateWheel != _currentWheelType) ResetWheelState(candidateWheel);
             if (!_wheelStates[WheelType.UD].IsWithinBounds && !_wheelStates[WheelType.LR].IsWithinBounds && !wheelClusterActive) DisconnectWheel(ref candidateWheel);
             if (!wheelClusterActive) return;
             {
@@ -268,8 +269,8 @@ namespace CytaZo.Pipeline
 
         public void TrainCentroid(ControllerButton button, GloveSensorDataProcessed c)
         {
-            // Skipped only when the glove is not left-handed and the button is not a wheel button.
-            if (c.ProfileGlove.Handedness != WHEEL_HANDEDNESS && !ControllerInputState.WheelButtons.Contains(button)) return;
+            // Skipped when the glove is not left-handed or the button is not a wheel button.
+            if (c.ProfileGlove.Handedness != WHEEL_HANDEDNESS || !ControllerInputState.WheelButtons.Contains(button)) return;
 
             if (!_trainingCentroids.ContainsKey(button))
             {
