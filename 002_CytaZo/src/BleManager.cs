@@ -223,7 +223,7 @@ namespace CytaZo
 
             // Paired devices reconnect on every scan hit until connected, since scans stop only
             // when both hands connect.
-            if (_pairedDevices.Any(g => g.Uuid == deviceInfo.Uuid))
+            if (_pairedDevices.Any(g => g.Uuid == deviceInfo.Uuid) && !IsAlreadyConnected(deviceInfo))
             {
                 Logger.Log($"Device {deviceInfo} is already paired. Attempting to connect.");
                 Connect(deviceInfo);
