@@ -60,9 +60,9 @@ namespace CytaZo
 
         private void OnDisable()
         {
-            // A disposed CompositeDisposable disposes anything added later, so enabling again
-            // calls Add on a disposed set.
-            _subscriptions.Dispose();
+            // Clear disposes the current subscriptions but keeps the set usable, so enabling again
+            // can add to it.
+            _subscriptions.Clear();
 
             // An empty dictionary is published so replay subscribers see no gloves after disable,
             // not stale streams.
