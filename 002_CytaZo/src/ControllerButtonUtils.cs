@@ -22,9 +22,9 @@ namespace CytaZo
                 return SingleButtons.ToArray();
             }
 
-            // Only entries whose buttons are all already in the given set pass the filter.
+            // Only entries that contain every button in the given set pass the filter.
             HashSet<ControllerButton> compatibleButtons = MultiButtonInputs
-                .Where((entry) => !entry.Value.Where(x => !buttons.Contains(x)).Any())
+                .Where((entry) => buttons.All(b => entry.Value.Contains(b)))
                 .SelectMany(entry => entry.Value.Where(x => !buttons.Contains(x)))
                 .ToHashSet();
 
