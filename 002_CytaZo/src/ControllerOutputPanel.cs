@@ -191,6 +191,10 @@ namespace CytaZo
                 .Subscribe(df =>
                 {
                     SetButtonDisplayState(df.ProfileGlove, df.Controller);
+                    if (df.ProfileGlove != _glove)
+                    {
+                        return;
+                    }
                     _joystickVisualizer.UpdateModelReticule(df.Controller.GetButtonState(ControllerButton.JOYSTICK_AXES).Axes);
                 })
                 .AddTo(_subscriptions);
