@@ -195,9 +195,9 @@ namespace CytaZo
 
         private void OnDisable()
         {
-            // A disposed CompositeDisposable disposes anything added afterwards, so a later
-            // OnEnable adds its subscriptions to a disposed collection.
-            _subscriptions.Dispose();
+            // Clearing disposes the current subscriptions but keeps the collection usable, so a
+            // later OnEnable can add its subscriptions again.
+            _subscriptions.Clear();
 
             // Emit an empty selected features list
             SelectedFeatures[Handedness.LEFT].OnNext(default(SelectedFeatures));
