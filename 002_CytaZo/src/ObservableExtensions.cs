@@ -52,10 +52,15 @@ namespace CytaZo
                     // Scan returns the original data which is set as the accumulate for the first datapoint
                     if (acc.Item2 == 0)
                     {
+                        if (currentToSmooth.Any(x => float.IsNaN(x) || float.IsInfinity(x)))
+                        {
+                            Debug.LogWarning($"Received NaN/Infinite values for smoothing in " + string.Join(",",currentToSmooth));
+                            return (acc.Item1, acc.Item2, false, acc.Item4, acc.Item5);
+                        }
                         // The first input serves both as the baseline to compare against and as
                         // the previous smoothed value. The ready flag stays false, so it is not
                         // emitted.
-                        return (currentToSmooth, 1, false, currentToSmooth, current);
+                        return (currentToSmooth.ToArray(), 1, false, currentToSmooth, current);
                     }
                     // User has sent nothing to smooth
                     else if (currentToSmooth.Length == 0)
