@@ -121,20 +121,23 @@ namespace CytaZo
         {
             int expectedSize = Marshal.SizeOf<Output>();
             byte[] readArray = new byte[expectedSize];
+            int offset = 0;
 
             while (!token.IsCancellationRequested && _pipe.IsConnected)
             {
                 try
                 {
-                    // A short read is thrown away rather than kept for the next read, so a message
-                    // split across two reads is lost. A read of 0 bytes loops again while the pipe
-                    // still reports connected.
-                    var numBytes = await _pipe.ReadAsync(readArray, 0, expectedSize, token);
+                    // A short read is kept and completed by the following reads, so a message
+                    // split across two reads is still parsed whole. A read of 0 bytes loops again
+                    // while the pipe still reports connected.
+                    var numBytes = await _pipe.ReadAsync(readArray, offset, expectedSize - offset, token);
                     if (numBytes == 0) continue;
-                    if (numBytes != expectedSize)
+                    offset += numBytes;
+                    if (offset != expectedSize)
                     {
                         continue;
                     }
+                    offset = 0;
                         if (TryParseHapticFeedback(readArray, out var haptic))
                         {
                             Main.RunOnMainThread(() =>
