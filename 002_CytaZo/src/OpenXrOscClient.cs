@@ -322,13 +322,12 @@ namespace CytaZo
         [ContextMenu("Test Haptics")]
         public void TestHaptics()
         {
-            // Sends with no address, so this needs the UdpClient to have been connected
-            // beforehand.
+            // Sends through Send, so the messages go to the loopback address on Port.
             byte[] message = OscMessage.Construct("/v1/output/haptic", 1, 255, 100, 1000);
-            _udpClient.Send(message, message.Length);
+            Send(message);
 
             byte[] message2 = OscMessage.Construct("/v1/output/haptic", 2, 255, 100, 1000);
-            _udpClient.Send(message2, message2.Length);
+            Send(message2);
         }
     }
 }
