@@ -143,6 +143,11 @@ namespace CytaZo
         {
             // Calibration runs are also added to this container, so disabling the component stops
             // them too.
+            foreach (var hand in Constants.BOTH_HANDS)
+            {
+                CancelCalibration(hand);
+            }
+
             _subscriptions?.Dispose();
 
             OpenXrTrackerOptions.StartCalibration -= StartCalibration;
