@@ -16,6 +16,7 @@ namespace CytaZo
         public static readonly Subject<TrainingData> TrainingData = new();
         private readonly PoseState _capturePoseState = new();
         private readonly CompositeDisposable _subscriptions = new();
+        private readonly CompositeDisposable _modelSubscriptions = new();
 
         private IMLBindGesture _ml;
         private int _joyStickBindingIntervalFrames;
@@ -60,7 +61,7 @@ namespace CytaZo
                     // refresh everything at once.
                     _capturePoseState.EmitAllGlovesChanged();
                 })
-                .AddTo(_subscriptions);
+                .AddTo(_modelSubscriptions);
         }
 
         /// <summary>
@@ -104,7 +105,7 @@ namespace CytaZo
         private void OnDisable()
         {
             // Handlers are removed as in OnEnable so enabling again does not subscribe twice;
-            // clearing the subscriptions also drops the model subscription made in Initialise.
+            // the model subscription made in Initialise is kept until the object is destroyed.
             _capturePoseState.ResetState();
             SelectedPose.CapturePose -= CapturePose;
             SelectedPose.UnbindPose -= UnbindPose;
@@ -284,6 +285,7 @@ namespace CytaZo
             // Clearing here publishes an empty all-gloves event on the static stream, which
             // outlives this object.
             _capturePoseState.ClearPoseStates();
+            _modelSubscriptions.Dispose();
         }
     }
 }
