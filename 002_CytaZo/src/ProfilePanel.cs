@@ -139,6 +139,8 @@ namespace CytaZo
                         // Clears the old pose list and views before new ones are added for the new
                         // glove.
                         _bindingAndOutput.Clear();
+                        _articulationProfileWindow?.RemoveFromHierarchy();
+                        _articulationProfileWindow = null;
 
                         // This panel presents controller buttons that can be pressed in Unity
                         SelectedPoseList poseList = new SelectedPoseList(_glove);
