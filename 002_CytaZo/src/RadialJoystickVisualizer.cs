@@ -7,7 +7,8 @@ namespace CytaZo
 {
     /// <summary>
     /// Shows one glove's joystick: the live input reticule, the pose-capture target reticule and a
-    /// dead-zone marker. Dispose only removes the pointer and detach callbacks.
+    /// dead-zone marker. Dispose removes the pointer and detach callbacks and ends the stream
+    /// subscriptions.
     /// </summary>
     public class RadialJoystickVisualizer : ButtonOutputBase, IDisposable
     {
@@ -133,6 +134,7 @@ namespace CytaZo
         {
             UnregisterCallback<PointerDownEvent>(OnClick, TrickleDown.TrickleDown);
             UnregisterCallback<DetachFromPanelEvent>(OnDetachFromPanel);
+            _subscriptions.Dispose();
             GC.SuppressFinalize(this);
         }
     }
