@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -15,6 +16,11 @@ namespace CytaZo
         {
             _stream = MLModelManager.QueryData;
             _onEnabledChanged = SettingsPanel.ShouldSaveQueryData;
+        }
+
+        private static string JoinInvariant<T>(System.Collections.Generic.IEnumerable<T> values)
+        {
+            return string.Join(",", values.Select(v => System.Convert.ToString(v, CultureInfo.InvariantCulture)));
         }
 
         protected override void WriteDataToDisk(QueryData x)
@@ -47,30 +53,30 @@ namespace CytaZo
             }
 
             using StreamWriter sw2 = File.AppendText(path);
-            string capacitances = string.Join(",", x.Data.Capacitances);
-            string capacitancesRaw = string.Join(",", x.Data.CapacitancesRaw);
-            string orientations = string.Join(",",
+            string capacitances = JoinInvariant(x.Data.Capacitances);
+            string capacitancesRaw = JoinInvariant(x.Data.CapacitancesRaw);
+            string orientations = JoinInvariant(
                 new[]
                 {
                     x.Data.GloveOrientation.Orientation.x, x.Data.GloveOrientation.Orientation.y,
                     x.Data.GloveOrientation.Orientation.z, x.Data.GloveOrientation.Orientation.w
                 });
-            string accelerometers = string.Join(",",
+            string accelerometers = JoinInvariant(
                 new[]
                 {
                     x.Data.GloveOrientation.Accelerometer.x, x.Data.GloveOrientation.Accelerometer.y,
                     x.Data.GloveOrientation.Accelerometer.z
                 });
-            string gyroscopes = string.Join(",",
+            string gyroscopes = JoinInvariant(
                 new[]
                 {
                     x.Data.GloveOrientation.Gyroscope.x, x.Data.GloveOrientation.Gyroscope.y,
                     x.Data.GloveOrientation.Gyroscope.z
                 });
 
-            // Values are joined with the current culture's number format, and ProfileGlove is
+            // Values are joined with the invariant culture's number format, and ProfileGlove is
             // written through its ToString.
-            sw2.WriteLine($"{x.ModelId},{x.Data.Timecode},{x.Data.ProfileGlove.Revision}," +
+            sw2.WriteLine($"{x.ModelId},{System.Convert.ToString(x.Data.Timecode, CultureInfo.InvariantCulture)},{x.Data.ProfileGlove.Revision}," +
                           $"{x.Data.GloveSize}," +
                           $"{x.Data.ProfileGlove},{capacitances},{capacitancesRaw}," +
                           $"{orientations},{accelerometers},{gyroscopes}");
