@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -49,35 +50,38 @@ namespace CytaZo
             }
 
             using StreamWriter sw2 = File.AppendText(path);
-            string capacitances = string.Join(",", x.Data.Capacitances);
-            string capacitancesRaw = string.Join(",", x.Data.CapacitancesRaw);
+            string capacitances = string.Join(",",
+                x.Data.Capacitances.Select(v => v.ToString(CultureInfo.InvariantCulture)));
+            string capacitancesRaw = string.Join(",",
+                x.Data.CapacitancesRaw.Select(v => v.ToString(CultureInfo.InvariantCulture)));
             string joysticks = string.Join(",",
-                new[] { x.JoystickPosition.x, x.JoystickPosition.y });
+                new[] { x.JoystickPosition.x, x.JoystickPosition.y }
+                    .Select(v => v.ToString(CultureInfo.InvariantCulture)));
             string orientations = string.Join(",",
                 new[]
                 {
                     x.Data.GloveOrientation.Orientation.x, x.Data.GloveOrientation.Orientation.y,
                     x.Data.GloveOrientation.Orientation.z, x.Data.GloveOrientation.Orientation.w
-                });
+                }.Select(v => v.ToString(CultureInfo.InvariantCulture)));
             string accelerometers = string.Join(",",
                 new[]
                 {
                     x.Data.GloveOrientation.Accelerometer.x, x.Data.GloveOrientation.Accelerometer.y,
                     x.Data.GloveOrientation.Accelerometer.z
-                });
+                }.Select(v => v.ToString(CultureInfo.InvariantCulture)));
             string gyroscopes = string.Join(",",
                 new[]
                 {
                     x.Data.GloveOrientation.Gyroscope.x, x.Data.GloveOrientation.Gyroscope.y,
                     x.Data.GloveOrientation.Gyroscope.z
-                });
+                }.Select(v => v.ToString(CultureInfo.InvariantCulture)));
 
             // The field order here must match the header: sensors, orientation, accelerometer,
             // gyroscope, joystick, label.
-            sw2.WriteLine($"{x.Data.Timecode},{x.Data.ProfileGlove.Revision}," +
-                          $"{x.Data.GloveSize}," +
-                          $"{x.Data.ProfileGlove},{capacitances},{capacitancesRaw},{orientations}," +
-                          $"{accelerometers},{gyroscopes},{joysticks},{x.Label}");
+            sw2.WriteLine(System.FormattableString.Invariant($"{x.Data.Timecode},{x.Data.ProfileGlove.Revision},") +
+                          System.FormattableString.Invariant($"{x.Data.GloveSize},") +
+                          System.FormattableString.Invariant($"{x.Data.ProfileGlove},{capacitances},{capacitancesRaw},{orientations},") +
+                          System.FormattableString.Invariant($"{accelerometers},{gyroscopes},{joysticks},{x.Label}"));
         }
     }
 }
