@@ -132,7 +132,7 @@ namespace CytaZo
         {
             // Only handles moves whose target is a child of this list; moves from elsewhere keep
             // their default handling.
-            if (evt.target is not VisualElement selectedPose || !contentContainer.Contains(selectedPose))
+            if (evt.target is not VisualElement selectedPose || selectedPose.parent != contentContainer)
             {
                 return;
             }
