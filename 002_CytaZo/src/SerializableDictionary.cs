@@ -19,9 +19,8 @@ namespace CytaZo
             var dictionary = new Dictionary<TKey, TValue>();
             foreach (SerializableDictionaryEntry<TKey, TValue> entry in entries)
             {
-                // Add throws on a duplicate key, so a list edited by hand with a repeated key
-                // makes every lookup and Set fail.
-                dictionary.Add(entry.Key, entry.Value);
+                // A repeated key keeps the value of its last entry in the list.
+                dictionary[entry.Key] = entry.Value;
             }
 
             return dictionary;
@@ -55,9 +54,9 @@ namespace CytaZo
 
         public bool Find(TKey key, out TValue value)
         {
-            ToDictionary().TryGetValue(key, out value);
+            bool found = ToDictionary().TryGetValue(key, out value);
             // A key stored with a null value reports false, as if it were absent.
-            return value != null;
+            return found && value != null;
         }
 
         public void Update(TKey key, TValue value)
