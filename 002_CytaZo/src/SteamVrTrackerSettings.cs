@@ -176,6 +176,7 @@ namespace CytaZo {
 		}
 
 		private void EndCalibration() {
+			_subscription = null;
 			_calibrateTracker.UpdateLabel(_calibrationButtonText);
 			CalibrateEnd?.Invoke(_handedness);
 			SetCalibrationProgress(0);
@@ -251,7 +252,10 @@ namespace CytaZo {
 
 		public void Dispose() {
 			TrackerManager.OnStateChanged -= StateChanged;
-			_subscription?.Dispose();
+			if (_subscription != null) {
+				_subscription.Dispose();
+				EndCalibration();
+			}
 			UnregisterCallback<DetachFromPanelEvent>(OnDetachFromPanel);
 			GC.SuppressFinalize(this);
 		}
