@@ -215,7 +215,7 @@ namespace CytaZo
         {
             // Leaving or releasing with the left button cancels an unfinished hold and hides the
             // progress bar.
-            if (evt.button != (int)EventMouseButton.Left)
+            if ((evt.pressedButtons & (1 << (int)EventMouseButton.Left)) == 0)
             {
                 return;
             }
