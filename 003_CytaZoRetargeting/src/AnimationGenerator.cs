@@ -146,7 +146,7 @@ namespace CytaZo.Retargeting
 
             currentHandAnimationSequence.runSequence = false;
             currentHandAnimationSequence.isRunning = false;
-            currentHandAnimationSequence.elapsedTime.Stop();
+            currentHandAnimationSequence.elapsedTime?.Stop();
             currentHandAnimationSequence.progress = 0;
             return true;
         }
