@@ -57,6 +57,7 @@ namespace CytaZo.Retargeting
     /// A row stores the offset together with its direction and length, computed once, so the tree
     /// can use whichever it needs.
     /// </summary>
+    [Serializable]
     public class FingertipLookupRow
     {
         public Vector3 tipLocation = new Vector3(0,0,0);
