@@ -125,10 +125,10 @@ namespace CytaZo.Retargeting
                         retargetHandSourceLeft.InitialiseTargetTransforms();
                     }
 
-                    if (enableLookupGenerationOnStartup)
+                    if (enableLookupGenerationOnStartup && leftWrist != null)
                     {
                         // The table is built against leftWrist, which may be null when only the
-                        // right wrist is set. That throws in the sweep.
+                        // right wrist is set. Generation is skipped in that case.
                         initSuccessLeft = GenerateLookupTable(handLookupLeft, retargetHandSourceLeft, leftWrist);
                         isLookupGeneratedLeft = initSuccessLeft;
                     }
@@ -151,7 +151,7 @@ namespace CytaZo.Retargeting
                     {
                         retargetHandSourceRight.InitialiseTargetTransforms();
                     }
-                    if (enableLookupGenerationOnStartup)
+                    if (enableLookupGenerationOnStartup && rightWrist != null)
                     {
                         initSuccessRight = GenerateLookupTable(handLookupRight, retargetHandSourceRight, rightWrist);
                         isLookupGeneratedRight = initSuccessRight;
