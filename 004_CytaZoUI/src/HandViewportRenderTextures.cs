@@ -93,8 +93,9 @@ namespace CytaZo.UI
                 _halfMaskMaterial.SetFloat(_maskDirectionShaderField, 1);
                 Graphics.Blit(intermediateRenderTextureTwo, _rightRenderTexture, _halfMaskMaterial);
 
-                // The camera target still receives the full frame, so its output is unchanged.
-                Graphics.Blit(source, destination);
+                // The camera target is the left texture, so it receives the masked left half too.
+                _halfMaskMaterial.SetFloat(_maskDirectionShaderField, 0);
+                Graphics.Blit(intermediateRenderTextureOne, destination, _halfMaskMaterial);
 
                 // Temporary textures go back to the pool only after every blit that reads them.
                 RenderTexture.ReleaseTemporary(intermediateRenderTextureOne);
