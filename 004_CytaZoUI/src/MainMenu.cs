@@ -134,6 +134,13 @@ namespace CytaZo.UI
             // Disposing the subscriptions ends the flag and state subscriptions, so a disabled
             // menu never rebuilds.
             _subscriptions?.Dispose();
+
+            // Rebuilds still pending are stopped and their busy flags cleared; OnEnable starts a
+            // fresh rebuild through the replayed flag and state subscriptions.
+            StopAllCoroutines();
+            _isInitialisingFullUi = false;
+            _isInitialisingUi = false;
+            _isInitialisingDisplayContent = false;
         }
 
         /// <summary>
