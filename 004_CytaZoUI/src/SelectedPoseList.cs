@@ -160,7 +160,12 @@ namespace CytaZo.UI
         // The default navigation is cancelled, so focus only moves through the code below.
         evt.PreventDefault();
 
-        var idx = IndexOf(target);
+        var child = target;
+        while (child.parent != this)
+        {
+          child = child.parent;
+        }
+        var idx = IndexOf(child);
         var lastIdx = childCount - 1;
 
         if (evt.direction == NavigationMoveEvent.Direction.Up)
