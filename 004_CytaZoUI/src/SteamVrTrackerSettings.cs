@@ -251,7 +251,7 @@ namespace CytaZo.UI
     private void OnClassValueChanged(ChangeEvent<string> evt)
     {
       // Returning early ignores any text not found in the map.
-      if (!_classValueMap.TryGetValue(evt.newValue, out var newValue)) return;
+      if (evt.newValue == null || !_classValueMap.TryGetValue(evt.newValue, out var newValue)) return;
 
       var oldValue = TrackerManager.GetState().GetTracker(_handedness).Item1;
 
@@ -284,9 +284,10 @@ namespace CytaZo.UI
     {
       TrackerManager.OnStateChanged -= StateChanged;
       _subscription?.Dispose();
+      if (_calibrationProgress != 0.0f) EndCalibration();
       UnregisterCallback<DetachFromPanelEvent>(OnDetachFromPanel);
-      // Dispose only detaches the handlers and stops the timer; the element can still be used
-      // afterwards but no longer updates.
+      // Dispose only detaches the handlers, stops the timer and ends any running calibration;
+      // the element can still be used afterwards but no longer updates.
       GC.SuppressFinalize(this);
     }
 
