@@ -110,6 +110,7 @@ namespace CytaZo.UI
             _icon.RemoveFromClassList(_currentIconClassName);
             _currentIconClassName = className;
             _icon.AddToClassList(_currentIconClassName);
+            _icon.SetDisplay(!string.IsNullOrEmpty(_currentIconClassName));
         }
 
         private void Activate()
@@ -201,7 +202,7 @@ namespace CytaZo.UI
         {
             // Leaving the button cancels the hold, so the pointer has to stay over it for the
             // whole duration.
-            if (evt.button != (int)EventMouseButton.Left)
+            if ((evt.pressedButtons & (1 << (int)EventMouseButton.Left)) == 0)
             {
                 return;
             }

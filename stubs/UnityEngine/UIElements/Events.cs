@@ -29,6 +29,7 @@ namespace UnityEngine.UIElements
     {
         internal override bool IsInputEvent => true;
         public int button { get; internal set; }
+        public int pressedButtons { get; internal set; }
     }
 
     public sealed class PointerDownEvent : PointerEventBase<PointerDownEvent> { }
