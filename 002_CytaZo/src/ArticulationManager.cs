@@ -274,27 +274,6 @@ namespace CytaZo
         /// </summary>
         public void StartCapturing(ProfileGloveCapturable<AnimationKey> x)
         {
-            // Splay capture resets only the splay ranges, and only when the FingerSplay flag is
-            // on. Other labels reset the whole articulation model only when
-            // ResetArticulationsOnCapture is set, and a failed reset is logged without stopping
-            // the capture.
-            if (x.Capturable.Label == SPLAY_ANIMATION_LABEL)
-            {
-                if (!FeatureFlagsManager.Flags.Value.FingerSplay)
-                {
-                    throw new InvalidOperationException("Cannot train Splay because the FingerSplay feature flag is off");
-                }
-                _ml.ResetSplayRanges(x.Glove);
-            }
-            else if (FeatureFlagsManager.Flags.Value.ResetArticulationsOnCapture)
-            {
-                MLResult result = _ml.ResetArticulationModel(x.Glove);
-                if (!result.IsSuccess)
-                {
-                    Debug.LogError(result.ErrorMessage);
-                }
-            }
-            
             Animator animator = _targetAnimators[x.Glove.Handedness];
 
             // Play it from the first frame, which is especially important if it is zero (the default) because
@@ -329,6 +308,27 @@ namespace CytaZo
             {
                 throw new Exception(
                     $"Articulation capture for {inProgressCaptures.First().Id} is already in progress");
+            }
+
+            // Splay capture resets only the splay ranges, and only when the FingerSplay flag is
+            // on. Other labels reset the whole articulation model only when
+            // ResetArticulationsOnCapture is set, and a failed reset is logged without stopping
+            // the capture.
+            if (x.Capturable.Label == SPLAY_ANIMATION_LABEL)
+            {
+                if (!FeatureFlagsManager.Flags.Value.FingerSplay)
+                {
+                    throw new InvalidOperationException("Cannot train Splay because the FingerSplay feature flag is off");
+                }
+                _ml.ResetSplayRanges(x.Glove);
+            }
+            else if (FeatureFlagsManager.Flags.Value.ResetArticulationsOnCapture)
+            {
+                MLResult result = _ml.ResetArticulationModel(x.Glove);
+                if (!result.IsSuccess)
+                {
+                    Debug.LogError(result.ErrorMessage);
+                }
             }
 
             // The frame count is computed after SetAnimationToFrameZero, so the state speed it
