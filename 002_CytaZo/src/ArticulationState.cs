@@ -188,9 +188,11 @@ namespace CytaZo
             var gloves = GetAllGloves();
             foreach (var glove in gloves)
             {
-                // Leaves each glove with an empty pose map, so per-pose lookups throw until the
-                // glove is initialised again.
-                _capturableStates[glove] = new Dictionary<AnimationKey, CapturableState<AnimationKey>>(); 
+                // Keeps each glove and each of its poses, setting every pose back to UNCAPTURED.
+                foreach (var key in _capturableStates[glove].Keys.ToList())
+                {
+                    _capturableStates[glove][key] = new CapturableState<AnimationKey> { Id = key, State = PoseCaptureStatus.UNCAPTURED };
+                }
             }
             State.OnNext((this, CapturableStateChange<AnimationKey>.AllGlovePosesChanged(gloves)));
         }
