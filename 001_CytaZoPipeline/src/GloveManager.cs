@@ -58,8 +58,6 @@ namespace CytaZo.Pipeline
             // SetupSensorDataByGlove includes the new stream.
             _inputSensorData.Add(sensorData);
             SetupSensorSubscriptions();
-
-            SetupGloveFrequencyWarnings();
         }
 
         // Manages whether each glove subscription should execute on its own thread or not.
@@ -81,6 +79,8 @@ namespace CytaZo.Pipeline
             SetupActiveGloves();
 
             SetupSensorDataByGlove();
+
+            SetupGloveFrequencyWarnings();
         }
 
         //  We want to know which gloves are active ASAP. This will push the updated
