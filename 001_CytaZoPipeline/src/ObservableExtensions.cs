@@ -34,8 +34,14 @@ namespace CytaZo.Pipeline
                         // The first sample becomes both average and result, and is not emitted.
                         if (acc.count == 0)
                         {
-                            // First item, initialize the averages
-                            return new { avg = currentList, count = 1, updated = false, result = currentList, latest = current };
+                            if (currentList.Any(x => float.IsNaN(x) || float.IsInfinity(x)))
+                            {
+                                Logger.LogWarning($"Received NaN/Infinite values for smoothing in {string.Join(",", currentList)}");
+                                return new { acc.avg, acc.count, updated = false, acc.result, acc.latest };
+                            }
+                            // First item, initialize the averages. avg is a copy, as it is updated in
+                            // place below.
+                            return new { avg = currentList.ToArray(), count = 1, updated = false, result = currentList, latest = current };
                         }
                         else
                         {
