@@ -142,6 +142,8 @@ namespace CytaZo.UI
 
                     // clear and readd everything
                     _bindingAndOutput.Clear();
+                    _articulationProfileWindow?.RemoveFromHierarchy();
+                    _articulationProfileWindow = null;
                     SelectedPoseList posesPanel = new(_glove);
                     _bindingAndOutput.Add(posesPanel);
 
@@ -164,8 +166,8 @@ namespace CytaZo.UI
                     postProcessingControllerOutputColumn.Add(viewport);
 
                     // Only REALITY gloves get the calibration window and button. For other
-                    // revisions the fields keep any earlier value, or stay null, which is why
-                    // SetUiMode uses '?.'.
+                    // revisions the window stays null and the button keeps any earlier value, or
+                    // stays null, which is why SetUiMode uses '?.'.
                     if (glove.Revision == GloveRevision.REALITY)
                     {
                         VisualElement calibrateContainer = ElementFactory.Create("calibrate-container");
