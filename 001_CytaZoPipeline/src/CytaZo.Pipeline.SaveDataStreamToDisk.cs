@@ -50,11 +50,11 @@ namespace CytaZo.Pipeline
             // append data to file
             using (var outputFile = System.IO.File.AppendText(filePath))
             {
-                var caps = string.Join(",", x.Data.Capacitances);
-                var caps_raw = string.Join(",", x.Data.CapacitancesRaw);
-                var orientation = string.Join(",", new float[] { x.Data.GloveOrientation.Orientation.X, x.Data.GloveOrientation.Orientation.Y, x.Data.GloveOrientation.Orientation.Z, x.Data.GloveOrientation.Orientation.W });
-                var accelerometer = string.Join(",", new float[] { x.Data.GloveOrientation.Accelerometer.X, x.Data.GloveOrientation.Accelerometer.Y, x.Data.GloveOrientation.Accelerometer.Z });
-                var gyroscope = string.Join(",", new float[] { x.Data.GloveOrientation.Gyroscope.X, x.Data.GloveOrientation.Gyroscope.Y, x.Data.GloveOrientation.Gyroscope.Z });
+                var caps = JoinInvariant(x.Data.Capacitances);
+                var caps_raw = JoinInvariant(x.Data.CapacitancesRaw);
+                var orientation = JoinInvariant(new float[] { x.Data.GloveOrientation.Orientation.X, x.Data.GloveOrientation.Orientation.Y, x.Data.GloveOrientation.Orientation.Z, x.Data.GloveOrientation.Orientation.W });
+                var accelerometer = JoinInvariant(new float[] { x.Data.GloveOrientation.Accelerometer.X, x.Data.GloveOrientation.Accelerometer.Y, x.Data.GloveOrientation.Accelerometer.Z });
+                var gyroscope = JoinInvariant(new float[] { x.Data.GloveOrientation.Gyroscope.X, x.Data.GloveOrientation.Gyroscope.Y, x.Data.GloveOrientation.Gyroscope.Z });
 
                 // Column order must match the header written above.
                 outputFile.WriteLine($"{x.ModelId},{x.Data.Timecode},{x.Data.ProfileGlove.Revision},{x.Data.GloveSize},{x.Data.ProfileGlove},{caps},{caps_raw},{orientation},{accelerometer},{gyroscope}");
@@ -101,12 +101,12 @@ namespace CytaZo.Pipeline
             // append data to file
             using (var outputFile = System.IO.File.AppendText(filePath))
             {
-                var caps = string.Join(",", x.Data.Capacitances);
-                var caps_raw = string.Join(",", x.Data.CapacitancesRaw);
-                var joystickPosition = string.Join(",", new float[] { x.JoystickPosition.X, x.JoystickPosition.Y });
-                var orientation = string.Join(",", new float[] { x.Data.GloveOrientation.Orientation.X, x.Data.GloveOrientation.Orientation.Y, x.Data.GloveOrientation.Orientation.Z, x.Data.GloveOrientation.Orientation.W });
-                var accelerometer = string.Join(",", new float[] { x.Data.GloveOrientation.Accelerometer.X, x.Data.GloveOrientation.Accelerometer.Y, x.Data.GloveOrientation.Accelerometer.Z });
-                var gyroscope = string.Join(",", new float[] { x.Data.GloveOrientation.Gyroscope.X, x.Data.GloveOrientation.Gyroscope.Y, x.Data.GloveOrientation.Gyroscope.Z });
+                var caps = JoinInvariant(x.Data.Capacitances);
+                var caps_raw = JoinInvariant(x.Data.CapacitancesRaw);
+                var joystickPosition = JoinInvariant(new float[] { x.JoystickPosition.X, x.JoystickPosition.Y });
+                var orientation = JoinInvariant(new float[] { x.Data.GloveOrientation.Orientation.X, x.Data.GloveOrientation.Orientation.Y, x.Data.GloveOrientation.Orientation.Z, x.Data.GloveOrientation.Orientation.W });
+                var accelerometer = JoinInvariant(new float[] { x.Data.GloveOrientation.Accelerometer.X, x.Data.GloveOrientation.Accelerometer.Y, x.Data.GloveOrientation.Accelerometer.Z });
+                var gyroscope = JoinInvariant(new float[] { x.Data.GloveOrientation.Gyroscope.X, x.Data.GloveOrientation.Gyroscope.Y, x.Data.GloveOrientation.Gyroscope.Z });
 
                 outputFile.WriteLine($"{x.Data.Timecode},{x.Data.ProfileGlove.Revision},{x.Data.GloveSize},{x.Data.ProfileGlove},{caps},{caps_raw},{orientation},{accelerometer},{gyroscope},{joystickPosition},{x.Label}");
             }
@@ -127,6 +127,15 @@ namespace CytaZo.Pipeline
         protected Observable<bool> _onEnabledChanged;
 
         protected abstract string FileSuffix { get; }
+
+        /// <summary>
+        /// Joins the values with commas in the invariant culture, so a decimal comma never splits
+        /// a value into two columns.
+        /// </summary>
+        protected static string JoinInvariant(System.Collections.Generic.IEnumerable<float> values)
+        {
+            return string.Join(",", values.Select(v => v.ToString(System.Globalization.CultureInfo.InvariantCulture)));
+        }
 
         protected abstract void Initialise();
         protected abstract void WriteDataToDisk(T x);

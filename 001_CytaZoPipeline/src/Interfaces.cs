@@ -337,12 +337,12 @@ namespace CytaZo.Pipeline
 
             using (var writer = System.IO.File.AppendText(filePath))
             {
-                var capacitancesRawCommaSeparated = string.Join(",", x.SensorData.CapacitancesRaw);
-                var capacitancesProcessedCommaSeparated = string.Join(",", x.SensorData.Capacitances);
+                var capacitancesRawCommaSeparated = JoinInvariant(x.SensorData.CapacitancesRaw);
+                var capacitancesProcessedCommaSeparated = JoinInvariant(x.SensorData.Capacitances);
                 var tipPositionsCommaSeparated = string.Join(",",
                     x.TipPositions.TipPositions.Select(
-                        (kvp, _) => $"{kvp.Value.X},{kvp.Value.Y},{kvp.Value.Z}"));
-                var splaysCommaSeparated = string.Join(",", x.FingerSplays.ToArray());
+                        (kvp, _) => JoinInvariant(new[] { kvp.Value.X, kvp.Value.Y, kvp.Value.Z })));
+                var splaysCommaSeparated = JoinInvariant(x.FingerSplays.ToArray());
 
                 writer.WriteLine(
                     $"{x.SensorData.Timecode},{x.SensorData.ProfileGlove.Revision},{x.SensorData.GloveSize},{x.SensorData.ProfileGlove},{capacitancesRawCommaSeparated},{capacitancesProcessedCommaSeparated},{tipPositionsCommaSeparated},{splaysCommaSeparated},{x.Label}");
