@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -57,14 +58,14 @@ namespace CytaZo
             using var writeStream = File.AppendText(path);
 
             // Convert lists to csv
-            string capacitancesRawCsv = string.Join(",", x.SensorData.CapacitancesRaw);
+            string capacitancesRawCsv = string.Join(",", x.SensorData.CapacitancesRaw.Select(v => v.ToString(CultureInfo.InvariantCulture)));
             // The processed column count comes from Capacitances, while the raw count comes from
             // CapacitancesRaw; the two lists may differ in length.
-            string capacitancesProcessedCsv = string.Join(",", x.SensorData.Capacitances);
-            string tipPositionsCsv = string.Join(",", x.TipPositions.TipPositions.Select((kvp, index) => $"{kvp.Value.x},{kvp.Value.y},{kvp.Value.z}"));
+            string capacitancesProcessedCsv = string.Join(",", x.SensorData.Capacitances.Select(v => v.ToString(CultureInfo.InvariantCulture)));
+            string tipPositionsCsv = string.Join(",", x.TipPositions.TipPositions.Select((kvp, index) => System.FormattableString.Invariant($"{kvp.Value.x},{kvp.Value.y},{kvp.Value.z}")));
 
             // Splays are formatted by FingerSplays::IndexSplay,FingerSplays::MiddleSplay,FingerSplays::RingSplay,FingerSplays::PinkySplay
-            string fingerSplaysCsv = string.Join(",", x.FingerSplays.ToArray());
+            string fingerSplaysCsv = string.Join(",", x.FingerSplays.ToArray().Select(v => v.ToString(CultureInfo.InvariantCulture)));
 
             var gloveName = x.SensorData.ProfileGlove;
 
