@@ -86,7 +86,7 @@ namespace CytaZo
 			}
 
 			// On Android the source is first copied into temporaries, and each half is cropped
-			// from its own copy. The source is also passed through to the destination.
+			// from its own copy. The destination, the left texture, gets the masked left half too.
 			if (Main.IsAndroid)
 			{
 				RenderTexture leftTempTexture = RenderTexture.GetTemporary(source.width, source.height, 0, source.format);
@@ -103,7 +103,8 @@ namespace CytaZo
 				_halfMaskMaterial.SetFloat(_maskDirectionShaderField, 1);
 				Graphics.Blit(rightTempTexture, _rightRenderTexture, _halfMaskMaterial);
 
-				Graphics.Blit(source, destination);
+				_halfMaskMaterial.SetFloat(_maskDirectionShaderField, 0);
+				Graphics.Blit(leftTempTexture, destination, _halfMaskMaterial);
 
 				// Temporaries are released only after every Blit that reads them has finished.
 				RenderTexture.ReleaseTemporary(leftTempTexture);
