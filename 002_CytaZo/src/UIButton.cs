@@ -114,6 +114,7 @@ namespace CytaZo
             _icon.RemoveFromClassList(_currentIconClassName);
             _currentIconClassName = className;
             _icon.AddToClassList(_currentIconClassName);
+            _icon.SetDisplay(!string.IsNullOrEmpty(_currentIconClassName));
         }
 
         private void Activate()
