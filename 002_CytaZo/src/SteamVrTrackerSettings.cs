@@ -223,7 +223,7 @@ namespace CytaZo {
 		}
 
 		private void OnClassValueChanged(ChangeEvent<string> evt) {
-			if (_classValueMap.TryGetValue(evt.newValue, out TrackerClass tracker)) {
+			if (evt.newValue != null && _classValueMap.TryGetValue(evt.newValue, out TrackerClass tracker)) {
 				// Setting index in UpdateTrackerDisplay also raises this callback, so comparing
 				// with the current state keeps a state update from being echoed back as a user
 				// change.
