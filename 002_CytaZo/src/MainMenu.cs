@@ -99,6 +99,13 @@ namespace CytaZo
             EarlyAccess.OnContinue -= AdvanceMenuState;
             EulaWindow.OnContinue -= AdvanceMenuState;
             _subscriptions?.Dispose();
+
+            // Rebuilds still pending are stopped and their busy flags cleared; OnEnable starts a
+            // fresh rebuild.
+            StopAllCoroutines();
+            _isInitialisingFullUi = false;
+            _isInitialisingUi = false;
+            _isInitialisingDisplayContent = false;
         }
 
 
