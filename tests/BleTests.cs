@@ -57,6 +57,11 @@ namespace CytaZo.Tests
             Assert.Equal(new Vector3(1, 2, -9.5f), frame.GloveOrientation.Accelerometer);
             Assert.Equal(new Vector3(4, 5, 6), frame.GloveOrientation.Gyroscope);
             Assert.True(frames[1].Timecode > frame.Timecode);
+
+            // Another stream registered while the glove is known: the glove's frames keep coming.
+            var before = frames.Count;
+            PipelineMain.GloveManager.RegisterSensorDataStream(Observable.Never<GloveSensorData>());
+            app.FramesUntil(() => frames.Count > before + 2);
         }
 
         [Fact]

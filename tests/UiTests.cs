@@ -93,6 +93,9 @@ namespace CytaZo.Tests
                 Assert.Equal("OPENXR", mode.value);
                 Assert.Contains("OpenXrTrackerOptions", app.Screen);
 
+                // A disable and enable of the ConnectionManager leaves it following the choice.
+                PipelineMain.ConnectionManager.Enabled = false;
+                PipelineMain.ConnectionManager.Enabled = true;
                 mode.value = "STEAMVR";
                 app.Frames(2);
                 Assert.Equal(ConnectionMode.STEAMVR, ConnectionManager.CurrentConnectionMode.Value);
