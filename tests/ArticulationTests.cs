@@ -107,6 +107,14 @@ namespace CytaZo.Tests
                 Assert.Equal(0.5f, IndexSplay((seen.Min() + seen.Max()) / 2), 3);
                 Assert.Equal(0f, IndexSplay(seen.Min() - 50f));
                 Assert.Equal(1f, IndexSplay(seen.Max() + 50f));
+
+                // A second start for the glove mid-capture is rejected and leaves the learned range alone.
+                var splay = new ProfileGloveCapturable<AnimationKey>(Left, new AnimationKey(Handedness.LEFT, "Splay"));
+                var state = PipelineMain.ArticulationManager.State;
+                Assert.Equal(PoseCaptureStatus.CAPTURING, state.GetPoseState(splay).Status);
+                UiEvents.RaiseStartCapture(splay);
+                while (state.GetPoseState(splay).Status == PoseCaptureStatus.CAPTURING) Frames(1, Splay(100f), Left);
+                Assert.Equal(1f, IndexSplay(seen.Max() + 50f));
             }
             finally
             {
