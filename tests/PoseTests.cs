@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using CytaZo.Pipeline;
@@ -261,18 +262,31 @@ namespace CytaZo.Tests
 
             app.Setting("Save Training Data", true);
             app.Setting("Save Query Data", true);
-            Stream(Point, 40, steady: true);
-            var timecode = _timecode;
-            // A D-pad direction trains with the direction as the joystick's position.
-            UiEvents.RaiseCapturePose(ProfileGloveButton.FromDpad(Left, JoystickTargetPath.Type.DPAD_RIGHT));
-            Stream(Point, 190, steady: true);
+            // Saved in a culture with a decimal comma (-9.81 is "-9,81" there), the files still
+            // hold the numbers in the invariant culture.
+            var (culture, threadCulture) = (CultureInfo.CurrentCulture, CultureInfo.DefaultThreadCurrentCulture);
+            CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+            int timecode;
+            try
+            {
+                Stream(Point, 40, steady: true);
+                timecode = _timecode;
+                // A D-pad direction trains with the direction as the joystick's position.
+                UiEvents.RaiseCapturePose(ProfileGloveButton.FromDpad(Left, JoystickTargetPath.Type.DPAD_RIGHT));
+                Stream(Point, 190, steady: true);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+                CultureInfo.DefaultThreadCurrentCulture = threadCulture;
+            }
 
             var raw = Enumerable.Range(0, 32).Select(s => Point(s)).ToArray();
             void AssertFrame(string[] row, int at)
             {
                 Assert.Equal(new[] { "REALITY", "0", Left.ToString() }, row[at..(at + 3)]);
-                Assert.All(row[(at + 3)..(at + 35)].Select(float.Parse).Zip(raw), x => Assert.Equal(x.Second, x.First, 0.01f));
-                Assert.Equal(raw, row[(at + 35)..(at + 67)].Select(float.Parse));
+                Assert.All(row[(at + 3)..(at + 35)].Select(c => float.Parse(c, CultureInfo.InvariantCulture)).Zip(raw), x => Assert.Equal(x.Second, x.First, 0.01f));
+                Assert.Equal(raw, row[(at + 35)..(at + 67)].Select(c => float.Parse(c, CultureInfo.InvariantCulture)));
                 Assert.Equal(new[] { "0", "0", "0", "1", "0", "-9.81", "0", "0", "0", "0" }, row[(at + 67)..(at + 77)]);
             }
             const string frame = "GloveRevision,GloveSize,ProfileGlove,{0},{1},OrientationX,OrientationY,OrientationZ,OrientationW," +
@@ -281,6 +295,7 @@ namespace CytaZo.Tests
             var training = File.ReadAllLines(SavedFiles().Single(f => f.EndsWith($"_{Left}_Training.csv"))).Select(r => r.Split(',')).ToArray();
             Assert.Equal($"Timecode,{columns},JoystickPositionX,JoystickPositionY,Label", string.Join(",", training[0]));
             Assert.Equal(PoseState.FrameTotalForCapturingGestures, training.Length - 1);
+            Assert.All(training, row => Assert.Equal(training[0].Length, row.Length));
             Assert.All(training.Skip(1), row =>
             {
                 AssertFrame(row, 1);

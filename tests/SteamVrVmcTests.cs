@@ -72,9 +72,20 @@ namespace CytaZo.Tests
             FramesUntil(() => received.Last()[115] == 1);
 
             // A haptic request: type 2, duration 0.2 s, frequency, amplitude 0.5.
-            driver.Write(BitConverter.GetBytes(2).Concat(new[] { 0.2f, 160f, 0.5f }.SelectMany(BitConverter.GetBytes)).ToArray());
+            var request = BitConverter.GetBytes(2).Concat(new[] { 0.2f, 160f, 0.5f }.SelectMany(BitConverter.GetBytes)).ToArray();
+            driver.Write(request);
             FramesUntil(() => haptics.Count > 0);
             // 0.5 is 127 of 255, played as 35 + 127 * 220 / 255.
+            Assert.Equal(new HapticFeedback(Handedness.LEFT, 144, 200f), haptics.Single());
+
+            // The same request in two reads: its first 6 bytes, the rest some frames later.
+            haptics.Clear();
+            driver.Write(request[..6]);
+            driver.Flush();
+            var later = timecode + 20;
+            FramesUntil(() => timecode > later);
+            driver.Write(request[6..]);
+            FramesUntil(() => haptics.Count > 0);
             Assert.Equal(new HapticFeedback(Handedness.LEFT, 144, 200f), haptics.Single());
         }
 
