@@ -93,6 +93,18 @@ namespace CytaZo.Tests
             Assert.Equal(new[] { AudioEvent.START_TRACKER_CALIBRATION, AudioEvent.END_TRACKER_CALIBRATION }, audio);
             Assert.False(OpenXrTrackerManager.GetState(Handedness.LEFT).Value.IsCalibrating);
 
+            // A calibration cut short by the tracker turning off (another connection mode) is over:
+            // back in OPENXR, the next start calibrates again.
+            UiEvents.RaiseStartXrTrackerCalibration(Handedness.LEFT);
+            Pump(1, app);
+            UiEvents.RaiseConnectionModeChanged(ConnectionMode.STEAMVR);
+            UiEvents.RaiseConnectionModeChanged(ConnectionMode.OPENXR);
+            Assert.False(OpenXrTrackerManager.GetState(Handedness.LEFT).Value.IsCalibrating);
+            UiEvents.RaiseStartXrTrackerCalibration(Handedness.LEFT);
+            Pump(1, app);
+            Assert.True(OpenXrTrackerManager.GetState(Handedness.LEFT).Value.IsCalibrating);
+            Assert.DoesNotContain(app.Errors, e => e.Contains("already calibrating"));
+
             // Kept in PlayerPrefs: the next start loads them back.
             app.Restart();
             var state = OpenXrTrackerManager.GetState(Handedness.LEFT).Value;

@@ -117,6 +117,24 @@ namespace CytaZo.Tests
             }
         }
 
+        /// <summary>
+        /// A flag change rebuilds the menu over a few frames; its object turned off before the
+        /// rebuild ends and on again, the menu is rebuilt: the Early Access flag on brings its window.
+        /// </summary>
+        [Fact]
+        public void MainMenu_TurnedOffMidRebuild_RebuildsWhenTurnedOnAgain()
+        {
+            using var app = new App("XR Train INTERNAL");
+            var menu = UnityEngine.Object.FindAnyObjectByType<CytaZo.UI.MainMenu>().gameObject;
+            app.Click(".icon-settings");
+            Toggle(app, "Early Access").value = true;
+            menu.SetActive(false);
+            app.Frames(1);
+            menu.SetActive(true);
+            app.Frames(6);
+            Assert.Contains("EarlyAccess", app.Screen);
+        }
+
         [Fact]
         public void ClearPlayerPrefs_ForgetsTheAppsAndThePipelinesSettings()
         {
