@@ -76,7 +76,7 @@ namespace CytaZo
 
             // Values are joined with the invariant culture's number format, and ProfileGlove is
             // written through its ToString.
-            sw2.WriteLine($"{x.ModelId},{System.Convert.ToString(x.Data.Timecode, CultureInfo.InvariantCulture)},{x.Data.ProfileGlove.Revision}," +
+            sw2.WriteLine($"{x.ModelId},{x.Data.Timecode},{x.Data.ProfileGlove.Revision}," +
                           $"{x.Data.GloveSize}," +
                           $"{x.Data.ProfileGlove},{capacitances},{capacitancesRaw}," +
                           $"{orientations},{accelerometers},{gyroscopes}");

@@ -78,10 +78,10 @@ namespace CytaZo
 
             // The field order here must match the header: sensors, orientation, accelerometer,
             // gyroscope, joystick, label.
-            sw2.WriteLine(System.FormattableString.Invariant($"{x.Data.Timecode},{x.Data.ProfileGlove.Revision},") +
-                          System.FormattableString.Invariant($"{x.Data.GloveSize},") +
-                          System.FormattableString.Invariant($"{x.Data.ProfileGlove},{capacitances},{capacitancesRaw},{orientations},") +
-                          System.FormattableString.Invariant($"{accelerometers},{gyroscopes},{joysticks},{x.Label}"));
+            sw2.WriteLine($"{x.Data.Timecode},{x.Data.ProfileGlove.Revision}," +
+                          $"{x.Data.GloveSize}," +
+                          $"{x.Data.ProfileGlove},{capacitances},{capacitancesRaw},{orientations}," +
+                          $"{accelerometers},{gyroscopes},{joysticks},{x.Label}");
         }
     }
 }
