@@ -62,6 +62,11 @@ namespace CytaZo.Tests
             var before = frames.Count;
             PipelineMain.GloveManager.RegisterSensorDataStream(Observable.Never<GloveSensorData>());
             app.FramesUntil(() => frames.Count > before + 2);
+
+            // Turning GloveManager off lists no glove as active any more.
+            Assert.NotEmpty(GloveManager.ActiveGloves.Value);
+            PipelineMain.GloveManager.Enabled = false;
+            Assert.Empty(GloveManager.ActiveGloves.Value);
         }
 
         [Fact]

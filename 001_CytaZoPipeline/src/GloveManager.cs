@@ -324,6 +324,10 @@ namespace CytaZo.Pipeline
 
         protected override void OnDisable()
         {
+            // Publishes an empty map so ActiveGloves and GloveFrequency see every glove disappear,
+            // while the subscription that forwards it to ActiveGloves still stands.
+            SensorDataByGlove.OnNext(new Dictionary<ProfileGlove, Observable<GloveSensorData>>());
+
             _subscriptions.Clear();
 
             // Must run after clearing subscriptions so no new glove resources get created while
@@ -333,8 +337,6 @@ namespace CytaZo.Pipeline
             // Input streams are kept, so after re-enable the default sources and every registered
             // stream are merged again.
             _profileGloveSensorDataInternal.Clear();
-            // Publishes an empty map so ActiveGloves and GloveFrequency see every glove disappear.
-            SensorDataByGlove.OnNext(new Dictionary<ProfileGlove, Observable<GloveSensorData>>());
         }
 
         void ShutdownGloveThreads()

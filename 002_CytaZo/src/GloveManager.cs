@@ -65,11 +65,11 @@ namespace CytaZo
         }
         private void OnDisable()
         {
-            _subscriptions.Dispose();
             // The map is static and shared by every GloveManager. Clearing it and publishing an
-            // empty map resets ActiveGloves to an empty list.
+            // empty map before the subscriptions go resets ActiveGloves to an empty list.
             ProfileGloveSensorDataInternal.Clear();
             SensorDataByGlove.OnNext(new Dictionary<ProfileGlove, Observable<GloveSensorData>>());
+            _subscriptions.Dispose();
         }
     }
     [Serializable]
