@@ -50,12 +50,12 @@ namespace CytaZo
 
         private void SetActiveStatesAndSubscriptions()
         {
-            // Cell containers follow _shouldDrawCells; capacitance containers and tip spheres both
-            // follow _shouldShowTipPositions.
+            // Cell containers follow _shouldDrawCells, capacitance containers
+            // _shouldDrawCapacitances and tip spheres _shouldShowTipPositions.
             foreach (GameObject ad in _handsAndTips.ToDictionary().Values.Select(x => x.CellContainer))
                 ad.SetActive(_shouldDrawCells);
             foreach (GameObject ad in _handsAndTips.ToDictionary().Values.Select(x => x.CapacitancesContainer))
-                ad.SetActive(_shouldShowTipPositions);
+                ad.SetActive(_shouldDrawCapacitances);
             foreach (GameObject ad in _handsAndTips.ToDictionary().Values.SelectMany(x => x.TipSpheres.ToDictionary().Values))
                 ad.SetActive(_shouldShowTipPositions);
 

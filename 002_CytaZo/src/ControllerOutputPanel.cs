@@ -306,9 +306,9 @@ namespace CytaZo
                 var buttonInput = ProfileGloveButton.FromButton(_glove, button.ButtonDisplayData.Button);
                 _buttons[buttonInput].SetCapturedStatus(button.State);
 
-                if (button.ButtonDisplayData.Button == ControllerButton.TRIGGER)
+                if (button.ButtonDisplayData.Button == ControllerButton.IDLE)
                 {
-                    // show disabled overlay
+                    // show disabled overlay until Idle is bound
                     _scalarDisabledOverlay.SetDisplay(button.State != PoseCaptureStatus.CAPTURED && FeatureFlagsManager.Flags.Value.Headless is false);
                 }
 

@@ -12,7 +12,7 @@ namespace CytaZo
     /// </summary>
     public static class OscMessage
     {
-        public static byte[] Construct(string path, object[] values)
+        public static byte[] Construct(string path, params object[] values)
         {
             using var stream = new MemoryStream(256);
             WriteOscString(stream, path);
