@@ -119,6 +119,8 @@ namespace CytaZo.Tests
             Stream(Open, 95);
             Assert.NotNull(Shown(app, "Tune"));
             Assert.Equal(new[] { "IDLE" }, MLModelDLL.GetModelBindings(Gesture));
+            // The press shows once it has outlasted the debounce on the pipeline's clock.
+            Stream(Open, 10, paced: true);
             Assert.True(Output(app, "icon-hand-idle").ClassListContains("pressed"));
             Assert.Null(Shown(app, ".disabled-overlay"));
 
