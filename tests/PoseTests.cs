@@ -334,12 +334,15 @@ namespace CytaZo.Tests
             // reading as a bar that high and each raw reading as a tip at that height.
             var chart = app.All<CapacitancesBarChart>().First();
             chart.style.height = 495;
+            // The debug visualiser's cells stand under the hand rig, here away from the origin as
+            // a tracked hand is.
+            var cells = UnityEngine.Object.FindAnyObjectByType<CapacitanceDebugCell>().transform.parent;
+            cells.parent.position = new UnityEngine.Vector3(0.2f, 1.1f, 0.3f);
             Stream(Pinch, 3, steady: true);
             var caps = frames.Last().frame.SensorData.Capacitances;
             Assert.Equal(caps, chart.Q<VisualElement>(null, "processed-bars").Children().Select(b => b.style.height.value.value));
             Assert.Equal(frames.Last().frame.SensorData.CapacitancesRaw, chart.Q<VisualElement>(null, "raw-bars").Children().Select(b => b.style.bottom.value.value));
-            // The debug visualiser's live cell for each sensor triple stands at that frame's cell.
-            var cells = UnityEngine.Object.FindAnyObjectByType<CapacitanceDebugCell>().transform.parent;
+            // Its live cell for each sensor triple stands at that frame's cell.
             var triples = new[] { (0, 1, 2), (9, 10, 11), (13, 14, 15) };
             Assert.Equal(triples.Length, cells.childCount);
             for (var i = 0; i < triples.Length; i++)

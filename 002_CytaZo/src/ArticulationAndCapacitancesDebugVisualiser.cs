@@ -155,9 +155,8 @@ namespace CytaZo
                                 alphaColour.a = 0.7f;
 
                                 Vector3Int tessellationCoord = Vector3Int.FloorToInt(scaled);
-                                // The point is turned into world space with TransformPoint, yet it
-                                // is used as a local position under the same wrist transform.
-                                Vector3 tessellationLocation = wrist.TransformPoint(ToUnity(TransformLookup.GridCoordinateToLocation(new(tessellationCoord.x, tessellationCoord.y, tessellationCoord.z))));
+                                // A local position under the wrist transform.
+                                Vector3 tessellationLocation = ToUnity(TransformLookup.GridCoordinateToLocation(new(tessellationCoord.x, tessellationCoord.y, tessellationCoord.z)));
 
                                 if (!_capacitanceCells.ContainsKey(firstSensorIndex))
                                 {
