@@ -161,6 +161,7 @@ namespace CytaZo
                             (_, state) => state.CaptureState
                         )
                         .SelectMany(articulationState => gloves
+                            .Where(glove => articulationState.HasPoseState(glove))
                             .SelectMany(glove => articulationState.GetPoseState(glove)
                                 .Where(x => x.Id.Label == "Basic")
                                 .Select(x => new AnimationCaptureState(
